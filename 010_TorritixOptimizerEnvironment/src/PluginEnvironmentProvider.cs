@@ -1,0 +1,5 @@
+using Torritix.Enterprise.Client.Framework;
+
+namespace Torritix.Optimizer.Environment
+{
+}

@@ -1,0 +1,8 @@
+namespace Torritix.Optimizer.WmiProvider
+{
+    enum WmiLockAttributeStatus : int
+    {
+        Success = 0,
+        Failed
+    }
+}

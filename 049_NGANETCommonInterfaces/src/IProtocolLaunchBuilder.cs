@@ -1,0 +1,10 @@
+namespace NGA.NET.Common.Interfaces
+{
+    /// <summary>
+    /// Contract for starting the application from a protocol string builder.
+    /// </summary>
+    public interface IProtocolLaunchBuilder
+    {
+        void LaunchApplicationAsync(IProtocolStringBuilder builder);
+    }
+}
