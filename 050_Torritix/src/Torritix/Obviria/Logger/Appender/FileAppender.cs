@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using BaseAppenders = Torritix.Obviria.Logger.Log4NetLib.Appender;
+using BaseAppenders = log4net.Appender;
 
 namespace Torritix.Obviria.Logger.Appender
 {

@@ -1,6 +1,6 @@
 using Torritix.Obviria.Logger.Layout;
 using System;
-using BaseAppenders = Torritix.Obviria.Logger.Log4NetLib.Appender;
+using BaseAppenders = log4net.Appender;
 
 namespace Torritix.Obviria.Logger.Appender
 {

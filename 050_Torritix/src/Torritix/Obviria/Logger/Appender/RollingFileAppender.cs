@@ -1,6 +1,6 @@
 using Torritix.Obviria.FrameworkCore;
 using System;
-using BaseAppenders = Torritix.Obviria.Logger.Log4NetLib.Appender;
+using BaseAppenders = log4net.Appender;
 
 namespace Torritix.Obviria.Logger.Appender
 {
