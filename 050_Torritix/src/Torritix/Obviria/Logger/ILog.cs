@@ -4,6 +4,7 @@ namespace Torritix.Obviria.Logger
 {
     public interface ILog
     {
+        String Name { get; }
         void Debug(object message);
         void Debug(object message, Exception exception);
         void Info(object message);
@@ -17,15 +18,33 @@ namespace Torritix.Obviria.Logger
     }
 
     /// <summary>
+    /// Logs an event that the caller built itself, with its own level and properties.
+    /// </summary>
+    public interface ILogCustom
+    {
+        void Custom(LoggingEvent loggingEvent);
+    }
+
+    /// <summary>
     /// Writes through the log4net logger of the same name.
     /// </summary>
-    internal sealed class Log : ILog
+    internal sealed class Log : ILog, ILogCustom
     {
         private readonly log4net.ILog _Log;
 
         internal Log(log4net.ILog log)
         {
             _Log = log;
+        }
+
+        public String Name
+        {
+            get { return _Log.Logger.Name; }
+        }
+
+        public void Custom(LoggingEvent loggingEvent)
+        {
+            _Log.Logger.Log(loggingEvent.BaseEvent);
         }
 
         public void Debug(object message) { _Log.Debug(message); }

@@ -9,6 +9,26 @@ namespace Torritix.Obviria.Logger
     {
         private readonly log4net.Core.LoggingEvent _Event;
 
+        internal log4net.Core.LoggingEvent BaseEvent
+        {
+            get { return _Event; }
+        }
+
+        /// <summary>
+        /// An event of the named logger that carries the given properties beside its message.
+        /// </summary>
+        public LoggingEvent(LogLevel level, String message, System.Exception exception, String loggerName, LogPropertyDictionary properties)
+        {
+            _Event = new log4net.Core.LoggingEvent(typeof(LoggingEvent), null, loggerName, level.BaseLevel, message, exception);
+            if (properties != null)
+            {
+                foreach (var property in properties)
+                {
+                    _Event.Properties[property.Key] = property.Value;
+                }
+            }
+        }
+
         internal LoggingEvent(log4net.Core.LoggingEvent loggingEvent)
         {
             _Event = loggingEvent;
