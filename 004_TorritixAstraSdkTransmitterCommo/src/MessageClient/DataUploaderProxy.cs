@@ -163,7 +163,7 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.MessageClient
                     // the same key so LoadEndPoint fails fast until it expires.
                     if (apiErrorResponseRef.DisableNextApiCallDurationInSec != null)
                     {
-                        CachePolicy.Instance.AddEndPointToMemoryCache(endPointCompositeKey, (long)apiErrorResponseRef.DisableNextApiCallDurationInSec);
+                        CachePolicy.Instance.AddEndPointToMemoryCache(endPointCompositeKey, (int)apiErrorResponseRef.DisableNextApiCallDurationInSec);
                     }
                     if (apiErrorResponseRef.Errors != null && apiErrorResponseRef.Errors.Any())
                     {
