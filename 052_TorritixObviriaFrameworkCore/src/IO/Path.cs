@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Torritix.Obviria.FrameworkCore.IO
 {
@@ -57,6 +58,14 @@ namespace Torritix.Obviria.FrameworkCore.IO
             int index = fullPath.LastIndexOf(_Separator);
             Key = index < 0 ? String.Empty : fullPath.Substring(0, index);
             Value = index < 0 ? fullPath : fullPath.Substring(index + 1);
+        }
+
+        /// <summary>
+        /// The path without its first parts, e.g. "A.B.C" from 1 on is "B.C".
+        /// </summary>
+        public Path<T> Subpath(int start)
+        {
+            return new Path<T>(String.Join(_Separator.ToString(), ToString().Split(_Separator).Skip(start)));
         }
 
         public override string ToString()

@@ -1,0 +1,11 @@
+namespace Torritix.Obviria.Transfer
+{
+    public enum TransferOperationStatus
+    {
+        Pending,
+        Running,
+        Completed,
+        Failed,
+        Canceled
+    }
+}
