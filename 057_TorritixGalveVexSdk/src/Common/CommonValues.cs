@@ -1,0 +1,22 @@
+namespace Torritix.GalveVex.Sdk.Common
+{
+    /// <summary>
+    /// Values the agent programs share.
+    /// </summary>
+    public static class CommonValues
+    {
+        /// <summary>
+        /// Local machine certificate store that holds the signers of the agents' plug-ins.
+        /// </summary>
+        public const string TorritixTrustCertificateStore = "Trust";
+
+        /// <summary>
+        /// SHA-1 hashes of the certificates whose signed plug-ins the agents load: the project's
+        /// test signing certificate (056_TorritixClientFramework/build/TestSigning.cer).
+        /// </summary>
+        public static readonly string[] ValidCertificateHashes =
+        {
+            "B0B4DD3A7851B17DB18FF2C3C1573314FEB89CA7"
+        };
+    }
+}
