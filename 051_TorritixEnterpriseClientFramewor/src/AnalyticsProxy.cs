@@ -242,7 +242,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
         /// </summary>
     #region GetSystemInformation()
         private static System.Reflection.MethodInfo _GetSystemInformation12991245;
-        public Torritix.Enterprise.Client.Framework.Contract.Analytics.SystemInformation GetSystemInformation()
+        public Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.SystemInformation GetSystemInformation()
         {
             if (_GetSystemInformation12991245 == null)
             {

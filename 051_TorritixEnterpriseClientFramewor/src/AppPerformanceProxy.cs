@@ -26,7 +26,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 		/// AppPerformance Restore to Default
 		/// </summary>
 		/// <returns>Result of restore</returns>
-		public global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.Result RestoreToDefault()
+		public global::Torritix.Enterprise.Client.Framework.Contract.Result RestoreToDefault()
 		{
 			// The lazy static cache has no lock. Racing first calls may each resolve the method,
 			// and the last write is kept.

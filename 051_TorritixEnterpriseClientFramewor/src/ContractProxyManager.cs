@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using Torritix.Enterprise.Client.Framework.Contract.ClientProxy;
 
 namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 {

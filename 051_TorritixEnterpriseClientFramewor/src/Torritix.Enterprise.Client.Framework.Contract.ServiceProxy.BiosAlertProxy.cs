@@ -3,7 +3,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
     using global::System;
     using global::System.Reflection;
     using global::System.Collections.Generic;
-    using global::Torritix.Enterprise.Client.Framework.Contract.ServiceProxy.Utilities;
     using global::Torritix.Enterprise.Client.Framework.Contract.BiosAlert;
 
     /// <summary>

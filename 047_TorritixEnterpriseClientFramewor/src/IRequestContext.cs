@@ -1,0 +1,10 @@
+namespace Torritix.Enterprise.Client.Framework.Request
+{
+    /// <summary>
+    /// Who a call came from: an external client (ExternalRequestContext) or another plug-in
+    /// (InternalRequestContext).
+    /// </summary>
+    public interface IRequestContext
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torritix.Enterprise.Client.Framework.Contract.BatteryExtender
+{
+    public interface IBatteryExtender : IContract
+    {
+        bool OverridePersona(string persona);
+    }
+}

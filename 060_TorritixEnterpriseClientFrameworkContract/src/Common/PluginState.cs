@@ -1,0 +1,32 @@
+namespace Torritix.Enterprise.Client.Framework.Contract.Common
+{
+    /// <summary>
+    /// Life-cycle state of a plug-in as the plug-in manager and clients see it.
+    /// </summary>
+    public enum PluginState
+    {
+        Initial = 0,
+        Activating,
+        Inactive,
+        Active,
+        Busy,
+        Configured,
+        Degraded,
+        Deactivating,
+        Stopped,
+        Unavailable,
+        OnStartIgnored,
+        OnActivateIgnored,
+        PluginActionsFailed,
+        Failed,
+        StartFailed,
+        ActivationFailed,
+        NotSupported,
+        CommodityNotSupported,
+        OutdatedGalveVex,
+        ComponentNotInstalled,
+        Blocked,
+        WarningHashMismatch,
+        FatalHashMismatch,
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Torritix.Enterprise.Client.Framework.Contract.FusionCore
+{
+    public interface IFusionCore : IContract
+    {
+        Version GetServiceVersion();
+    }
+}

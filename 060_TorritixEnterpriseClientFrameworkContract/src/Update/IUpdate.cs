@@ -1,0 +1,11 @@
+namespace Torritix.Enterprise.Client.Framework.Contract.Update
+{
+    public interface IUpdate : IContract
+    {
+        bool StartDownloadAndInstallUpdate();
+
+        bool IsUpdateAvailable();
+
+        void SetDeferredInstallation(bool value);
+    }
+}

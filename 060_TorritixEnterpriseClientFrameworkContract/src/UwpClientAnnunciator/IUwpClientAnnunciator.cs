@@ -1,0 +1,9 @@
+namespace Torritix.Enterprise.Client.Framework.Contract.UwpClientAnnunciator
+{
+    /// <summary>
+    /// A plug-in that clients use through its settings only.
+    /// </summary>
+    public interface IUwpClientAnnunciator : IContract
+    {
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+
+namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
+{
+    /// <summary>
+    /// Meeting state and the mute, camera, share and chat buttons of the running VoIP apps.
+    /// </summary>
+    public interface IVoipApps : IContract
+    {
+        bool Initialize();
+
+        bool UnInitialize();
+
+        IReadOnlyDictionary<VoipAppProvider, bool> SetButtonOn(ButtonID buttonId, bool buttonOn, bool onlyActiveApp, string TelemetryProvider = "");
+
+        IReadOnlyDictionary<VoipAppProvider, bool> GetButtonOn(ButtonID buttonId, bool onlyActiveApp);
+
+        ToggleButtonState ToggleButton(ButtonID buttonId);
+
+        MeetingState GetMeetingState();
+
+        IReadOnlyDictionary<ButtonID, ButtonState> GetButtonsState();
+
+        bool IsVoipAppsAvailable();
+
+        IReadOnlyDictionary<VoipAppProvider, VoipAppState> GetVoipAppState();
+
+        bool SyncUpVoipAppState();
+    }
+
+    /// <summary>
+    /// Events the VoIP apps plug-in sends; the argument is the matching event args.
+    /// </summary>
+    public static class VoipAppsEvent
+    {
+        public static readonly Guid OnMeetingStateChanged = new Guid("8E2D4B61-0C1A-4F7B-A3D9-6B5E2C4F7A01");
+        public static readonly Guid OnButtonPressed = new Guid("8E2D4B61-0C1A-4F7B-A3D9-6B5E2C4F7A02");
+        public static readonly Guid OnButtonVisibilityChanged = new Guid("8E2D4B61-0C1A-4F7B-A3D9-6B5E2C4F7A03");
+        public static readonly Guid OnChatMessageStateChanged = new Guid("8E2D4B61-0C1A-4F7B-A3D9-6B5E2C4F7A04");
+    }
+
+    public enum VoipAppProvider
+    {
+        Teams = 0,
+    }
+
+    public enum ButtonID
+    {
+        Microphone = 0,
+        Camera,
+        Share,
+        Chat,
+    }
+
+    public enum ToggleButtonState
+    {
+        Fail = 0,
+        NewStateOn,
+        NewStateOff,
+    }
+
+    public enum MeetingState
+    {
+        NoApp = 0,
+        NotReady,
+        Authenticating,
+        Paired,
+        InMeeting,
+        Idle,
+        Started,
+        InProgress,
+        Multiple,
+        Exited,
+    }
+
+    public enum VoipAppState
+    {
+        InApp = 0,
+        CameraInUse,
+        CameraTurnedOn,
+        Started,
+        Running,
+    }
+
+    public sealed class ButtonState
+    {
+        public bool On { get; set; }
+
+        public bool Visible { get; set; }
+    }
+
+    public sealed class MeetingStateEventArgs : EventArgs
+    {
+        public VoipAppProvider Provider { get; }
+
+        public MeetingState State { get; }
+
+        public MeetingStateEventArgs(VoipAppProvider provider, MeetingState state)
+        {
+            Provider = provider;
+            State = state;
+        }
+    }
+
+    public sealed class ButtonPressEventArgs : EventArgs
+    {
+        public VoipAppProvider Provider { get; }
+
+        public ButtonID ButtonId { get; }
+
+        public bool On { get; }
+
+        public ButtonPressEventArgs(VoipAppProvider provider, ButtonID buttonId, bool on)
+        {
+            Provider = provider;
+            ButtonId = buttonId;
+            On = on;
+        }
+    }
+
+    public sealed class ButtonVisibiltyEventArgs : EventArgs
+    {
+        public VoipAppProvider Provider { get; }
+
+        public ButtonID ButtonId { get; }
+
+        public bool Visible { get; }
+
+        public ButtonVisibiltyEventArgs(VoipAppProvider provider, ButtonID buttonId, bool visible)
+        {
+            Provider = provider;
+            ButtonId = buttonId;
+            Visible = visible;
+        }
+    }
+
+    public sealed class ChatMessageEventArgs : EventArgs
+    {
+        public VoipAppProvider Provider { get; }
+
+        public bool NewChatMessage { get; }
+
+        public ChatMessageEventArgs(VoipAppProvider provider, bool newChatMessage)
+        {
+            Provider = provider;
+            NewChatMessage = newChatMessage;
+        }
+    }
+
+    public sealed class VoipAppStateEventArgs : EventArgs
+    {
+        public VoipAppProvider Provider { get; }
+
+        public VoipAppState State { get; }
+
+        public VoipAppStateEventArgs(VoipAppProvider provider, VoipAppState state)
+        {
+            Provider = provider;
+            State = state;
+        }
+    }
+}
