@@ -1,8 +1,10 @@
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Client.Framework.Plugin.SecureStorage.Interfaces;
+using NGA.Manager.Common;
 using NGA.Manager.Interfaces;
 using System;
+using System.Linq;
 using System.Runtime.Versioning;
 
 namespace NGA.NotificationPlugin
@@ -31,6 +33,41 @@ namespace NGA.NotificationPlugin
         public ISystrayLauncher SystrayLauncher { get; }
 
         private bool _disposed;
+
+        /// <summary>
+        /// Builds the plugin's log, its caches and queues over their secure storages, and the
+        /// look-ups of the plugins it calls (started ones only).
+        /// </summary>
+        public NotificationPluginParameters(IAgent agent, string logId)
+        {
+            Log = agent.CreateLogger(logId, typeof(NotificationPlugin));
+            var pluginManager = ((IPluginManagerExposer)agent).PluginManager;
+            GetStoragePluginFunc = () => pluginManager.FindPluginByType(typeof(ISecureDataStorageAsync), PluginResolution.Started) as ISecureDataStorageAsync;
+            GetPreferencePluginFunc = () => pluginManager.FindPluginByType(typeof(IPreference), PluginResolution.Started) as IPreference;
+            GetPluginFunc = pluginId => pluginManager.FindPluginsByType(typeof(INotificationResponse), PluginResolution.Started)
+                .FirstOrDefault(plugin => pluginManager.GetPluginInfo(plugin)?.Id == pluginId) as INotificationResponse;
+            GetSidForSessionIdFunc = sessionId =>
+            {
+                try
+                {
+                    return SessionUtilities.GetSidForSessionId(sessionId);
+                }
+                catch (Exception e)
+                {
+                    Log.Error(e, $"No SID found for session {sessionId}");
+                    return null;
+                }
+            };
+
+            var latestResponseTypes = new LatestResponseTypeByNotificationIdBySid(Log, new LatestResponseTypeStorage(GetStoragePluginFunc, Log));
+            OperationCache = new OperationCache(latestResponseTypes,
+                new OperationHistoryByNotificationId(Log, new OperationHistoryStorage(GetStoragePluginFunc, Log)),
+                new NotificationDetailStorage(GetStoragePluginFunc, Log),
+                Log);
+            OperationQueueBySid = new OperationQueueBySid(Log, latestResponseTypes);
+            ResponseCache = new ResponseCache(Log, GetPluginFunc, new OperationResultStorage(GetStoragePluginFunc, Log), new UserActionStorage(GetStoragePluginFunc, Log));
+            SystrayLauncher = new SystrayLauncher(agent, Log, OperationCache);
+        }
 
         #region IDisposable
 

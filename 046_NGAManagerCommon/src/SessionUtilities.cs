@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace NGA.Manager.Common
 {
-    public class SessionUtilities
+    public partial class SessionUtilities
     {
         enum WtsConnectStateClass
         {
