@@ -81,7 +81,7 @@ public class StateTimeEstimationHelper
 		// A gap longer than twice the sample interval is capped, so downtime between samples is
 		// not counted as time in a state. With a 5 minute interval, a 30 minute gap counts as 10
 		// minutes.
-		TimeSpan timeSpan3 = timeSpan2 * 2.0;
+		TimeSpan timeSpan3 = TimeSpan.FromTicks((long)Math.Round(timeSpan2.Ticks * 2.0));
 		Dictionary<State, StateContext> dictionary = new Dictionary<State, StateContext>
 		{
 			{
@@ -108,7 +108,7 @@ public class StateTimeEstimationHelper
 			if (timeSpan.HasValue)
 			{
 				timeSpan2 = timeSpan.GetValueOrDefault();
-				timeSpan3 = timeSpan2 * 2.0;
+				timeSpan3 = TimeSpan.FromTicks((long)Math.Round(timeSpan2.Ticks * 2.0));
 			}
 			TimeSpan length = (dateTimeOffset.HasValue ? (timestamp - dateTimeOffset.Value) : TimeSpan.Zero);
 			if (length > timeSpan3)
@@ -151,13 +151,13 @@ public class StateTimeEstimationHelper
 						// A state change seen only between two samples is placed at their
 						// midpoint, and the capped gap is split evenly. Events at 10:00 and 10:10
 						// give a change at 10:05, with 5 minutes on each side.
-						DateTimeOffset endTime = dateTimeOffset.Value + (timestamp - dateTimeOffset.Value) / 2.0;
-						stateContext2.AddTimeLength(length / 2.0);
+						DateTimeOffset endTime = dateTimeOffset.Value + TimeSpan.FromTicks((long)Math.Round((timestamp - dateTimeOffset.Value).Ticks / 2.0));
+						stateContext2.AddTimeLength(TimeSpan.FromTicks((long)Math.Round(length.Ticks / 2.0)));
 						stateContext2.DoneSession(StateContext.Reason.ImplicitStateChange, endTime);
 						stateContext2 = dictionary[state2];
 						stateContext2.TransitionCount++;
 						stateContext2.StartSession(StateContext.Reason.ImplicitStateChange, endTime);
-						stateContext2.AddTimeLength(length / 2.0);
+						stateContext2.AddTimeLength(TimeSpan.FromTicks((long)Math.Round(length.Ticks / 2.0)));
 					}
 					state = state2;
 				}
