@@ -13,7 +13,6 @@ using Microsoft;
 using NGA.Common.Wmi;
 using NGA.Manager.Interfaces;
 using NGA.Resources;
-using StringExtensions = NGA.Manager.Interfaces.StringExtensions;
 
 namespace NGA.DiscoveryNotificationPlugin
 {
@@ -274,7 +273,7 @@ namespace NGA.DiscoveryNotificationPlugin
 
                 // The acknowledgement is only logged. The lock is held just to keep it ordered
                 // with the other handlers.
-                return ValueTask.CompletedTask;
+                return default(ValueTask);
             }
             catch (Exception x)
             {
@@ -432,7 +431,7 @@ namespace NGA.DiscoveryNotificationPlugin
                 {
                     // Looks the entry up by key, the same entry the indexer would return.
                     var kvp = _sessionDictionary.First(kvp => kvp.Key.Equals(sessionId));
-                    _sessionDictionary.TryRemove(kvp);
+                    _sessionDictionary.TryRemove(kvp.Key, out _);
                 }
                 StopTimer(sessionId);
 
@@ -1075,7 +1074,7 @@ namespace NGA.DiscoveryNotificationPlugin
             if (discoveryDetails.NotificationId == Guid.Empty)
             {
                 _log.Info("Notification to remove does not exist for Sid : " + sid);
-                return ValueTask.CompletedTask;
+                return default(ValueTask);
             }
 
             await GetNotificationRequest(sid).RemoveNotificationAsync(new Guid(PluginId),
@@ -1087,7 +1086,7 @@ namespace NGA.DiscoveryNotificationPlugin
             discoveryDetails.NotificationId = Guid.Empty;
 
             await _discoveryNotificationDetailsStorage.UpdateUserDetailAsync(sid, discoveryDetails).ConfigureAwait(false);
-            return ValueTask.CompletedTask;
+            return default(ValueTask);
         }
 
         /// <summary> Get action center notification plugin. </summary>

@@ -1,7 +1,12 @@
 using Torritix.Client.Framework.Common;
+using Torritix.Client.Framework.Interfaces;
+using Torritix.Client.Framework.Plugin.SecureStorage.Interfaces;
+using NGA.Common;
+using NGA.Common.Helpers;
 using NGA.Common.Wmi;
 using NGA.Manager.Interfaces;
 using System;
+using System.Linq;
 using System.Runtime.Versioning;
 
 namespace NGA.DiscoveryNotificationPlugin
@@ -29,5 +34,23 @@ namespace NGA.DiscoveryNotificationPlugin
         public Func<uint, string> GetSidForSessionIdFunc { get; }
 
         public IOobeDetection OobeDetection { get; }
+
+        /// <summary>
+        /// Builds the plugin's log, its user detail storage, the OOBE quiet period, the WMI system
+        /// information and the look-ups of the plugins it calls (started ones only).
+        /// </summary>
+        public DiscoveryNotificationPluginParameters(IAgent agent, string logId)
+        {
+            Log = agent.CreateLogger(logId, typeof(DiscoveryNotificationPlugin));
+            var pluginManager = agent.PluginManager;
+            DiscoveryNotificationDetailsStorage = new DiscoveryNotificationUserDetailStorage(
+                () => pluginManager.FindPluginByType(typeof(ISecureDataStorageAsync), PluginResolution.Started) as ISecureDataStorageAsync, Log);
+            GetActionCenterNotificationRequestFunc = pluginId => pluginManager.FindPluginsByType(typeof(INotificationRequest), PluginResolution.Started)
+                .FirstOrDefault(plugin => pluginManager.GetPluginInfo(plugin)?.Id == pluginId) as INotificationRequest;
+            GetNotificationProtocolPluginFunc = () => pluginManager.FindPluginByType(typeof(INotificationProtocolURI), PluginResolution.Started) as INotificationProtocolURI;
+            SystemInfoService = new WmiSystemInfoService(Log);
+            GetSidForSessionIdFunc = SessionHelper.GetSidForSessionId;
+            OobeDetection = new OobeDetection(Log);
+        }
     }
 }

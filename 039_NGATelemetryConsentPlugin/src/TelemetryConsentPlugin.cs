@@ -10,7 +10,7 @@ using Torritix.Client.Framework.Common.PluginConditions;
 using Torritix.Client.Framework.Interfaces;
 using NGA.Common.Helpers;
 using NGA.Manager.Interfaces;
-using NGA.TelemetryConsentPlugin.StateMachineDefinitions;
+using static NGA.TelemetryConsentPlugin.StateMachineDefinitions;
 using Newtonsoft.Json;
 using Stateless;
 
@@ -119,7 +119,7 @@ namespace NGA.TelemetryConsentPlugin
             // The event starts signalled so the state machine thread makes one pass right away
             // instead of blocking on its first wait.
             _stateMachineTrigger = new AutoResetEvent(initialState: true);
-            _stateMachine = new StateMachine<TelemetryConsentPluginStates, Triggers>(state: TelemetryConsentPluginStates.Start);
+            _stateMachine = new StateMachine<TelemetryConsentPluginStates, Triggers>(initialState: TelemetryConsentPluginStates.Start);
 
             // Triggers that the current state doesn't permit are logged, not thrown. This matters
             // because late background tasks can queue triggers after the state has moved on.

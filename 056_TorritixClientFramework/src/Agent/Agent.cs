@@ -10,6 +10,7 @@ using Microsoft.Win32;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
+using Torritix.Client.Framework.Interfaces.AgentEvents;
 using Torritix.UnifiedAgent.Common;
 
 namespace Torritix.Client.Framework.Agent
@@ -92,6 +93,7 @@ namespace Torritix.Client.Framework.Agent
                 }
 
                 Publish();
+                ReportActiveSession();
                 _log.Info($"Agent running with {started.Count} plug-in(s)");
                 _stop.WaitOne();
                 _log.Info("Agent stopping");
@@ -316,6 +318,30 @@ namespace Torritix.Client.Framework.Agent
                 IEnumerable<Type> elevated = type.GetCustomAttributes<PublishedInterfaceAttribute>().SelectMany(a => a.Interfaces);
                 IEnumerable<Type> unelevated = type.GetCustomAttributes<PublishedUnelevatedInterfaceAttribute>().SelectMany(a => a.Interfaces);
                 _log.Info($"Published plug-in {type.FullName}: {string.Join(", ", elevated.Select(t => t.Name))}; unelevated: {string.Join(", ", unelevated.Select(t => t.Name))}");
+            }
+        }
+
+        /// <summary>
+        /// Raises the session change event ({B1F1608F-D309-4190-BDC0-80EBF85FD4BD}) for the logon
+        /// of the active user's session: the session change the agent sees at its start.
+        /// </summary>
+        private void ReportActiveSession()
+        {
+            try
+            {
+                uint sessionId = Platform.Instance.GetActiveUserSessionId();
+                if (sessionId == uint.MaxValue)
+                {
+                    _log.Info("No user session is active");
+                    return;
+                }
+
+                _log.Info($"Session {sessionId} is logged on");
+                RaiseEvent("{B1F1608F-D309-4190-BDC0-80EBF85FD4BD}", this, new SessionChangeEventArgs(new SessionChangeInfo(SessionChangeEventType.SESSION_LOGON, (int)sessionId)));
+            }
+            catch (Exception e)
+            {
+                _log.Error(e, "Cannot report the active user's session");
             }
         }
 

@@ -10,6 +10,7 @@ using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 using Torritix.UnifiedAgent.Common;
 
 [assembly: InternalsVisibleTo("NGA.NotificationPlugin.Tests")]
+[assembly: InternalsVisibleTo("NGA.Plugins.Tests")]
 
 namespace NGA.NotificationManager;
 
@@ -59,6 +60,8 @@ class Program
                 new( "{796becec-fd5a-450e-87e7-fad20cf2ea12}" ), // notification plug-in
                 new( "{8BF24F81-609A-4F77-BB18-7891B997FB0F}" ), // protocol URI plug-in
                 new( "{9DD6DE48-F652-4D1F-8B0D-964C5978B089}" ), // preference plug-in
+                new( "{896becec-fd5a-450e-87e7-fad20cf2ea34}" ), // discovery notification plug-in
+                new( "{3B0E026C-40B7-4914-9067-42BEDCE5609F}" ), // telemetry consent plug-in
             },
             AllowUnelevatedExecution = false,
             PluginValidationSchema = PluginValidationSchema.CertificateHash,
