@@ -44,7 +44,14 @@ namespace NGA.NotificationManager.Tests
         {
             Registry.LocalMachine.DeleteSubKeyTree(ProductKey, false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Torritix\NGA.NotificationManager\SubAgents", false);
-            Directory.Delete(_root, true);
+            try
+            {
+                Directory.Delete(_root, true);
+            }
+            catch (IOException)
+            {
+                // A plug-in's background writer may still be finishing; the temp folder stays.
+            }
         }
 
         [Fact]

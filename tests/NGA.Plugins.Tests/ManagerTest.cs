@@ -58,7 +58,14 @@ namespace NGA.Plugins.Tests
                 Directory.Delete(TelemetryFileTracker.DefaultFolder, true);
             }
 
-            Directory.Delete(Root, true);
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+                // A plug-in's background writer may still be finishing; the temp folder stays.
+            }
         }
 
         internal NotificationManagerHost Start() => NotificationManagerHost.Start(Program.CreateConfig(Path.Combine(Root, "Logs"), Path.Combine(Root, "Data")));
