@@ -12,12 +12,46 @@ namespace Torritix.Optimizer.Environment.Extension
         UserPresence,
         Audio,
         Collaboration,
-        AdaptiveWorkloadOptimization
+        AdaptiveWorkloadOptimization,
+
+        /// <summary>
+        /// The names the Gains plug-in uses for the same types.
+        /// </summary>
+        ChargeMode = Power,
+        PowerGains = Power,
+        NetworkGains = Network,
+        UserPresenceGains = UserPresence,
+        UpdGains = UserPresence,
+        AudioGains = Audio,
+        CollaborationGains = Collaboration,
+        AdaptiveWorkloadOptimizationGains = AdaptiveWorkloadOptimization
     }
 
     public interface IGainsMetric
     {
         string Key { get; set; }
+    }
+
+    /// <summary>
+    /// A group of metrics; logged, it reads as its children by key, in order.
+    /// </summary>
+    public class GainsMetricComposite : IGainsMetric, IEnumerable<KeyValuePair<string, object>>
+    {
+        public string Key { get; set; }
+        public List<IGainsMetric> Children { get; } = new List<IGainsMetric>();
+
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
+        {
+            foreach (var child in Children)
+            {
+                yield return new KeyValuePair<string, object>(child.Key, child is GainsMetricLeaf leaf ? leaf.Value : (object)child);
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
     }
 
     public class GainsMetricLeaf : IGainsMetric

@@ -11,7 +11,9 @@ namespace Torritix.Optimizer.Environment.Extension
         OK,
         Info,
         Warning,
-        Critical
+        Critical,
+        Pass,
+        Action
     }
 
     /// <summary>

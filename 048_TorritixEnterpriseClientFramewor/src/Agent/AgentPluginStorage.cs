@@ -1,3 +1,4 @@
+using Torritix.Enterprise.Client.Framework.Agent.ObjectExtension;
 using System.Linq;
 
 namespace Torritix.Enterprise.Client.Framework.Agent

@@ -1,6 +1,7 @@
+using Torritix.Enterprise.Client.Framework.Agent;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
 
-namespace Torritix.Enterprise.Client.Framework.Agent
+namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
     /// The agent manages the lifecycle of the plugin

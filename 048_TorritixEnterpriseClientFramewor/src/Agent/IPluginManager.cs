@@ -1,7 +1,8 @@
 using System;
 using System.Threading.Tasks;
+using Torritix.Enterprise.Client.Framework.Agent;
 
-namespace Torritix.Enterprise.Client.Framework.Agent
+namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
     /// Represents plugin manager interface.

@@ -1,4 +1,4 @@
-namespace Torritix.Enterprise.Client.Framework.Agent
+namespace Torritix.Enterprise.Client.Framework
 {
 	/// <summary>
 	/// Empty base type; subclasses describe where plugins are loaded from.

@@ -32,6 +32,21 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 			return unlicensed.Concat(licensed).Except(blocked).Except(_ExclusionList); // Plugins that are not blocked
 		}
 
+		public IEnumerable<string> GetBootstrapPlugins()
+		{
+			return (string[])Plugins.Bootstrap ?? new string[0];
+		}
+
+		/// <summary>
+		/// The file keeps one Licensed list, which either license type unlocks; blocked and
+		/// excluded names are left out as in GetPlugins.
+		/// </summary>
+		public IEnumerable<string> GetLicensedPlugins(LicenseType licenseType)
+		{
+			string[] licensed = (string[])Plugins.Licensed ?? new string[0];
+			return licensed.Except(GetBlockedPlugins()).Except(_ExclusionList);
+		}
+
 		public IEnumerable<string> GetBlockedPlugins()
 		{
 			return (string[])Plugins.Blocked ?? new string[0];

@@ -18,6 +18,16 @@ namespace Torritix.Enterprise.Client.Framework.Notification
         /// <summary>
         /// Inactive plugin is activated.
         /// </summary>
-        Activate = 2
+        Activate = 2,
+
+        /// <summary>
+        /// The names plug-ins use for Activate: an inactive plug-in is activated to take the
+        /// event.
+        /// </summary>
+        Always = Activate,
+        AlwaysActive = Activate,
+        OnPluginStart = Activate,
+        RuleOn = Activate,
+        Toggle = Activate
     }
 }

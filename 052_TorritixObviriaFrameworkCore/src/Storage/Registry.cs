@@ -33,7 +33,32 @@ namespace Torritix.Obviria.FrameworkCore.Storage
             }
         }
 
-        private static RegistryKey OpenKey(String fullPath)
+        /// <summary>
+        /// Creates the key (and the keys above it) unless it is there.
+        /// </summary>
+        public static void CreateKey(String fullPath)
+        {
+            int index = fullPath.IndexOf('\\');
+            if (index > 0)
+            {
+                GetHive(fullPath.Substring(0, index))?.CreateSubKey(fullPath.Substring(index + 1))?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The last part of the full path names the value; its key is created when missing.
+        /// </summary>
+        public static void SetValue(String fullPath, object value, RegistryValueKind valueKind)
+        {
+            var path = new Path<BackSlash>(fullPath);
+            CreateKey(path.Key);
+            using (RegistryKey key = OpenKey(path.Key, true))
+            {
+                key.SetValue(path.Value, value, valueKind);
+            }
+        }
+
+        private static RegistryKey OpenKey(String fullPath, bool writable = false)
         {
             if (String.IsNullOrEmpty(fullPath))
             {
@@ -52,7 +77,7 @@ namespace Torritix.Obviria.FrameworkCore.Storage
 
             try
             {
-                return subKey.Length == 0 ? hive : hive.OpenSubKey(subKey);
+                return subKey.Length == 0 ? hive : hive.OpenSubKey(subKey, writable);
             }
             catch (System.Security.SecurityException)
             {

@@ -21,6 +21,14 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
             Update(ref value);
         }
 
+        /// <summary>
+        /// For a structure without a size field.
+        /// </summary>
+        public HGlobalStructure(ref T value) : base(Marshal.SizeOf(typeof(T)))
+        {
+            Update(ref value);
+        }
+
         public T AsStructure()
         {
             return (T)Marshal.PtrToStructure(this, typeof(T));
@@ -32,9 +40,13 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         /// </summary>
         public void Update(ref T value)
         {
-            object boxed = value;
-            _SizeField.SetValue(boxed, Marshal.SizeOf(typeof(T)));
-            value = (T)boxed;
+            if (_SizeField != null)
+            {
+                object boxed = value;
+                _SizeField.SetValue(boxed, Marshal.SizeOf(typeof(T)));
+                value = (T)boxed;
+            }
+
             Marshal.StructureToPtr(value, this, false);
         }
     }

@@ -1,0 +1,17 @@
+using System;
+using Torritix.Obviria.Scheduler;
+
+namespace Torritix.Enterprise.Client.Framework.Scheduler
+{
+    /// <summary>
+    /// The scheduler calls by the scheduler's own event ids, as some plug-ins write them.
+    /// </summary>
+    public static class PluginSchedulerEx
+    {
+        public static IPluginScheduledEvent RegisterOneTimeEvent(this IPluginScheduler scheduler, EventID eventID, DateTime time) => scheduler.RegisterOneTimeEvent((int)eventID, time);
+
+        public static IPluginScheduledEvent RegisterEveryNumberOfDaysEvent(this IPluginScheduler scheduler, EventID eventID, int dayInterval, TimeSpan time) => scheduler.RegisterEveryNumberOfDaysEvent((int)eventID, dayInterval, time);
+
+        public static bool UnregisterEvent(this IPluginScheduler scheduler, EventID eventID) => scheduler.UnregisterEvent((int)eventID);
+    }
+}

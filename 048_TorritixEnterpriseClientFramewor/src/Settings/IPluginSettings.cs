@@ -1,0 +1,12 @@
+using System;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+
+namespace Torritix.Enterprise.Client.Framework.Settings
+{
+    /// <summary>
+    /// The settings of one plug-in, by names relative to its settings root.
+    /// </summary>
+    public interface IPluginSettings : ISettingsDescriptor<SettingsItem, Predicate<SettingsBaseItemMetadata>>
+    {
+    }
+}
