@@ -41,12 +41,13 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Analytics
         public List<Workload> Workloads { get; set; } = new List<Workload>();
 
         /// <summary>
-        /// Writes the report as XML; false when it cannot be written.
+        /// Writes the report as XML, making its folder if needed; false when it cannot be written.
         /// </summary>
         public bool Serialize(string path)
         {
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 new XElement("WorkloadAnalysis", Workloads.Select(workload => new XElement("Workload",
                     new XAttribute("Type", workload.Type),
                     new XAttribute("MaxUtilization", workload.MaxUtilization),

@@ -177,7 +177,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     {
         private readonly ToastProgressBar _ProgressBar;
 
-        public ProgressBarToastTemplate(string friendlyName, string contractName, string title, string progressTitle, ToastProgressBarState state, string buttonText, string buttonArguments, string description, string status, double value, string valueString)
+        public ProgressBarToastTemplate(string friendlyName, string contractName, string title, string progressTitle, ToastProgressBarState state, string buttonArguments, string buttonText, string description, string status, double value, string valueString)
             : base(friendlyName, contractName, title, description, false)
         {
             _ProgressBar = new ToastProgressBar { State = state, Title = progressTitle, Status = status, Value = value, ValueString = valueString };

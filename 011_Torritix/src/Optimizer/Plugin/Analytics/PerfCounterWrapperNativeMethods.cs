@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Authentication;
@@ -101,6 +102,12 @@ namespace Torritix.Optimizer.Plugin.Analytics
             {
                 _Logger.Fatal($"PerfCounterWrapperNativeMethods: No valid signature found on {DLL_NAME}", ex);
                 throw;
+            }
+            catch (IOException ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
+            {
+                // An absent DLL has nothing to verify; each native call then fails and returns
+                // E_FAIL below.
+                _Logger.Error($"PerfCounterWrapperNativeMethods: {DLL_NAME} not found", ex);
             }
         }
         /// <summary>
