@@ -13,6 +13,7 @@ using Torritix.Obviria.Scheduler;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.LorveVan;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Contract.Telemetry;
 using Torritix.Enterprise.Client.Framework.Scheduler;

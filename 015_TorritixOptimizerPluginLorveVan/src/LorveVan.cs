@@ -926,7 +926,7 @@ namespace Torritix.Optimizer.Plugin.LorveVan
             {
                 // TriggerPredefinedEvents returns false only for ids outside EventId, so only
                 // element timers reach the loop below.
-                if (TriggerPredefinedEvents(Convert.ToInt32(e.ScheduledEvent.EventID.ToString())))
+                if (TriggerPredefinedEvents((int)e.ScheduledEvent.EventID))
                 {
                     return;
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using AgentPluginInfo = Torritix.Client.Framework.Common.AgentPluginInfo;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
@@ -45,6 +46,23 @@ namespace Torritix.Optimizer.Service
             _Storage.SetEventManager(new EventManager());
             _Scheduler = new EventScheduler(Path.Combine(ApplicationData.LocalFolder, "Schedule", "Scheduler.dat"));
             _Storage.SetScheduler(_Scheduler);
+            // The LorveVan library's start: its settings file (OOBE completion), the installed
+            // app-config package expanded before the plug-ins read it, the package's regular
+            // update, and the wait for Windows setup to end.
+            LorveVan.ConfigurationManager.ConfigureSettingsFile();
+            LorveVan.ConfigurationManager.Initialize();
+            LorveVan.ConfigurationManager.SetupAutoUpdate(_Scheduler);
+            Task.Run(() =>
+            {
+                try
+                {
+                    LorveVan.OobeCheck.WaitForOobeToComplete();
+                }
+                catch (Exception e)
+                {
+                    _Logger.Warn("The OOBE state is unknown", e);
+                }
+            });
             _PluginManager = new PluginManager(Path.Combine(ApplicationData.InstallFolder, "Plugins.xml"), ApplicationData.InstallFolder);
             _Storage.SetPluginManager(_PluginManager);
             CommandRouter = new PluginCommandRouter(_Storage, null);

@@ -249,6 +249,7 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 					return false;
 				case PluginState.Inactive:
 				case PluginState.Active:
+				case PluginState.Busy:
 				case PluginState.OnStartIgnored:
 					exception = null;
 					return true;
@@ -263,7 +264,7 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 				_Logger.Warn("LoadPlugins: OnActivate execution for " + pluginInfo.ContractName + " contract is timed out");
 			}
 			PluginStateInfo pluginStateInfo = pluginInfo.ManagedPlugin.PluginStateInfo;
-			if (pluginStateInfo.State == PluginState.Inactive || pluginStateInfo.State == PluginState.Active)
+			if (pluginStateInfo.State == PluginState.Inactive || pluginStateInfo.State == PluginState.Active || pluginStateInfo.State == PluginState.Busy)
 			{
 				exception = null;
 				return true;
@@ -315,6 +316,7 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 					return false;
 				case PluginState.Initial:
 				case PluginState.Active:
+				case PluginState.Busy:
 				case PluginState.OnActivateIgnored:
 				case PluginState.OnStartIgnored:
 					exception = null;

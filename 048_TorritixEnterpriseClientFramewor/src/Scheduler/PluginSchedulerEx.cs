@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Torritix.Obviria.Scheduler;
 
 namespace Torritix.Enterprise.Client.Framework.Scheduler
@@ -13,5 +15,10 @@ namespace Torritix.Enterprise.Client.Framework.Scheduler
         public static IPluginScheduledEvent RegisterEveryNumberOfDaysEvent(this IPluginScheduler scheduler, EventID eventID, int dayInterval, TimeSpan time) => scheduler.RegisterEveryNumberOfDaysEvent((int)eventID, dayInterval, time);
 
         public static bool UnregisterEvent(this IPluginScheduler scheduler, EventID eventID) => scheduler.UnregisterEvent((int)eventID);
+
+        /// <summary>
+        /// Whether the ids hold the one given by its number.
+        /// </summary>
+        public static bool Contains(this IEnumerable<EventID> eventIDs, int eventID) => eventIDs.Contains((EventID)eventID);
     }
 }
