@@ -5,6 +5,7 @@ using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Agent;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Audio;
+using Torritix.Enterprise.Client.Framework.Contract.Common;
 using Torritix.Enterprise.Client.Framework.Contract.Notification;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Settings;
@@ -217,12 +218,12 @@ namespace Torritix.Optimizer.Plugin.Audio
         {
             if (e.Name.LastPart == nameof(Settings.Settings.State))
             {
-                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.StateLock.ToString(), e.Metadata.IsLocked ? "True" : "False");
+                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.StateLock.ToString(), e.Metadata.IsLocked.Value ? "True" : "False");
                 
             }
             else if (TorritixOptimizerCommon.DOAPIValueType.JackNotification.ToString() == e.Name.LastPart)
             {
-                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.JackNotificationLock.ToString(), e.Metadata.IsLocked ? "True" : "False");
+                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.JackNotificationLock.ToString(), e.Metadata.IsLocked.Value ? "True" : "False");
             }
         }
 

@@ -9,6 +9,7 @@ using Torritix.Astra.Sdk.Transmitter.Common.Logging;
 using Torritix.Astra.Sdk.Transmitter.Common.Metadata;
 using Torritix.Astra.Sdk.Transmitter.Common.RetryLogic;
 using Torritix.Astra.Sdk.Transmitter.Interfaces;
+using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.GalveVex.Common;
 using Torritix.GalveVex.Common.Attributes;
@@ -17,7 +18,6 @@ using Torritix.GalveVex.Common.PluginInterfaces.Transmission.Interfaces;
 using Torritix.GalveVex.Common.Utilities.BaseClasses;
 using Torritix.GalveVex.Common.Utilities.Helpers;
 using Torritix.GalveVex.Plugins.Helper;
-using Torritix.GalveVex.Schemas.Telemetry.Core.System_V1;
 using Newtonsoft.Json;
 
 namespace Torritix.GalveVex.Plugins

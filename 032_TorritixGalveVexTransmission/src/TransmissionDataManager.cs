@@ -7,7 +7,6 @@ using Torritix.Client.Framework.Interfaces;
 using Torritix.GalveVex.Common;
 using Torritix.GalveVex.Common.Attributes;
 using Torritix.GalveVex.Sdk.Common;
-using Torritix.GalveVex.Sdk.Common.ApplicationContracts;
 using Torritix.GalveVex.Sdk.Common.Identifiers;
 using Torritix.GalveVex.Sdk.Common.PluginInterfaces;
 using Torritix.GalveVex.Sdk.Common.PluginInterfaces.ClientRequestHandler;
@@ -17,7 +16,6 @@ using Torritix.GalveVex.Sdk.Common.Utilities.Extensions;
 using Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
 using Torritix.GalveVex.Sdk.Exceptions;
 using Torritix.GalveVex.Sdk.Exceptions.DataManager;
-using Torritix.GalveVex.Transmission.DataManager;
 using Newtonsoft.Json;
 using static Torritix.GalveVex.Common.PluginInformation.Transmission;
 
@@ -67,6 +65,12 @@ public sealed class TransmissionDataManager : BaseDataManager, IDataManager
     private RegisteredObject? _transmissionQueue;
 
     private readonly TimeSpan _retentionDuration = TimeSpan.FromDays(30);
+
+    /// <summary>
+    /// The agent's product key, which the base reads only on Windows; the registry it names works
+    /// under Mono as well.
+    /// </summary>
+    protected override string SubAgentKey => AgentInstance.Current.RegKeyAppProduct.Name;
 
     public TransmissionDataManager(IAgent agent) : base(LogId, SupportFlags.Registration | SupportFlags.Streaming, "Transmission")
     {
@@ -244,7 +248,7 @@ public sealed class TransmissionDataManager : BaseDataManager, IDataManager
 
                     // Every line from index 3 onward is a payload unit. A 6-line file, for
                     // example, yields 3 payload units.
-                    var payloadUnits = lines[3..].Select(l => l.DeserializeFromDb());
+                    var payloadUnits = lines.Skip(3).Select(l => l.DeserializeFromDb());
 
                     var dUnit = new TransmissionDataUnit(new TransmissionData(clientInfo, config, payloadUnits), iid,
                         creationTime);

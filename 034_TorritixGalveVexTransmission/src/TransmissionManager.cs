@@ -26,6 +26,7 @@ using Torritix.GalveVex.Sdk.Common.PluginInterfaces;
 using Torritix.GalveVex.Sdk.Common.Utilities;
 using Torritix.GalveVex.Sdk.Common.Utilities.Extensions;
 using Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
+using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
 using Torritix.GalveVex.Sdk.Metadata;
 using Google.Protobuf;
 using Newtonsoft.Json;
@@ -591,9 +592,9 @@ public partial class TransmissionManager : DebugExProperty, ITransmissionManager
         // Keeps all immediate retries within one queue interval. Example with defaults: 25 retries
         // × 10 s = 250 s, under 15 min, so unchanged; with 100 retries of 10 s the interval
         // becomes 15 min / 100 = 9 s.
-        if (interval * retryCount > _configuration.QueueInterval)
+        if (TimeSpan.FromTicks(interval.Ticks * retryCount) > _configuration.QueueInterval)
         {
-            var newInterval = _configuration.QueueInterval / retryCount;
+            var newInterval = TimeSpan.FromTicks(_configuration.QueueInterval.Ticks / retryCount);
             _log.Warning($"Configuration specifies too large an immediate retry interval that would in poor performance. Using {newInterval}");
             interval = newInterval;
         }
@@ -732,12 +733,12 @@ public partial class TransmissionManager : DebugExProperty, ITransmissionManager
         // Snaps now down to the start of its bucket. Example with 15 min buckets: 10:37 local is
         // slot 42 (10:30), so buckets run 10:30, 10:45, 11:00 and on.
         var slot = (int)((now - now0).Ticks / bucketSize.Ticks);
-        var startTime = now0 + slot * bucketSize;
+        var startTime = now0 + TimeSpan.FromTicks(slot * bucketSize.Ticks);
 
         // Yields forever; callers must stop at the first bucket they accept.
         for (var i = 0; ; i++)
         {
-            yield return startTime + bucketSize * i;
+            yield return startTime + TimeSpan.FromTicks(bucketSize.Ticks * i);
         }
     }
 

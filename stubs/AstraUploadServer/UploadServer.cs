@@ -37,7 +37,7 @@ namespace AstraUploadServer
     /// blocks committed by a block list.
     /// FailNext scripts an error answer for the next request whose path holds a given part.
     /// </summary>
-    public sealed class UploadServer : IDisposable
+    public sealed partial class UploadServer : IDisposable
     {
         public const string HubName = "hub";
         public const string Container = "payloads";
@@ -230,6 +230,11 @@ namespace AstraUploadServer
                         return 201;
                 }
                 return 400;
+            }
+            if (received.Method == "POST" && received.Path == DeviceTokenPath)
+            {
+                reply = DeviceToken(received.Json);
+                return 200;
             }
             return 404;
         }

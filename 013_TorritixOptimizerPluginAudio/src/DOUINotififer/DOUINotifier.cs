@@ -1,4 +1,5 @@
 using Torritix.Obviria.Logger;
+using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Audio;
 using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;

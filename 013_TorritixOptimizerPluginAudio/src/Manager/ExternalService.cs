@@ -12,6 +12,7 @@ using Torritix.Optimizer.Plugin.Audio.Settings;
 using MaxxAudioAPOShellFactory.Controller;
 using MaxxAudioCommon;
 using TorritixOptimizerCommon;
+using VoiceSignatureInfoData = TorritixOptimizerCommon.VoiceSignatureInfoData;
 
 namespace Torritix.Optimizer.Plugin.Audio.Manager
 {

@@ -4,9 +4,7 @@ using Torritix.Astra.Sdk.Transmitter.Common.Logging;
 using Torritix.Astra.Sdk.Transmitter.Common.Metadata;
 using Torritix.Astra.Sdk.Transmitter.Interfaces;
 using Torritix.GalveVex.Common;
-using Torritix.GalveVex.Common.Helpers;
 using Torritix.GalveVex.Common.PluginInterfaces.Transmission;
-using Torritix.GalveVex.Schemas.Telemetry.Core.System_V1;
 using Newtonsoft.Json;
 using static Torritix.GalveVex.Datatypes.Metadata.Client.System.System.V2.SystemBios_V2;
 

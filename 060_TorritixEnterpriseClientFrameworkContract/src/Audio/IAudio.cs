@@ -60,4 +60,16 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Audio
         InvalidAndRetry,
         FinalVerificationFailed,
     }
+
+    /// <summary>
+    /// Whether dynamic volume can be enabled on the current endpoints (setting IsDynamicVolumeCanBeEnabled).
+    /// </summary>
+    public enum DynamicVolumeEnabledState
+    {
+        DynamicVolumeUnInitialized = 0,
+        DynamicVolumeDisabled,
+        DynamicVolumePartiallyEnabled,
+        DynamicVolumeFullyEnabled,
+        ENABLED = DynamicVolumeFullyEnabled,
+    }
 }

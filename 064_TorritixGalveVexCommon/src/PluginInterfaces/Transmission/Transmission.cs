@@ -86,8 +86,8 @@ namespace Torritix.GalveVex.Common.PluginInterfaces.Transmission
         Task<TransmissionStatus> QueryCurrentTransmissionStatusAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct);
     }
 
-    /// <summary>The transmission sub-agent's face to its client applications.</summary>
-    public interface IClientRequestHandler : ITransmissionManager
+    /// <summary>The transmission sub-agent's face to its client applications: a plug-in of its agent.</summary>
+    public interface IClientRequestHandler : ITransmissionManager, Torritix.Client.Framework.Interfaces.IAgentPlugin
     {
     }
 }
