@@ -123,6 +123,8 @@ namespace NetworkPlugin
 		private External.ExternalService _ExternalService;
 		private Torritix.Enterprise.Client.Framework.Contract.Network.NetworkContext last_ctx1;
 		private readonly string APSuggestionToastFriendlyName = "BetterScoringNetwork";
+		// Scheduler id of the daily telemetry timer.
+		private readonly Torritix.Obviria.Scheduler.EventID eventId = (Torritix.Obviria.Scheduler.EventID)SchedulerEvent.OneTimeAction;
 
 		[Flags]
 		public enum NLM_CONNECTION_COST_FLAGS : int
@@ -1980,7 +1982,7 @@ namespace NetworkPlugin
 				var level = context.PermissionLevel;
 			}
 
-			Demand(Administrative);
+			Demand(Administrator);
 
 			return (argument?.Length ?? 0);
 		}

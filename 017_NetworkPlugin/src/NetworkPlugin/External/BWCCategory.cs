@@ -3,7 +3,6 @@ namespace NetworkPlugin.External
     using System.Security.AccessControl;
     using System.Security.Principal;
     using System.ServiceProcess;
-    using NetworkPlugin.Core;
     using NetworkPlugin.External;
     using Microsoft.Win32;
     using Torritix.Obviria.Logger;

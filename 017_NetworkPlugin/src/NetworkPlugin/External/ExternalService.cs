@@ -246,6 +246,15 @@ namespace NetworkPlugin.External
         }
 
         /// <summary>
+        /// Read in a method of its own: where ServiceController has no StartType (Mono), the call
+        /// fails here, inside the callers' try blocks, not the whole caller.
+        /// </summary>
+        private static ServiceStartMode StartTypeOf(ServiceController sc)
+        {
+            return sc.StartType;
+        }
+
+        /// <summary>
         /// Returns true only when Start was issued. A false return also covers a service that is
         /// already Running or StartPending, which callers use to tell a fresh start from an
         /// existing one. With block set it waits for Running, and a waitMs of zero or less waits
@@ -261,7 +270,7 @@ namespace NetworkPlugin.External
                 // Once switched from Automatic to Manual, the service starts only when started
                 // explicitly, as this class does. A failed switch is logged and the start still
                 // goes ahead.
-                if (setManual && (sc1.StartType == ServiceStartMode.Automatic))
+                if (setManual && (StartTypeOf(sc1) == ServiceStartMode.Automatic))
                 {
                     try
                     {
@@ -314,7 +323,7 @@ namespace NetworkPlugin.External
                 // A fresh controller lets the log line and the wait loop see the state after
                 // Start, not the cached status from before it.
                 sc1 = new ServiceController(svcname);
-                msg = $@"ExternalService.{nameof(StartService)}:[block={block}] Starting service '{svcname}' - status '{sc1.Status.ToString()}' [StartType={sc1.StartType.ToString()}]";
+                msg = $@"ExternalService.{nameof(StartService)}:[block={block}] Starting service '{svcname}' - status '{sc1.Status.ToString()}' [StartType={StartTypeOf(sc1).ToString()}]";
                 this._Logger?.Info(msg);
                 if (block)
                 {
@@ -362,7 +371,7 @@ namespace NetworkPlugin.External
             {
                 string msg;
 
-                if (setManual && (sc1.StartType == ServiceStartMode.Automatic))
+                if (setManual && (StartTypeOf(sc1) == ServiceStartMode.Automatic))
                 {
                     try
                     {
@@ -408,7 +417,7 @@ namespace NetworkPlugin.External
                         sc1.Stop();
                         sc1.Dispose();
                         sc1 = new ServiceController(svcname);
-                        msg = $@"ExternalService.{nameof(StopService)}: [#{iteration}] Stopped service '{svcname}' - sc1 status '{sc1.Status.ToString()}' [StartType={sc1.StartType.ToString()}] -- return true";
+                        msg = $@"ExternalService.{nameof(StopService)}: [#{iteration}] Stopped service '{svcname}' - sc1 status '{sc1.Status.ToString()}' [StartType={StartTypeOf(sc1).ToString()}] -- return true";
                         this._Logger?.Info(msg);
                         return true;
                     }
@@ -418,7 +427,7 @@ namespace NetworkPlugin.External
                         // counts as success.
                         if (sc1.Status == ServiceControllerStatus.Stopped)
                         {
-                            msg = $@"ExternalService.{nameof(StopService)}: [#{iteration}] Stopped service '{svcname}' - sc1 status '{sc1.Status.ToString()}' [StartType={sc1.StartType.ToString()}] -- return true";
+                            msg = $@"ExternalService.{nameof(StopService)}: [#{iteration}] Stopped service '{svcname}' - sc1 status '{sc1.Status.ToString()}' [StartType={StartTypeOf(sc1).ToString()}] -- return true";
                             this._Logger?.Info(msg);
                             sc1.Dispose();
                             return true;

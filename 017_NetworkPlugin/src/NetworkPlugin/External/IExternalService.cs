@@ -3,6 +3,7 @@ namespace NetworkPlugin.External
     using IntelConnectApi;
     using Torritix.Enterprise.Client.Framework.Contract.Network;
     using System.Collections.Generic;
+    using NetworkContext = Torritix.Enterprise.Client.Framework.Contract.Network.NetworkContext;
 
     /// <summary>
     /// This interface is implemented for external integration.

@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
-using Torritix.Enterprise.Client.Framework.Dispatcher;
 using Torritix.Enterprise.Client.Framework.Request;
 using Torritix.Enterprise.Client.Framework.Settings;
-using Torritix.Enterprise.Client.Framework.SettingsSchema;
-using Torritix.Enterprise.Client.Framework.Services.Contract;
-using Torritix.Enterprise.Client.Framework.Settings.Helpers;
 using Torritix.Obviria.Logger;
 using NetworkPlugin.External;
-using NetworkPlugin.Settings.Helpers;
 
 namespace NetworkPlugin.Settings
 {
