@@ -174,7 +174,8 @@ namespace Torritix.Optimizer.Service.Tests
             Assert.True(audio.StartSoloModeRecording((EnrollmentStep)1, TimeSpan.FromSeconds(1)));
             Assert.True(audio.IsSoloModeRecording());
             Assert.Equal(EnrollmentResult.InvalidAndRetry, audio.GetSoloModeRecordingResult());
-            for (int wait = 0; audio.IsSoloModeRecording() && wait < 50; wait++)
+            // The result comes in from the driver's callback just after the recording ends.
+            for (int wait = 0; (audio.IsSoloModeRecording() || audio.GetSoloModeRecordingResult() == EnrollmentResult.InvalidAndRetry) && wait < 50; wait++)
             {
                 Thread.Sleep(100);
             }
