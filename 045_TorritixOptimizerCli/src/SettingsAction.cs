@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Enterprise.Client.Framework.Client;
 using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.LorveVan;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Optimizer.Cli.Exceptions;

@@ -8,9 +8,11 @@ using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Agent;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Dispatcher;
 using Torritix.Enterprise.Client.Framework.Notification;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Scheduler;
+using Torritix.Optimizer.Endpoint;
 
 namespace Torritix.Optimizer.Service
 {
@@ -27,6 +29,7 @@ namespace Torritix.Optimizer.Service
         private readonly AgentPluginStorage _Storage;
         private EventScheduler _Scheduler;
         private PluginManager _PluginManager;
+        private CommandRouterHost _CommandRouterHost;
 
         public ServiceBootstrap(IAgent agent)
         {
@@ -68,12 +71,14 @@ namespace Torritix.Optimizer.Service
             CommandRouter = new PluginCommandRouter(_Storage, null);
             _PluginManager.Create(_Storage);
             _PluginManager.ActivatePlugins();
+            _CommandRouterHost = CommandRouterHost.Open(TorritixOptimizerCommandRouterId.System, _Storage);
             _Scheduler.Start();
             _Logger.Info("The optimizer service is started");
         }
 
         public void OnStopPlugin()
         {
+            _CommandRouterHost?.Dispose();
             foreach (var plugin in _Storage.FindPluginsByType(typeof(IContract)))
             {
                 try
