@@ -244,7 +244,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance
                             PrestosManager.Start();
                             // Processes that are already running get the priority settings at once
                             // instead of waiting for the next foreground change.
-                            PrestosManager.TryToApplyPrestosByProcesses(SystemInfo.GetRunningProcessList(null));
+                            PrestosManager.TryToApplyPrestosByProcesses(Utility.SystemInfo.GetRunningProcessList(null));
                         }
                         else
                         {
@@ -406,7 +406,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance
             try
             {
                 ProcessStartInfo logmanPsi = new ProcessStartInfo(Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.System), "logman.exe"))
+                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "logman.exe"))
                 {
                     CreateNoWindow = true, UseShellExecute = false, Verb = "runas"
                 };

@@ -12,7 +12,6 @@ using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.BatteryExtender;
 using Torritix.Enterprise.Client.Framework.Contract.PowerManager;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
-using Torritix.Enterprise.Client.Framework.Contract.TestManager;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using LorveVan;
 using LorveVan.ManagementEvent;
@@ -20,7 +19,6 @@ using Torritix.Optimizer.Plugin.AppPerformance;
 using Torritix.Optimizer.Plugin.AppPerformance.KnobSettings;
 using Torritix.Optimizer.Plugin.AppPerformance.ProfileManagement;
 using Torritix.Optimizer.Plugin.AppPerformance.Utility;
-using Torritix.PluginLogger;
 
 namespace Torritix.Optimizer.Plugin.AppPerformance.PerformanceDischarge
 {
@@ -154,7 +152,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PerformanceDischarge
                 _watch.Start();
                 // Processes that exit or deny access during the scan throw and are skipped, so one
                 // failure does not stop the scan.
-                foreach (ProcessData p in SystemInfo.GetRunningProcessList(null))
+                foreach (ProcessData p in Utility.SystemInfo.GetRunningProcessList(null))
                 {
                     try
                     {

@@ -9,6 +9,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Notification;
 using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
 using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 using Torritix.Enterprise.Client.Framework.Contract.Telemetry;
+using LorveVan;
 using LorveVan.ManagementEvent;
 using Torritix.Optimizer.Environment.Extension;
 using Torritix.Optimizer.Plugin.AppPerformance.Prestos;
@@ -20,7 +21,6 @@ using System.Management;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using Windows.Devices.Power;
 
 namespace Torritix.Optimizer.Plugin.AppPerformance.PrestosThree
 {
@@ -671,7 +671,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PrestosThree
             try
             {
                 _Logger.ActivityNormal(
-                    PerformanceFeedStatus.Succeeded,
+                    PerformanceFeedStatus.OK,
                     "PerfFeed_Feature_Title_Applications",
                     "APPLICATIONS",
                     "PerfFeed_Adaptive_Workload_Optimization_Activated",

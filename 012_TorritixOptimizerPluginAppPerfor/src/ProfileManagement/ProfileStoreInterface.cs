@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Torritix.Enterprise.Client.Framework.Persistence;
 
 namespace Torritix.Optimizer.Plugin.AppPerformance.ProfileManagement
 {

@@ -9,7 +9,6 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Optimizer.Plugin.AppPerformance.KnobSettings;
 using Torritix.Optimizer.Plugin.AppPerformance.ProfileManagement;
 using Torritix.Optimizer.Plugin.AppPerformance.Utility;
-using Torritix.Optimizer.Plugin.AppPerformance.WorkloadIntent;
 
 namespace Torritix.Optimizer.Plugin.AppPerformance.SystemSnapshot
 {
