@@ -209,8 +209,16 @@ namespace Torritix.Optimizer.Plugin.SystemPowerConfiguration
                 PluginSettings.MetadataChanging += PluginSettings_MetadataChanging;
                 PluginSettings.MetadataChanged -= PluginSettings_MetadataChanged;
                 PluginSettings.MetadataChanged += PluginSettings_MetadataChanged;
-                PowerSaver.EventOccurred -= PowerSaver_EventOccurred;
-                PowerSaver.EventOccurred += PowerSaver_EventOccurred;
+                try
+                {
+                    PowerSaver.EventOccurred -= PowerSaver_EventOccurred;
+                    PowerSaver.EventOccurred += PowerSaver_EventOccurred;
+                }
+                catch (Exception ex)
+                {
+                    // Windows' power mode notifications (powrprof) are missing: no power slider to follow.
+                    _Logger.Error("OnActivate: power mode notifications unavailable ", ex);
+                }
 
                 //The first call can take a long time after boot (4-7 seconds), so call it asynchronously
                 _ = Task.Run(() =>
@@ -499,7 +507,7 @@ namespace Torritix.Optimizer.Plugin.SystemPowerConfiguration
                         PiecePartId = batteryInformation.PiecePartId,
 
                         // Get the current charge mode, used for both ChargingMode and advanced charging
-                        CurrentChargeMode = batteryProperty.CurrentChargeMode,
+                        CurrentChargeMode = (BatteryChargeMode)batteryProperty.CurrentChargeMode,
                     };
 
                     GetChargeModes(batteryProperty, batteryInfo);

@@ -82,7 +82,7 @@ namespace Torritix.Optimizer.Plugin.SystemPowerConfiguration
                     {
                         try
                         {
-                            _ = Framework.Plugin<SystemPowerConfiguration>.Instance.SetOtherPluginState("IDynamicCharge", false);
+                            Framework.Plugin<SystemPowerConfiguration>.Instance.SetOtherPluginState("IDynamicCharge", false);
                         }
                         catch (Exception e)
                         {
@@ -461,7 +461,7 @@ namespace Torritix.Optimizer.Plugin.SystemPowerConfiguration
                     {
                         try
                         {
-                            _ = Framework.Plugin<SystemPowerConfiguration>.Instance.SetOtherPluginState("IDynamicCharge", false);
+                            Framework.Plugin<SystemPowerConfiguration>.Instance.SetOtherPluginState("IDynamicCharge", false);
                         }
                         catch (Exception e)
                         {

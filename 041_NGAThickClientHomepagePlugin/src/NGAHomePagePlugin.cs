@@ -42,7 +42,7 @@ namespace NGA.ThickClient.HomepagePlugin
             _console = console;
             _log = console.CreateLog("HPP");
             NgaHomePageViewModelInstance = NgaHomePageViewModel.Instance;
-            HeaderText = string.Format(Resources.MYDELL_APP_THICKCLIENT_HEADER, "MyTorritix");
+            HeaderText = string.Format(Resources.Resources.MYDELL_APP_THICKCLIENT_HEADER, "MyTorritix");
         }
 
         #region Internal Methods

@@ -3,14 +3,17 @@ using System.Collections.Generic;
 
 namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
 {
+    /// <summary>
+    /// The same numbers as SystemPowerConfiguration.BatteryChargeMode, which callers cast to.
+    /// </summary>
     public enum BatteryChargeModeEnum
     {
-        Standard = 0,
+        Standard = 1,
         ExpressCharge,
         Primarily_AC,
         Auto,
         CustomChargingMode,
-        AdvancedCharging,
+        AdvancedCharging = 7,
         AdvancedCharge = AdvancedCharging,
         DynamicChargingMode,
     }

@@ -28,7 +28,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
 
         ThermalTables GetUsttInformation();
 
-        ErrorEnum SetUsttInformation(ThermalModeEnum newValue, ThermalModeEnum aacValue);
+        ErrorEnum SetUsttInformation(ThermalModeEnum newValue, ThermalModeEnum aacValue = ThermalModeEnum.Unknown);
 
         PeakShift GetPeakShiftInformation();
 

@@ -15,6 +15,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
     {
         Normal = 0,
         FanOn,
+        FanFailed,
     }
 
     public sealed class ThermalTables

@@ -11,6 +11,8 @@ using Torritix.UnifiedAgent.Common;
 
 [assembly: InternalsVisibleTo("NGA.NotificationPlugin.Tests")]
 [assembly: InternalsVisibleTo("NGA.Plugins.Tests")]
+[assembly: InternalsVisibleTo("NGA.ThickClient.Tests")]
+[assembly: InternalsVisibleTo("ConsoleHost")]
 
 namespace NGA.NotificationManager;
 

@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace NGA.ThickClient.PreferencesPlugin
+{
+    /// <summary>
+    /// The preferences page; its view model comes from the preferences plug-in, which configures
+    /// it when the page is first shown.
+    /// </summary>
+    public partial class NGAPreferencesPage : UserControl
+    {
+        public NGAPreferencesPage()
+        {
+            InitializeComponent();
+            DataContext = NgaPreferencesPlugin.PreferencesPluginIoc.GetService<IPreferencesViewModel>();
+        }
+    }
+}
