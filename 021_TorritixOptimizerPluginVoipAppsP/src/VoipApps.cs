@@ -543,7 +543,7 @@ namespace Torritix.Optimizer.Plugin.VoipAppsPlugin
 
                     dlgTemplate.AddKey("Overlay_Esc", "Esc", PressKey.Esc);
 
-                    ToastAddRemoveResult addResult = CommandRouter?.Get<IToast>()
+                    ToastAddRemoveResult addResult = (CommandRouter?.Get<IToast>())
                                                         .Add(dlgTemplate.ToToast());
 
                     if (addResult != ToastAddRemoveResult.Success)

@@ -43,6 +43,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
     public enum VoipAppProvider
     {
         Teams = 0,
+        Zoom,
+        Webex,
     }
 
     public enum ButtonID
@@ -60,27 +62,36 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
         NewStateOff,
     }
 
+    /// <summary>
+    /// The VoIP apps plug-in sends the second name of each pair, the touchpad plug-in reads the
+    /// first: no app running, an app without a call, several calls at once, a call in progress,
+    /// a call.
+    /// </summary>
     public enum MeetingState
     {
         NoApp = 0,
+        Exited = NoApp,
         NotReady,
+        Idle = NotReady,
         Authenticating,
+        Multiple = Authenticating,
         Paired,
+        InProgress = Paired,
         InMeeting,
-        Idle,
-        Started,
-        InProgress,
-        Multiple,
-        Exited,
+        Started = InMeeting,
     }
 
+    /// <summary>
+    /// Running (InApp): the app runs; NotRunning: it does not.
+    /// </summary>
     public enum VoipAppState
     {
         InApp = 0,
+        Running = InApp,
         CameraInUse,
         CameraTurnedOn,
         Started,
-        Running,
+        NotRunning,
     }
 
     public sealed class ButtonState
