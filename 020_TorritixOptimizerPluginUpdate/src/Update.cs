@@ -40,7 +40,7 @@ namespace Torritix.Optimizer.Plugin.Update
 
 
         /// <summary>
-        /// Gets signed dll URL depending on SelfUpdateTestMode.
+        /// Gets signed dll URL depending on SelfUpdateTestMode, from the configuration (UpdateConfig.cfg).
         /// </summary>
         private static string _SignedDllUrl
         {
@@ -48,9 +48,9 @@ namespace Torritix.Optimizer.Plugin.Update
             {
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SelfUpdateTestMode", EnvironmentVariableTarget.Machine)))
                 {
-                    return "https://updates.example/non_du/Optimizer/Dev/Update";
+                    return UpdateConfig.TestModeUpdateUrl;
                 }
-                else return "https://updates.example/non_du/Optimizer/Production/Update";
+                else return UpdateConfig.UpdateUrl;
             }
         }
         /// <summary>

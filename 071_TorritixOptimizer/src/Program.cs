@@ -36,7 +36,8 @@ namespace Torritix.Optimizer.Service
 
         /// <summary>
         /// The agent loads its plug-ins (the bootstrap and the framework plug-ins) from this
-        /// assembly, if it is signed by a listed certificate that the Trust store holds.
+        /// assembly and the framework's auto-update plug-in (which the Update plug-in brings), if
+        /// signed by a listed certificate that the Trust store holds.
         /// </summary>
         public static UnifiedAgentConfig CreateConfig()
         {
@@ -48,7 +49,7 @@ namespace Torritix.Optimizer.Service
                 ProductName = ServiceName,
                 ProductVersion = FileVersionInfo.GetVersionInfo(typeof(Program).Assembly.Location).FileVersion,
                 ServiceName = ServiceName,
-                PluginWildcards = new[] { ServiceName + ".exe" },
+                PluginWildcards = new[] { ServiceName + ".exe", "Torritix.Client.Framework.AutoUpdate.dll" },
                 PluginValidationSchema = PluginValidationSchema.CertificateHash,
                 CertificateStores = new[] { CommonValues.TorritixTrustCertificateStore },
                 ValidCertificateHashes = CommonValues.ValidCertificateHashes
