@@ -1,29 +1,20 @@
 using System;
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 using Microsoft.Win32;
-using Torritix.Client.Framework.Agent;
-using Torritix.Client.Framework.Common;
 using Torritix.Enterprise.Client.Framework;
-using Torritix.GalveVex.Sdk.Common;
-using Torritix.Optimizer.Service;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+using Torritix.Optimizer.Service.Tests;
 
 namespace LorveVan.Tests
 {
     /// <summary>
-    /// Runs the service as its Main does, with a registry and a data folder of its own. The start
-    /// lays the service's Environment folder (the AppConfig files as the package expands them)
-    /// into the data folder, as the README's start does.
+    /// Runs the service as its Main does (the service tests' fixture), with a registry of its own.
+    /// The start lays the service's Environment folder (the AppConfig files as the package expands
+    /// them) into the data folder, as the README's start does.
     /// </summary>
     public sealed class LorveVanServiceFixture : IDisposable
     {
         private const string ProductKey = @"SOFTWARE\Torritix\TorritixOptimizer";
-        private Agent _Agent;
-        private Thread _Thread;
+        private readonly ServiceFixture _Service;
 
         private static readonly string RegistryFolder = Path.Combine(Path.GetTempPath(), "LorveVanTests-registry-" + Guid.NewGuid().ToString("N"));
 
@@ -34,10 +25,9 @@ namespace LorveVan.Tests
 
         public LorveVanServiceFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "LorveVanTests-" + Guid.NewGuid().ToString("N"));
+            _Service = new ServiceFixture();
             using (var key = Registry.LocalMachine.CreateSubKey(ProductKey))
             {
-                key.SetValue("DataFolderName", DataFolder);
                 key.SetValue("SilentInstall", "True");
                 using (var policy = key.CreateSubKey("ConfigPolicy"))
                 using (var features = key.CreateSubKey("Features"))
@@ -52,19 +42,13 @@ namespace LorveVan.Tests
             File.WriteAllText(Path.Combine(LocalFolder, "Environment", "AppConfig", "Extracted", "BetaFeatures.cfg"),
                 "<BetaFeatures><FeatureList><Item>ILorveVan.Suggestions</Item><Item>ILorveVan.StickyBanners</Item></FeatureList></BetaFeatures>");
             WriteOobeCompleteDateTime(DateTime.Now.AddHours(-1));
-
-            var store = new X509Store(CommonValues.TorritixTrustCertificateStore, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigning.cer")));
-            store.Close();
-            Log.Configure(1);
         }
 
-        public string DataFolder { get; }
+        public string DataFolder => _Service.DataFolder;
 
         private string LocalFolder => Path.Combine(DataFolder, "TorritixOptimizer");
 
-        public IPluginCommandRouter CommandRouter { get; private set; }
+        public IPluginCommandRouter CommandRouter => _Service.CommandRouter;
 
         /// <summary>What Windows setup leaves in the LorveVan library's settings file.</summary>
         public void WriteOobeCompleteDateTime(DateTime time)
@@ -74,31 +58,13 @@ namespace LorveVan.Tests
                 $"<Configuration><OOBECompleteDateTime>{time:o}</OOBECompleteDateTime></Configuration>");
         }
 
-        public void Start()
-        {
-            _Agent = new Agent(Program.CreateConfig());
-            _Thread = new Thread(_Agent.Run);
-            _Thread.Start();
-            ServiceBootstrap bootstrap = null;
-            for (int wait = 0; bootstrap == null && wait < 600; wait++)
-            {
-                Thread.Sleep(100);
-                bootstrap = _Agent.PluginManager.FindPluginByType<ServiceBootstrap>(PluginResolution.Started);
-            }
+        public void Start() => _Service.Start();
 
-            CommandRouter = bootstrap.CommandRouter;
-        }
-
-        public void Stop()
-        {
-            _Agent.Stop();
-            _Thread.Join();
-            _Agent.Dispose();
-        }
+        public void Stop() => _Service.Stop();
 
         public void Dispose()
         {
-            Directory.Delete(DataFolder, true);
+            _Service.Dispose();
             Directory.Delete(RegistryFolder, true);
         }
 
