@@ -2,7 +2,8 @@
 // loads the page plug-ins 040-044. It does the console's part that runs without WPF: it loads each
 // [Plugin] class of the NGA.ThickClient.*Plugin.dll files beside it through its constructor, handing
 // in the console's services, keeps the gear menu, navigation, events and home-page queue, and hands
-// out the interfaces the notification manager publishes to user sessions. What the window would show
+// out the interfaces the running notification manager publishes to user sessions, through the
+// client of the agents' published interfaces. What the window would show
 // (a page shown, the home page, going back) and what it is asked (gear items, queued pages, raised
 // events) is recorded in Shown, GearMenu, HomePageQueue and RaisedEvents. Pages (PageType) are WPF
 // controls and are not created.
@@ -14,7 +15,7 @@ using System.Reflection;
 using NGA.ThickClient.PreferencesPlugin;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
-using Torritix.Client.Framework.Interfaces;
+using Torritix.Client.Framework.Ipc;
 using Torritix.Client.Framework.UX.WPF;
 
 namespace ConsoleHost
@@ -22,18 +23,18 @@ namespace ConsoleHost
     public sealed class ExampleConsole : IConsole, IConsolePluginManager, IGearMenu, IDispatcherWrapper, IHomePagePluginPrioritization, IShowPluginManager, IFormApplication, IDisposable
     {
         private readonly TextWriter _log;
-        private readonly IFrameworkPluginManager _agentPlugins;
+        private readonly string _agentName;
         private readonly Dictionary<string, EventManagerHandler> _events = new Dictionary<string, EventManagerHandler>(StringComparer.OrdinalIgnoreCase);
         private readonly List<int> _gearPositions = new List<int>();
         private bool _closed;
 
         /// <param name="dataDirectory">The console's data folder.</param>
-        /// <param name="agentPlugins">The notification manager's plug-ins, or null when it is not running.</param>
+        /// <param name="agentName">The agent whose published interfaces the console hands out (the notification manager), or null.</param>
         /// <param name="log">Where the plug-ins' logs go.</param>
-        public ExampleConsole(string dataDirectory, IFrameworkPluginManager agentPlugins, TextWriter log)
+        public ExampleConsole(string dataDirectory, string agentName, TextWriter log)
         {
             ConsoleDataDirectory = dataDirectory;
-            _agentPlugins = agentPlugins;
+            _agentName = agentName;
             _log = TextWriter.Synchronized(log);
         }
 
@@ -153,13 +154,21 @@ namespace ConsoleHost
         public IFrameworkPlugin FindPluginByGuid(Guid pluginId) => Plugins.FirstOrDefault(p => IdOf(p) == pluginId);
 
         /// <summary>
-        /// A console plug-in of the type, else a notification-manager plug-in that publishes the
-        /// type to user sessions.
+        /// A console plug-in of the type, else the interface of the type that the notification
+        /// manager publishes to user sessions, while it runs.
         /// </summary>
-        public T FindPluginByType<T>() where T : class =>
-            Plugins.OfType<T>().FirstOrDefault()
-            ?? _agentPlugins?.FindPluginsByType(typeof(T), PluginResolution.Started)
-                .FirstOrDefault(p => p.GetType().GetCustomAttributes<PublishedUnelevatedInterfaceAttribute>().Any(a => a.Interfaces.Contains(typeof(T)))) as T;
+        public T FindPluginByType<T>() where T : class
+        {
+            T plugin = Plugins.OfType<T>().FirstOrDefault();
+            try
+            {
+                return plugin ?? (_agentName == null ? null : PublishedInterfaceClient.Get<T>(_agentName));
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return null;
+            }
+        }
 
         /// <summary>What the console does when it closes: it stops the preferences plug-in and disposes the plug-ins.</summary>
         public void Dispose()

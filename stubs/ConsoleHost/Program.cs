@@ -1,20 +1,20 @@
-// The console's part, once, for what runs without WPF (see ExampleConsole): it runs the
-// notification manager in this process (its agent offers its interfaces to no other process),
-// loads the page plug-ins, invokes each gear menu item, drives the About, home page and preferences
-// view models and the privacy notice storage, and prints what comes back. The plug-ins' log goes to
-// Console.log in the console's data folder.
+// The console's part, once, for what runs without WPF (see ExampleConsole): against the running
+// notification manager, reached through the interfaces it publishes, it loads the page plugins,
+// invokes each gear menu item, drives the About, home page and preferences view models and the
+// privacy notice storage, and prints what comes back. The plugins' log goes to Console.log in the
+// console's data folder.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using NGA.Manager.Interfaces;
-using NGA.NotificationManager;
 using NGA.ThickClient.AboutPlugin;
 using NGA.ThickClient.HomepagePlugin.ViewModels;
 using NGA.ThickClient.Interfaces;
 using NGA.ThickClient.PreferencesPlugin;
 using Torritix.Client.Framework.Common;
-using Torritix.Client.Framework.Interfaces;
+using Torritix.Client.Framework.Ipc;
 using Torritix.Client.Framework.UX.WPF;
 using SessionHelper = NGA.Common.SessionHelper;
 
@@ -22,6 +22,7 @@ namespace ConsoleHost
 {
     internal static class Program
     {
+        private const string Manager = "NGA.NotificationManager";
         private static readonly Guid NotificationPreferenceId = new Guid("{BBCD730C-10AC-4B40-8365-72AC9BE5155D}");
 
         private static int Main()
@@ -30,11 +31,15 @@ namespace ConsoleHost
             Directory.CreateDirectory(dataDirectory);
             string logFile = Path.Combine(dataDirectory, "Console.log");
             using (var log = new StreamWriter(logFile, append: true) { AutoFlush = true })
-            using (var manager = NotificationManagerHost.Start(NGA.NotificationManager.Program.CreateConfig(
-                       Path.Combine(KnownFolders.Logs, "NGA.NotificationManager"), Path.Combine(KnownFolders.Clients, "NGA.NotificationManager"))))
-            using (var console = new ExampleConsole(dataDirectory, manager.Agent.PluginManager, log))
+            using (var console = new ExampleConsole(dataDirectory, Manager, log))
             {
-                Console.WriteLine($"Notification manager started; plug-in log: {logFile}");
+                if (PublishedInterfaceClient.Get<IPreferenceUnelevated>(Manager) == null)
+                {
+                    Console.Error.WriteLine($"{Manager} is not running");
+                    return 1;
+                }
+
+                Console.WriteLine($"Plugin log: {logFile}");
                 console.LoadPlugins(AppDomain.CurrentDomain.BaseDirectory);
                 foreach (IConsolePlugin plugin in console.Plugins)
                 {
@@ -61,7 +66,7 @@ namespace ConsoleHost
 
                 DriveAbout(console);
                 DriveHomePage(console);
-                DrivePreferences(console, manager.Agent.PluginManager);
+                DrivePreferences(console);
 
                 Run("Telemetry consent page", () =>
                 {
@@ -79,8 +84,9 @@ namespace ConsoleHost
         {
             var plugin = console.Plugins.OfType<AboutPlugin>().Single();
             console.Show(plugin);
-            // Where AboutView reads it.
-            IAboutViewModel about = AboutPlugin.AboutPluginIoc.GetService<IAboutViewModel>();
+            // Where AboutView, a page of the plugin's own assembly, reads it.
+            var container = (CommunityToolkit.Mvvm.DependencyInjection.Ioc)typeof(AboutPlugin).GetField("AboutPluginIoc", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            IAboutViewModel about = container.GetService<IAboutViewModel>();
             IProductInfo info = about.ProductInfo;
             Console.WriteLine($"About: {info.ProductName} {info.Version} (build {info.BuildVersion}, {info.BuildDate}) {info.Copyright}");
             Console.WriteLine($"About: {about.MainText} | {about.LicenseAgreementText} | {about.PrivacyNoticeText} | {about.CopyrightText}");
@@ -119,10 +125,10 @@ namespace ConsoleHost
         }
 
         /// <summary>
-        /// Shows the preferences page, then changes each choice and changes it back, printing what
-        /// the notification manager's plug-ins hold after each change.
+        /// Shows the preferences page, then changes each choice, printing what the notification
+        /// manager's plugins hold after the change; the next run starts from what they kept.
         /// </summary>
-        private static void DrivePreferences(ExampleConsole console, IFrameworkPluginManager agentPlugins)
+        private static void DrivePreferences(ExampleConsole console)
         {
             console.Show(console.FindPluginByType<INgaPreferencesPlugin>());
             // Where NGAPreferencesPage reads it.
@@ -132,23 +138,17 @@ namespace ConsoleHost
                               + $"telemetry consent {Show(page.IsPrivacyNoticeChecked)} (box enabled {page.IsPrivacyNoticeBoxEnabled}, error {page.IsPrivacyErrorShown})");
 
             string sid = SessionHelper.GetSidForSessionId(Platform.Instance.GetActiveUserSessionId());
-            var store = agentPlugins.FindPluginByType<IPreferenceUnelevated>(PluginResolution.Started);
-            var consent = agentPlugins.FindPluginByType<ITelemetryConsentUpdateUnelevated>(PluginResolution.Started);
-            bool notifications = page.IsNotificationsChecked ?? true;
-            foreach (bool choice in new[] { !notifications, notifications })
-            {
-                page.IsNotificationsChecked = choice;
-                WaitFor(() => page.IsNotificationsChecked == choice);
-                Run($"Notifications checked {choice}", () => $"the preference plug-in holds {store.GetUserPreferenceAsync(sid, NotificationPreferenceId).Result} for {sid}");
-            }
+            var store = PublishedInterfaceClient.Get<IPreferenceUnelevated>(Manager);
+            var consent = PublishedInterfaceClient.Get<ITelemetryConsentUpdateUnelevated>(Manager);
+            bool notifications = !(page.IsNotificationsChecked ?? true);
+            page.IsNotificationsChecked = notifications;
+            WaitFor(() => page.IsNotificationsChecked == notifications);
+            Run($"Notifications checked {notifications}", () => $"the preference plugin holds {store.GetUserPreferenceAsync(sid, NotificationPreferenceId).Result} for {sid}");
 
-            bool telemetry = page.IsPrivacyNoticeChecked ?? false;
-            foreach (bool choice in new[] { !telemetry, telemetry })
-            {
-                page.IsPrivacyNoticeChecked = choice;
-                WaitFor(() => page.IsPrivacyNoticeChecked == choice);
-                Run($"Telemetry consent checked {choice}", () => $"the consent plug-in holds {consent.GetTelemetryConsentAsync().Result}");
-            }
+            bool telemetry = !(page.IsPrivacyNoticeChecked ?? false);
+            page.IsPrivacyNoticeChecked = telemetry;
+            WaitFor(() => page.IsPrivacyNoticeChecked == telemetry);
+            Run($"Telemetry consent checked {telemetry}", () => $"the consent plugin holds {consent.GetTelemetryConsentAsync().Result}");
 
             console.RaiseEvent("{ea95fe1c-9672-4d27-bb9c-ae946f1cf2cb}", console, EventManagerArgs.Empty);
             Console.WriteLine($"EnableRestore event: restore enabled {page.IsRestoreEnabled}");

@@ -7,12 +7,13 @@ using System.Threading.Tasks;
 using ConsoleHost;
 using Microsoft.Win32;
 using NGA.Manager.Interfaces;
-using NGA.NotificationManager;
+using NGA.NotificationManager.Tests;
 using NGA.ThickClient.AboutPlugin;
 using NGA.ThickClient.Interfaces;
 using NGA.ThickClient.PreferencesPlugin;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
+using Torritix.Client.Framework.Ipc;
 using Torritix.Client.Framework.UX.WPF;
 using Torritix.GalveVex.Sdk.Common;
 using Xunit;
@@ -28,6 +29,7 @@ namespace NGA.ThickClient.Tests
     /// </summary>
     public class ConsolePluginTests : IDisposable
     {
+        private const string Manager = "NGA.NotificationManager";
         private const string PreferencesPageId = "{858910c4-72ca-4dec-8d73-bee7bd2b3346}";
         private const string AboutPageId = "{0368df6b-3c30-49f7-b601-001044c3218d}";
         private readonly string _root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -131,34 +133,37 @@ namespace NGA.ThickClient.Tests
         }
 
         [Fact]
-        public async Task NotificationAndConsentChoicesReachTheNotificationManager()
+        public async Task NotificationAndConsentChoicesReachTheRunningNotificationManager()
         {
-            using (var manager = NotificationManagerHost.Start(NGA.NotificationManager.Program.CreateConfig(Path.Combine(_root, "Logs"), Path.Combine(_root, "Data"))))
+            using (ProgramProcess.Start(Manager))
             {
-                var preferences = manager.Agent.PluginManager.FindPluginByType<IPreferenceUnelevated>(PluginResolution.Started);
-                var consent = manager.Agent.PluginManager.FindPluginByType<ITelemetryConsentUpdateUnelevated>(PluginResolution.Started);
+                IPreferenceUnelevated preferences = null;
+                await WaitUntilAsync(() => (preferences = PublishedInterfaceClient.Get<IPreferenceUnelevated>(Manager)) != null);
+                var consent = PublishedInterfaceClient.Get<ITelemetryConsentUpdateUnelevated>(Manager);
                 string sid = SessionHelper.GetSidForSessionId(Platform.Instance.GetActiveUserSessionId());
                 var notificationPreferenceId = new Guid("{BBCD730C-10AC-4B40-8365-72AC9BE5155D}");
                 // The manager writes the default at the user's logon.
                 await WaitUntilAsync(() => preferences.UserPreferenceExistAsync(sid, notificationPreferenceId).Result);
-                ExampleConsole console = Load(manager.Agent.PluginManager);
+                ExampleConsole console = Load(Manager);
                 console.Show(console.FindPluginByType<INgaPreferencesPlugin>());
                 var page = (PreferencesViewModel)NgaPreferencesPlugin.PreferencesPluginIoc.GetService<IPreferencesViewModel>();
-                await WaitUntilAsync(() => page.IsNotificationsChecked == true);
+                await WaitUntilAsync(() => page.IsNotificationsChecked != null);
+                // No consent is recorded until a choice is made.
+                bool notifications = !page.IsNotificationsChecked.Value, telemetry = !(page.IsPrivacyNoticeChecked ?? false);
 
-                page.IsNotificationsChecked = false;
-                await WaitUntilAsync(() => page.IsNotificationsChecked == false);
-                Assert.Equal("{\"ReceiveNotifications\":false}", await preferences.GetUserPreferenceAsync(sid, notificationPreferenceId));
-                page.IsPrivacyNoticeChecked = true;
-                await WaitUntilAsync(() => page.IsPrivacyNoticeChecked == true);
-                Assert.True(await consent.GetTelemetryConsentAsync());
+                page.IsNotificationsChecked = notifications;
+                await WaitUntilAsync(() => page.IsNotificationsChecked == notifications);
+                Assert.Equal($"{{\"ReceiveNotifications\":{notifications.ToString().ToLowerInvariant()}}}", await preferences.GetUserPreferenceAsync(sid, notificationPreferenceId));
+                page.IsPrivacyNoticeChecked = telemetry;
+                await WaitUntilAsync(() => page.IsPrivacyNoticeChecked == telemetry);
+                Assert.Equal(telemetry, await consent.GetTelemetryConsentAsync());
                 console.Dispose();
             }
         }
 
-        private ExampleConsole Load(Torritix.Client.Framework.Interfaces.IFrameworkPluginManager agentPlugins, params IConsolePlugin[] otherPlugins)
+        private ExampleConsole Load(string agentName, params IConsolePlugin[] otherPlugins)
         {
-            var console = new ExampleConsole(_root, agentPlugins, TextWriter.Null);
+            var console = new ExampleConsole(_root, agentName, TextWriter.Null);
             console.Plugins.AddRange(otherPlugins);
             console.LoadPlugins(AppDomain.CurrentDomain.BaseDirectory);
             return console;

@@ -5,6 +5,5 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyFileVersion("1.0.0.0")]
 [assembly: AssemblyCopyright("Copyright © Torritix Inc.")]
 
-// The console example and the tests read the page's view model where AboutView (WPF) reads it.
-[assembly: InternalsVisibleTo("ConsoleHost")]
+// The tests read the page's view model where AboutView (WPF) reads it.
 [assembly: InternalsVisibleTo("NGA.ThickClient.Tests")]

@@ -11,6 +11,7 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Client.Framework.Interfaces.AgentEvents;
+using Torritix.Client.Framework.Ipc;
 using Torritix.UnifiedAgent.Common;
 
 namespace Torritix.Client.Framework.Agent
@@ -32,6 +33,7 @@ namespace Torritix.Client.Framework.Agent
         private readonly ManualResetEvent _stop = new ManualResetEvent(false);
         private readonly object _lifecycle = new object();
         private RegistryKey _regKeyAppProduct;
+        private PublishedInterfaceServer _endpoint;
         private bool _disposed;
 
         /// <summary>
@@ -97,6 +99,7 @@ namespace Torritix.Client.Framework.Agent
                 _log.Info($"Agent running with {started.Count} plug-in(s)");
                 _stop.WaitOne();
                 _log.Info("Agent stopping");
+                _endpoint?.Dispose();
                 StopPlugins();
             }
         }
@@ -196,6 +199,7 @@ namespace Torritix.Client.Framework.Agent
                 }
 
                 _disposed = true;
+                _endpoint?.Dispose();
                 StopPlugins();
                 foreach (IAgentPlugin plugin in _plugins.Loaded)
                 {
@@ -300,12 +304,19 @@ namespace Torritix.Client.Framework.Agent
         }
 
         /// <summary>
-        /// Logs, for each plug-in to publish, the interfaces it offers to elevated and to user
-        /// session clients.
+        /// Offers the interfaces of each plug-in to publish to the local processes, on the agent's
+        /// endpoint (see <see cref="PublishedInterfaceServer"/>): to elevated and to user session
+        /// clients.
         /// </summary>
         private void Publish()
         {
-            foreach (Guid id in _config.PluginsToPublish ?? new List<Guid>())
+            if (!(_config.PluginsToPublish?.Count > 0))
+            {
+                return;
+            }
+
+            var endpoint = new PublishedInterfaceServer(_config.ProductName, _log);
+            foreach (Guid id in _config.PluginsToPublish)
             {
                 IAgentPlugin plugin = _plugins.Loaded.FirstOrDefault(loaded => IdOf(loaded) == id);
                 if (plugin == null)
@@ -317,7 +328,18 @@ namespace Torritix.Client.Framework.Agent
                 Type type = plugin.GetType();
                 IEnumerable<Type> elevated = type.GetCustomAttributes<PublishedInterfaceAttribute>().SelectMany(a => a.Interfaces);
                 IEnumerable<Type> unelevated = type.GetCustomAttributes<PublishedUnelevatedInterfaceAttribute>().SelectMany(a => a.Interfaces);
+                endpoint.Publish(plugin, elevated, unelevated);
                 _log.Info($"Published plug-in {type.FullName}: {string.Join(", ", elevated.Select(t => t.Name))}; unelevated: {string.Join(", ", unelevated.Select(t => t.Name))}");
+            }
+
+            try
+            {
+                endpoint.Start();
+                _endpoint = endpoint;
+            }
+            catch (Exception e)
+            {
+                _log.Error(e, "Cannot open the agent's endpoint; its interfaces are offered to no other process");
             }
         }
 

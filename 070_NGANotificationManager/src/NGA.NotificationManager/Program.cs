@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Torritix.Client.Framework.Common;
@@ -12,7 +11,6 @@ using Torritix.UnifiedAgent.Common;
 [assembly: InternalsVisibleTo("NGA.NotificationPlugin.Tests")]
 [assembly: InternalsVisibleTo("NGA.Plugins.Tests")]
 [assembly: InternalsVisibleTo("NGA.ThickClient.Tests")]
-[assembly: InternalsVisibleTo("ConsoleHost")]
 
 namespace NGA.NotificationManager;
 
@@ -24,18 +22,11 @@ class Program
     private static readonly Guid UserProcessMutexGuid = new("{a7e3915b-2c6d-4f08-b94a-61d8c0f2e357}");
 
     /// <summary>
-    /// Runs the notification manager until SIGINT/SIGTERM; with --systray-example SID CULTURE it
-    /// runs it for the systray example instead (see <see cref="SystrayExample"/>).
+    /// Runs the notification manager until SIGINT/SIGTERM.
     /// </summary>
     static int Main( string[] args )
     {
-        var config = CreateConfig( Path.Combine( KnownFolders.Logs, ProductName ), Path.Combine( KnownFolders.Clients, ProductName ) );
-        if ( args.Length > 0 && args[0] == "--systray-example" )
-        {
-            return SystrayExample.Run( config, args.Skip( 1 ).ToArray() );
-        }
-
-        config.RunAgent( true );
+        CreateConfig( Path.Combine( KnownFolders.Logs, ProductName ), Path.Combine( KnownFolders.Clients, ProductName ) ).RunAgent( true );
         return 0;
     }
 

@@ -9,7 +9,7 @@ using Torritix.UnifiedAgent.Common;
 namespace NGA.NotificationManager;
 
 /// <summary>
-/// The manager's agent run on a thread of this process, for callers in the process: it is ready
+/// The manager's agent run on a thread of the test process, for the tests' calls: it is ready
 /// once the notification plug-in has restored its queue and tells its systray so.
 /// </summary>
 internal sealed class NotificationManagerHost : IDisposable
