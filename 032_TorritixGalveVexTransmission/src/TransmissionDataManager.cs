@@ -366,13 +366,12 @@ public sealed class TransmissionDataManager : BaseDataManager, IDataManager
     {
         using var _ = DebugEx.TraceEntryAndExit();
 
-        // TransmissionId is the primary key, and ActionTime must be unique. Two items with the
-        // same id, or with the same action time, make the insert fail and AddQueueItemToTableAsync
-        // return false.
+        // TransmissionId is the primary key: a second item with the same id makes the insert fail
+        // and AddQueueItemToTableAsync return false. Items of one queue slot share their action time.
         var transmissionQueueTableColumns = new ColumnInfo[]
         {
             new("TransmissionId", typeof(Guid), ColumnConstraint.PrimaryKey),
-            new("ActionTime", typeof(DateTimeOffset), ColumnConstraint.Unique),
+            new("ActionTime", typeof(DateTimeOffset), ColumnConstraint.None),
         };
         // CreateNewOrOpenExisting reuses the table across restarts, which is what lets
         // ReadPersistedQueueAsync recover earlier items.

@@ -2,13 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Torritix.Client.Framework.Common;
 using Torritix.GalveVex.Common;
 using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 using Torritix.UnifiedAgent.Common;
-
-[assembly: InternalsVisibleTo("Torritix.GalveVex.Transmission.Tests")]
 
 namespace Torritix.GalveVex.Transmission.SubAgent;
 class Program
@@ -24,14 +21,6 @@ class Program
         // one directory under the product name.
         var logDirectory = Path.Combine( KnownFolders.Logs, ProductName );
 
-        // Runs the agent with the settings below; plugins load only if they match a wildcard and
-        // pass trusted-signer validation.
-        CreateConfig( logDirectory ).RunAgent( true );
-    }
-
-    /// <summary>The agent's settings, with its logs and data in the given folder.</summary>
-    internal static IUnifiedAgentConfig CreateConfig( string logDirectory )
-    {
         // Both GUIDs are fixed constants, so every install and every run of this agent uses the
         // same identity and mutex values.
         IUnifiedAgentConfig unifiedAgentConfig = new UnifiedAgentConfig( UniqueAgentGuid, UserProcessMutexGuid )
@@ -61,6 +50,8 @@ class Program
             ValidCertificateHashes = Torritix.GalveVex.Sdk.Common.CommonValues.ValidCertificateHashes
         };
 
-        return unifiedAgentConfig;
+        // Runs the agent with the settings above; plugins load only if they match a wildcard and
+        // pass trusted-signer validation.
+        unifiedAgentConfig.RunAgent( true );
     }
 }

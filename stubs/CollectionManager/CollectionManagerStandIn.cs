@@ -1,8 +1,10 @@
-// Stands in for the collection manager, which runs in another agent of the maker and answers the
-// transmission manager (034) over IPC. This plug-in answers in the transmission agent itself, for
-// the two datatypes the transmission manager asks for, from this machine's own values.
+// Stands in for the collection manager, an agent program of the maker that answers the
+// transmission manager (034) through the interface it publishes. This program is such an agent: it
+// loads the plugin below from its own signed file and publishes it, answering the two datatypes the
+// transmission manager asks for from this machine's own values.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -13,9 +15,12 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.GalveVex.Datatypes;
+using Torritix.GalveVex.Sdk.ClientCoreExtensions;
+using Torritix.GalveVex.Sdk.Common;
 using Torritix.GalveVex.Instrumentation.CollectionManager.Interfaces;
 using Torritix.GalveVex.Sdk.Common.Identifiers;
 using Torritix.Ipc.EventedDcfIpc;
+using Torritix.UnifiedAgent.Common;
 
 namespace CollectionManager
 {
@@ -26,9 +31,31 @@ namespace CollectionManager
     /// the set-up date); no items for other datatypes.
     /// </summary>
     [Plugin("{a7036587-de7b-46a5-a946-647c1916408d}", "Collection Manager stand-in")]
+    [PublishedInterface(typeof(ICollectionManager))]
     public sealed class CollectionManagerStandIn : IAgentPlugin, ICollectionManager
     {
         private const string Dmi = "/sys/class/dmi/id";
+        private static readonly Guid Id = new Guid("{a7036587-de7b-46a5-a946-647c1916408d}");
+
+        /// <summary>Runs the collection manager's agent until SIGINT/SIGTERM; its log is in the Logs folder under DTP.CollectionManager.</summary>
+        private static void Main()
+        {
+            const string productName = "DTP.CollectionManager";
+            string folder = Path.Combine(KnownFolders.Logs, productName);
+            new UnifiedAgentConfig(new Guid("{5d0f2b7a-93c4-4e61-8a1d-7c2e9f04b5d3}"), new Guid("{e4a1c6d8-2b57-4f90-b3e2-6d8f1a0c7e45}"))
+            {
+                ProductName = productName,
+                ProductVersion = FileVersionInfo.GetVersionInfo(typeof(CollectionManagerStandIn).Assembly.Location).FileVersion,
+                LogPrefixName = productName,
+                LogDirectory = folder,
+                AgentDataDirectory = folder,
+                PluginWildcards = new[] { "CollectionManager.exe" },
+                PluginsToPublish = new List<Guid> { Id },
+                PluginValidationSchema = PluginValidationSchema.CertificateHash,
+                CertificateStores = new[] { CommonValues.TorritixTrustCertificateStore },
+                ValidCertificateHashes = CommonValues.ValidCertificateHashes
+            }.RunAgent(true);
+        }
 
         public CollectionManagerStandIn(IAgent agent)
         {
@@ -37,7 +64,7 @@ namespace CollectionManager
         public AgentPluginInfo GetAgentPluginInfo() => new AgentPluginInfo
         {
             PluginName = "Collection Manager stand-in",
-            PluginGuid = new Guid("{a7036587-de7b-46a5-a946-647c1916408d}"),
+            PluginGuid = Id,
             PluginVersion = "2.1.9.7434",
             PluginApiVersion = "2.1.9.7434",
             PluginEnabled = true

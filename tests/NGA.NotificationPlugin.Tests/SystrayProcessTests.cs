@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using NGA.Manager.Interfaces;
 using Torritix.Client.Framework.Ipc;
+using Torritix.Tests.Shared;
 using Xunit;
 
 namespace NGA.NotificationManager.Tests

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using ConsoleHost;
 using Microsoft.Win32;
 using NGA.Manager.Interfaces;
-using NGA.NotificationManager.Tests;
+using Torritix.Tests.Shared;
 using NGA.ThickClient.AboutPlugin;
 using NGA.ThickClient.Interfaces;
 using NGA.ThickClient.PreferencesPlugin;

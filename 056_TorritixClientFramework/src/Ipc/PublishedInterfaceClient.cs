@@ -29,7 +29,10 @@ namespace Torritix.Client.Framework.Ipc
         /// publishes no such interface. Throws <see cref="UnauthorizedAccessException"/> when the
         /// agent publishes it to elevated callers only and this process is not one.
         /// </summary>
-        public static T Get<T>(string agentName) where T : class
+        public static T Get<T>(string agentName) where T : class => (T)Get(typeof(T), agentName);
+
+        /// <inheritdoc cref="Get{T}"/>
+        public static object Get(Type contract, string agentName)
         {
             IpcConnection connection = Connect(agentName);
             if (connection == null)
@@ -39,14 +42,39 @@ namespace Torritix.Client.Framework.Ipc
 
             try
             {
-                connection.RequestAsync(new JObject { ["op"] = "open", ["interface"] = typeof(T).FullName }).GetAwaiter().GetResult();
+                connection.RequestAsync(new JObject { ["op"] = "open", ["interface"] = contract.FullName }).GetAwaiter().GetResult();
             }
-            catch (NotSupportedException)
+            catch (Exception e) when (e is NotSupportedException || e is IOException)
             {
                 return null;
             }
 
-            return (T)new InterfaceProxy(typeof(T), connection).GetTransparentProxy();
+            return new InterfaceProxy(contract, connection).GetTransparentProxy();
+        }
+
+        /// <summary>
+        /// The interface as the first running agent that publishes it to this caller offers it, or
+        /// null: what a plugin that may be resolved dynamically (from another agent) finds.
+        /// </summary>
+        public static object Find(Type contract)
+        {
+            string folder = Path.GetDirectoryName(EndpointPath(""));
+            foreach (string endpoint in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.sock") : new string[0])
+            {
+                try
+                {
+                    object found = Get(contract, Path.GetFileNameWithoutExtension(endpoint));
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+            }
+
+            return null;
         }
 
         /// <summary>The open connection to the agent, or a new one; null when nothing listens.</summary>

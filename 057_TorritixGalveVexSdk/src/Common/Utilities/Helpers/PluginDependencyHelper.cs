@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
+using Torritix.Client.Framework.Ipc;
 using Torritix.GalveVex.Sdk.Common.PluginInterfaces;
 using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
 
@@ -10,19 +12,22 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
 {
     /// <summary>
     /// Finds the plug-ins of the dependency types among those the agent starts and follows their
-    /// readiness. The callback hears <see cref="InitializationState.Initialized"/> each time one
+    /// readiness; a dependency no plug-in of the agent has is looked for among the interfaces that
+    /// other agents publish (dynamic resolving), again every few seconds until found. The callback hears <see cref="InitializationState.Initialized"/> each time one
     /// dependency is ready (a plug-in without readiness notification is ready once started), then
     /// <see cref="InitializationState.InitializationComplete"/> once all of them are.
     /// </summary>
     public sealed class PluginDependencyHelper
     {
+        private static readonly TimeSpan RetryPeriod = TimeSpan.FromSeconds(5);
         private readonly IAgent _agent;
         private readonly IDtpLog _log;
         private readonly Type[] _dependencies;
         private readonly Action<InitializationStateEventArgs> _callback;
         private readonly object _sync = new object();
         private readonly HashSet<Type> _watched = new HashSet<Type>();
-        private readonly Dictionary<Type, IFrameworkPlugin> _ready = new Dictionary<Type, IFrameworkPlugin>();
+        private readonly Dictionary<Type, object> _ready = new Dictionary<Type, object>();
+        private Timer _retry;
 
         public PluginDependencyHelper(IAgent agent, IDtpLog log, Type dependency, Action<InitializationStateEventArgs> callback)
             : this(agent, log, new[] { dependency }, callback)
@@ -53,15 +58,25 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
         {
             foreach (Type type in _dependencies)
             {
-                IFrameworkPlugin plugin;
+                object plugin;
                 lock (_sync)
                 {
-                    if (_watched.Contains(type) || (plugin = _agent.PluginManager.FindPluginByType(type, PluginResolution.Started)) == null)
+                    if (_watched.Contains(type))
                     {
                         continue;
                     }
 
+                    if ((plugin = _agent.PluginManager.FindPluginByType(type, PluginResolution.Started) ?? PublishedInterfaceClient.Find(type)) == null)
+                    {
+                        _retry = _retry ?? new Timer(state => Resolve(), null, RetryPeriod, RetryPeriod);
+                        continue;
+                    }
+
                     _watched.Add(type);
+                    if (_watched.Count == _dependencies.Length)
+                    {
+                        _retry?.Dispose();
+                    }
                 }
 
                 _log?.Trace($"Found dependency {type.Name}: {plugin.GetType().FullName}");
@@ -85,7 +100,7 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
             }
         }
 
-        private void OnReady(Type type, IFrameworkPlugin plugin)
+        private void OnReady(Type type, object plugin)
         {
             bool complete;
             lock (_sync)

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using Torritix.GalveVex.Sdk.Common;
 
-namespace NGA.NotificationManager.Tests
+namespace Torritix.Tests.Shared
 {
     /// <summary>
     /// A program of the build (artifacts/bin/NAME/debug/NAME.exe) run under Mono as its own process,
