@@ -1,3 +1,5 @@
+using System.Collections;
+
 namespace Torritix.Obviria.Configuration
 {
     /// <summary>
@@ -40,6 +42,14 @@ namespace Torritix.Obviria.Configuration
         public T GetValue()
         {
             return Value;
+        }
+
+        /// <summary>
+        /// Enumerates a value that is a collection (such as a string[]), so foreach can go through it.
+        /// </summary>
+        public IEnumerator GetEnumerator()
+        {
+            return ((IEnumerable)Value).GetEnumerator();
         }
 
         public static implicit operator T(ConfigValue<T> value)

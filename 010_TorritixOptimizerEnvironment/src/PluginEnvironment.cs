@@ -258,7 +258,7 @@ namespace Torritix.Optimizer.Environment
                             externalRequestContext.ClientInfo.Name,
                             externalRequestContext.ClientInfo.Version,
                             e.PluginName,
-                            (string)e.PropertyName,
+                            e.PropertyName,
                             e.From,
                             e.To,
                             e.Result);
@@ -320,7 +320,7 @@ namespace Torritix.Optimizer.Environment
                                 "delloptimizer",
                                 Assembly.GetExecutingAssembly().GetName().Version,
                                 e.PluginName,
-                                (string)e.PropertyName,
+                                e.PropertyName,
                                 e.From,
                                 e.To,
                                 e.Result);

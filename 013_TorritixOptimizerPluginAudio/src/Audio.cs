@@ -218,12 +218,12 @@ namespace Torritix.Optimizer.Plugin.Audio
         {
             if (e.Name.LastPart == nameof(Settings.Settings.State))
             {
-                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.StateLock.ToString(), e.Metadata.IsLocked.Value ? "True" : "False");
+                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.StateLock.ToString(), e.Metadata.IsLocked ? "True" : "False");
                 
             }
             else if (TorritixOptimizerCommon.DOAPIValueType.JackNotification.ToString() == e.Name.LastPart)
             {
-                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.JackNotificationLock.ToString(), e.Metadata.IsLocked.Value ? "True" : "False");
+                _ExternalService.SetSettingValue(TorritixOptimizerCommon.DOAPIValueType.JackNotificationLock.ToString(), e.Metadata.IsLocked ? "True" : "False");
             }
         }
 

@@ -39,7 +39,7 @@ namespace Torritix.Optimizer.Plugin.LorveVan
                     if (bValue)  return SettingsChangeResult.Success(ValueSetState.Applied);
                     // turn off all the beta feature settings when bv isn't displaying
                     var settings = Plugin<LorveVan>.Instance.CommandRouter.Get<ISettings>();
-                    foreach (string item in (string[])BetaFeatures.FeatureList)
+                    foreach (string item in BetaFeatures.FeatureList)
                     {
                         try
                         {

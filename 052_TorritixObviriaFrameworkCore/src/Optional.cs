@@ -35,5 +35,13 @@ namespace Torritix.Obviria.FrameworkCore
         {
             return new Optional<T>(value);
         }
+
+        /// <summary>
+        /// The value, as <see cref="Value"/>: throws when there is none.
+        /// </summary>
+        public static implicit operator T(Optional<T> optional)
+        {
+            return optional.Value;
+        }
     }
 }

@@ -11,9 +11,10 @@ namespace Torritix.Optimizer.Environment.Extension
         OK,
         Info,
         Warning,
-        Critical,
         Pass,
-        Action
+        Action,
+        Succeeded,
+        Critical
     }
 
     /// <summary>

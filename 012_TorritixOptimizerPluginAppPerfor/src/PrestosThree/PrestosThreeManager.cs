@@ -671,7 +671,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PrestosThree
             try
             {
                 _Logger.ActivityNormal(
-                    PerformanceFeedStatus.OK,
+                    PerformanceFeedStatus.Succeeded,
                     "PerfFeed_Feature_Title_Applications",
                     "APPLICATIONS",
                     "PerfFeed_Adaptive_Workload_Optimization_Activated",

@@ -30,7 +30,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
             return name == null ? null : new SettingsName(name);
         }
 
-        public static explicit operator string(SettingsName name)
+        public static implicit operator string(SettingsName name)
         {
             return name?._Name;
         }
