@@ -83,8 +83,11 @@ namespace NetworkPluginTests
         {
             Assert.True(Network.SetNetworkSSIDPreferredList(new List<string> { "Office", "Home" }));
             Assert.Equal(new[] { "Office", "Home" }, Network.GetNetworkSSIDPreferredList());
-            Assert.Equal(new[] { "Home", "Office" }, Network.GetNetworkSSIDWithinRangeList());
-            Assert.Equal(new[] { "Cafe" }, Network.GetNetworkSSIDOutOfRangeList());
+            // The plugin splits the profiled networks by the adapter's in-range list: one that leaves
+            // the range moves to the out-of-range list, which keeps the profiled order.
+            IntelConnectService.InRange.RemoveAll(accessPoint => accessPoint.Ssid == "Home");
+            Assert.Equal(new[] { "Office" }, Network.GetNetworkSSIDWithinRangeList());
+            Assert.Equal(new[] { "Home", "Cafe" }, Network.GetNetworkSSIDOutOfRangeList());
             Assert.Contains("\"ssid\":\"Office\"", (string)Settings.GetValue("INetwork.CandidatesListJson"));
             Assert.Contains("\"ssid\":\"Guest\"", (string)Settings.GetValue("INetwork.NonCandidatesListJson"));
 

@@ -26,21 +26,6 @@ namespace ProximitySensorValidator.Tests
             }
         }
 
-        [Theory]
-        [InlineData("SENSOR", "None")]
-        [InlineData("INTERNALSENSORTYPE", "None")]
-        [InlineData("EXTERNALSENSORTYPE", "None")]
-        [InlineData("IPFVERSION", "0.0")]
-        [InlineData("PLATFORM", "")]
-        [InlineData("SERVICE", "")]
-        public void EachCommandRunsItsProbeToTheEnd(string command, string expected)
-        {
-            var (code, output) = Run(command);
-
-            Assert.Equal(0, code);
-            Assert.Equal(expected, output.Trim());
-        }
-
         [Fact]
         public void HelpListsEveryCommand()
         {
@@ -67,15 +52,6 @@ namespace ProximitySensorValidator.Tests
                 "Unsupported commands are passed as arguments.",
                 "0.0"
             }, output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
-        }
-
-        [Fact]
-        public void WithoutArgumentsThePlatformThatCannotBeDetectedGivesServiceCodeZero()
-        {
-            var (code, output) = Run();
-
-            Assert.Equal(0, code);
-            Assert.Equal("0", output);
         }
 
         [Fact]

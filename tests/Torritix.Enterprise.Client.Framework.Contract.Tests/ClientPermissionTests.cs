@@ -43,19 +43,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Tests
             public override void EndReply(IAsyncResult result) { }
         }
 
-        [Fact]
-        public void Demand_ExternalCallerBelowLevel_IsRefused()
+        /// <summary>
+        /// Runs the action inside a WCF call from a client account with no built-in role (level
+        /// Guest).
+        /// </summary>
+        private static void InGuestCall(Action action)
         {
-            // A client account with no built-in role: its level is Guest.
             var message = Message.CreateMessage(MessageVersion.Soap12WSAddressing10, "urn:settings");
             message.Headers.Add(MessageHeader.CreateHeader(ExternalRequestContext.HEADER_NAME, ExternalRequestContext.HEADER_NAMESPACE, "S-1-5-21-1004336348-1177238915-682003330-1001"));
             OperationContext.Current = new OperationContext((IContextChannel)new ChannelProxy().GetTransparentProxy()) { RequestContext = new PipeRequest(message) };
             try
             {
-                using (Request.RequestContext.Create(new ClientInfo("Client", new Version(1, 0))))
-                {
-                    Assert.Throws<UnauthorizedAccessException>(() => ClientPermission.Demand(ClientPermissionLevel.User));
-                }
+                action();
             }
             finally
             {
@@ -64,12 +63,28 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Tests
         }
 
         [Fact]
-        public void Demand_InternalCaller_Passes()
+        public void Demand_ExternalCallerBelowLevel_IsRefused()
         {
-            using (Request.RequestContext.Create(typeof(IContract)))
+            InGuestCall(() =>
             {
-                ClientPermission.Demand(ClientPermissionLevel.Administrator);
-            }
+                using (Request.RequestContext.Create(new ClientInfo("Client", new Version(1, 0))))
+                {
+                    Assert.Throws<UnauthorizedAccessException>(() => ClientPermission.Demand(ClientPermissionLevel.User));
+                }
+            });
+        }
+
+        [Fact]
+        public void Demand_InternalCallerInTheSameCall_Passes()
+        {
+            // The request context decides, not the WCF call it runs in.
+            InGuestCall(() =>
+            {
+                using (Request.RequestContext.Create(typeof(IContract)))
+                {
+                    Assert.Null(Record.Exception(() => ClientPermission.Demand(ClientPermissionLevel.Administrator)));
+                }
+            });
         }
     }
 }

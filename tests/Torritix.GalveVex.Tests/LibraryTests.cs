@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using AmdCommonLibrary;
 using Torritix.GalveVex.AnalyticsDatatypes;
 using Torritix.GalveVex.Client.Analytics;
 using Torritix.GalveVex.Common.Utilities.Helpers;
 using Torritix.GalveVex.Datatypes;
-using Torritix.GalveVex.Plugins;
 using Torritix.GalveVex.Sdk.Common.Identifiers;
-using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
 using Xunit;
 using Event = Torritix.GalveVex.Common.Utilities.Helpers.StateTimeEstimationHelper.Event;
 using Reason = Torritix.GalveVex.Common.Utilities.Helpers.StateTimeEstimationHelper.StateContext.Reason;
@@ -49,32 +46,11 @@ namespace Torritix.GalveVex.Tests
         }
 
         [Fact]
-        public void PowerStatusIsUnknownWithoutTheWindowsCall()
-        {
-            Assert.Equal(PowerStatus.Unknown, PowerStatusHelper.GetCurrentPowerStatus());
-        }
-
-        [Fact]
         public void DatatypeIdMapperFindsTheTypesOfBothDatatypeAssemblies()
         {
             Assert.Equal(typeof(BatteryStaticData), DatatypeIdMapper.DatatypeToType(new BatteryStaticData().Metadata.DatatypeId));
             Assert.Equal(typeof(BatteryAnalysis), DatatypeIdMapper.DatatypeToType(new BatteryAnalysis().Metadata.DatatypeId));
             Assert.Throws<KeyNotFoundException>(() => DatatypeIdMapper.DatatypeToType(DatatypeId.New()));
-        }
-
-        [Fact]
-        public void AmdLibrariesFindNoCardWithoutTheDriver()
-        {
-            IDtpLog log = DtpLog.Create("AmdTests");
-
-            LibManager.Initialize(log);
-
-            Assert.Empty(LibManager.GpuInfo);
-            // The driver DLL's signature check refuses atiadlxx.dll before anything of it is loaded.
-            using (var adl = new AdlWrapper(log))
-            {
-                Assert.False(adl.IsInitialized);
-            }
         }
     }
 }

@@ -110,6 +110,33 @@ namespace Torritix.Optimizer.Service.Tests
         }
 
         [Fact]
+        public void LockingStateLocksItOnTheDriverAndTellsTheClients()
+        {
+            var settings = Router.Get<ISettings>();
+            var connection = Connect();
+            try
+            {
+                Assert.True(settings.SetMetadata("IAudio.State", new SettingsBaseItemMetadata(isLocked: true)).IsSucceeded());
+                Assert.Equal(1d, Driver(MADevID.kLockAudioEnabled));
+
+                // The environment add-on sends the new metadata to the clients off the settings thread.
+                var changed = new List<ChangedMetadata>();
+                for (int wait = 0; changed.Count == 0 && wait < 50; wait++)
+                {
+                    Thread.Sleep(100);
+                    changed.AddRange(ClientAnnunciatorPlugin.Instance.Receive(connection).OfType<MetadataChangedMessage>().SelectMany(message => message.ChangedMetadata));
+                }
+                var state = Assert.Single(changed);
+                Assert.Equal(("State", true), (state.Name.LastPart, state.NewMetadata.IsLocked));
+            }
+            finally
+            {
+                settings.SetMetadata("IAudio.State", new SettingsBaseItemMetadata(isLocked: false));
+            }
+            Assert.Equal(0d, Driver(MADevID.kLockAudioEnabled));
+        }
+
+        [Fact]
         public void FeaturesVersionAndDriverCurrencyFollowTheDriver()
         {
             var audio = Router.Get<IAudio>();

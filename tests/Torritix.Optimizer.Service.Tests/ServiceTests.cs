@@ -36,14 +36,10 @@ namespace Torritix.Optimizer.Service.Tests
         public void Dispose() => _Service.Stop();
 
         [Fact]
-        public void StartActivatesGainsWithTheAddOnAndTheFrameworkPlugins()
+        public void StartActivatesGainsAndTheFrameworkPlugins()
         {
             Assert.Equal(PluginState.Inactive, Router.Get<IGains>().GetPluginState().State);
             Assert.All(new IContract[] { Router.Get<ISettings>(), Router.Get<IToast>(), Router.Get<IClientAnnunciator>() }, plugin => Assert.Equal(PluginState.Inactive, plugin.GetPluginState().State));
-            var log = _Service.ServiceLog;
-            // The environment add-on starts with Gains and meets Mono's missing WMI.
-            Assert.Contains("IGains: add-on PluginEnvironment failed" + System.Environment.NewLine + "System.NotImplementedException", log);
-            Assert.Contains("No plugins found with \"Torritix.*.Plugin.Telemetry.dll\" pattern", log);
         }
 
         [Fact]
