@@ -3,6 +3,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using Newtonsoft.Json.Linq;
 using Torritix.Astra.Sdk.Transmitter;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
 using Torritix.Astra.Sdk.Transmitter.Common.Logging;
@@ -31,14 +33,21 @@ namespace AstraUploadServer
                     OsProfile = new OsProfile { GeoId = 244, OsVersion = "10.0.22631", OSSKU = "48", OsLanguage = "en-US", OobeDate = "2024-01-15" }
                 }
             };
+            // The device manager's part: the device services hand out the token the look-up needs.
+            string token;
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                token = (string)JObject.Parse(web.UploadString(server.BaseUrl + "device/token", "{\"DeviceId\":\"EXMPL01\",\"DeviceName\":\"Example\"}"))["Jwt"];
+            }
             var client = AstraTransmitterClient.GetInstance(configuration);
             var app = new ApplicationProfile { SourceAgent = "Example", SourceVersion = "1.0", CollectingAgent = "DTP", CollectingVersion = "1.0" };
             Func<int, string, Message> message = (schemaId, payload) => new Message
             {
-                SchemaId = schemaId, SchemaVersion = 1, Priority = 1, DataClassification = 2, Token = "example-token", Payload = payload
+                SchemaId = schemaId, SchemaVersion = 1, Priority = 1, DataClassification = 2, Token = token, Payload = payload
             };
 
-            bool heartbeat = client.SendHeartBeat("example-token", app);
+            bool heartbeat = client.SendHeartBeat(token, app);
             Console.WriteLine($"heartbeat: {heartbeat}");
             UploadResult small = client.SendMessage(message(12, "{\"hello\":\"astra\"}"), app);
             Console.WriteLine($"message: {small.Success} {small.UploadType} {small.TransmissionAction}");

@@ -2,6 +2,7 @@
 // device and hands out its token, a JWT signed by this server, which the device then shows as the
 // bearer of the endpoint look-up.
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -14,6 +15,7 @@ namespace AstraUploadServer
         private const string DeviceTokenPath = "/device/token";
         private const int DeviceTokenSeconds = 3600;
         private readonly byte[] _deviceKey = Guid.NewGuid().ToByteArray();
+        private readonly Dictionary<string, long> _deviceTokens = new Dictionary<string, long>();
 
         /// <summary>POST /device/token {DeviceId, DeviceName, Reregister}: answers {Jwt, ExpiresIn}.</summary>
         private string DeviceToken(JObject request)
@@ -24,8 +26,15 @@ namespace AstraUploadServer
             using (var hmac = new HMACSHA256(_deviceKey))
             {
                 string jwt = unsigned + "." + Base64Url(hmac.ComputeHash(Encoding.UTF8.GetBytes(unsigned)));
+                _deviceTokens[jwt] = claims.exp;
                 return JsonConvert.SerializeObject(new { Jwt = jwt, ExpiresIn = DeviceTokenSeconds });
             }
+        }
+
+        /// <summary>Whether the token is one this server handed out and it has not expired.</summary>
+        private bool IsDeviceToken(string jwt)
+        {
+            return _deviceTokens.TryGetValue(jwt, out long expires) && expires > DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
         private static string Base64Url(string text) => Base64Url(Encoding.UTF8.GetBytes(text));

@@ -31,7 +31,8 @@ namespace AstraUploadServer
 
     /// <summary>
     /// The upload service stand-in. Routes:
-    /// POST /datauploader/api/V1/endpoint/info (Bearer token) answers the endpoint policy;
+    /// POST /datauploader/api/V1/endpoint/info (Bearer: a device token of POST /device/token)
+    /// answers the endpoint policy;
     /// POST /{hub}/publishers/{service tag}/messages (the hub's SAS) takes an event;
     /// PUT /blob/{container}/{path} (the container's SAS in the query) takes a blob, whole or as
     /// blocks committed by a block list.
@@ -185,9 +186,10 @@ namespace AstraUploadServer
             string authorization = received.Headers["Authorization"] ?? "";
             if (received.Method == "POST" && received.Path == LookupPath)
             {
-                if (!Regex.IsMatch(authorization, @"^Bearer \S+"))
+                Match bearer = Regex.Match(authorization, @"^Bearer (\S+)$");
+                if (!bearer.Success || !IsDeviceToken(bearer.Groups[1].Value))
                 {
-                    reply = "{\"Error\":{\"Message\":\"Bearer token missing\"}}";
+                    reply = "{\"Error\":{\"Message\":\"Bearer token missing or not handed out here\"}}";
                     return 401;
                 }
                 reply = Lookup(received.Json);

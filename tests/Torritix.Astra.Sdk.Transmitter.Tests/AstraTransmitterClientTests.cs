@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using AstraUploadServer;
 using Newtonsoft.Json.Linq;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
@@ -20,10 +21,18 @@ namespace Torritix.Astra.Sdk.Transmitter.Tests
         public UploadServer Server { get; } = new UploadServer { SmallPayloadLimit = 4096, BlockThreshold = 4500, BlockSize = 1024 };
         public IMessageTransmitter Client { get; }
 
+        /// <summary>The device token the server's device services hand out, as the look-up's bearer.</summary>
+        public string Token { get; }
+
         public UploadFixture()
         {
             Server.Start();
             Client = SdkClient.GetInstance(Configuration("ST-TEST1"));
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                Token = (string)JObject.Parse(web.UploadString(Server.BaseUrl + "device/token", "{\"DeviceId\":\"ST-TEST1\",\"DeviceName\":\"Tests\"}"))["Jwt"];
+            }
         }
 
         public ClientConfiguration Configuration(string serviceTag) => new ClientConfiguration
@@ -51,8 +60,8 @@ namespace Torritix.Astra.Sdk.Transmitter.Tests
 
         public AstraTransmitterClientTests(UploadFixture fixture) => _fixture = fixture;
 
-        private static Message Message(int schemaId, string payload) =>
-            new Message { SchemaId = schemaId, SchemaVersion = 1, Priority = 1, DataClassification = 2, Token = "jwt", Payload = payload };
+        private Message Message(int schemaId, string payload) =>
+            new Message { SchemaId = schemaId, SchemaVersion = 1, Priority = 1, DataClassification = 2, Token = _fixture.Token, Payload = payload };
 
         private ReceivedRequest[] Events(string payload) =>
             _fixture.Server.Received.Where(r => r.Path.EndsWith("/messages") && (string)r.Json["PL"] == payload).ToArray();
@@ -60,7 +69,7 @@ namespace Torritix.Astra.Sdk.Transmitter.Tests
         [Fact]
         public void SendHeartBeat_PostsHeartbeatEnvelopeWithProfiles()
         {
-            Assert.True(_fixture.Client.SendHeartBeat("hb-token", _app));
+            Assert.True(_fixture.Client.SendHeartBeat(_fixture.Token, _app));
 
             JObject lookup = _fixture.Server.Received.Single(r => r.Path.EndsWith("/endpoint/info") && (int)r.Json["sid"] == 1 && (int)r.Json["pid"] == 10).Json;
             Assert.Equal("ST-TEST1", (string)lookup["st"]);
