@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using EventManagerHandler = Torritix.Client.Framework.Common.EventManagerHandler;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Agent;
@@ -37,6 +40,25 @@ namespace Torritix.Optimizer.Service.Tests
 
             Assert.False(manager.TryActivatePlugin(typeof(IBattery), out _));
             Assert.Equal(DependencyFailCode.ConfigurationError, Assert.Throws<DependencyFailureException>(() => manager.ActivatePlugin(typeof(IBattery))).FailCode);
+            Assert.Equal(1, _Battery.Activations);
+        }
+
+        [Fact]
+        public void ConcurrentRequestsActivateAPluginOnceAndAllSeeItActivated()
+        {
+            _Battery.OnActivate = () =>
+            {
+                _Battery.PluginStateInfo = new PluginStateInfo(PluginState.Activating);
+                Thread.Sleep(300);
+                _Battery.PluginStateInfo = PluginStateInfo.Inactive;
+            };
+            var manager = Create("<Unlicensed><Item>IBattery</Item></Unlicensed>");
+            var watch = Stopwatch.StartNew();
+
+            var requests = Enumerable.Range(0, 8).Select(_ => Task.Run(() => manager.TryActivatePlugin(typeof(IBattery), out IManagedPlugin plugin))).ToArray();
+
+            Assert.All(requests, request => Assert.True(request.Result));
+            Assert.InRange(watch.Elapsed, TimeSpan.Zero, TimeSpan.FromSeconds(5));
             Assert.Equal(1, _Battery.Activations);
         }
 

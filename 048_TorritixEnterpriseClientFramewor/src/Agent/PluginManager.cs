@@ -208,6 +208,16 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 			// Stamped before the state check, so any request, even a failing one, postpones the
 			// idle deactivation.
 			pluginInfo.LastRequestTimestamp = DateTime.UtcNow;
+			// One activation of a plugin runs at a time: a concurrent caller waits here and then
+			// finds the state the first activation left.
+			lock (pluginInfo)
+			{
+				return TryActivatePlugin(pluginInfo, out exception);
+			}
+		}
+
+		private bool TryActivatePlugin(PluginManager.PluginInfo pluginInfo, out Exception exception)
+		{
 			switch (pluginInfo.ManagedPlugin.PluginStateInfo.State)
 			{
 				case PluginState.Initial:
@@ -447,8 +457,11 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 							_Logger.Info("UpdatePluginStateTimer_Elapsed: PluginManager will reset plugin " + pluginInfo.ContractName);
 							// Reset: deactivate and then reactivate, without the timeout that
 							// TryActivatePlugin applies.
-							pluginInfo.ManagedPlugin.OnDeactivatePlugin();
-							pluginInfo.ManagedPlugin.OnActivatePlugin();
+							lock (pluginInfo)
+							{
+								pluginInfo.ManagedPlugin.OnDeactivatePlugin();
+								pluginInfo.ManagedPlugin.OnActivatePlugin();
+							}
 							continue;
 						default:
 							continue;
@@ -507,8 +520,7 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 				{
 					try
 					{
-						// Only a transition into the requested state completes the wait; a plugin
-						// already in that state waits until the timeout.
+						// A transition into the requested state completes the wait.
 						if (e.ValueTo.State != state)
 							return;
 						completion.TrySetResult(true);
@@ -523,6 +535,12 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 					managedPlugin.PluginStateChanged += stateChangedHandler;
 					try
 					{
+						// A state reached before the subscription completes the wait as well.
+						if (managedPlugin.PluginStateInfo.State == state)
+						{
+							completion.TrySetResult(true);
+						}
+
 						// Blocks the calling thread until the state is reached or the timeout
 						// fires.
 						return completion.Task.Result;
