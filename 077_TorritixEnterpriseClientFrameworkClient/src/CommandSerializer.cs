@@ -15,7 +15,9 @@ namespace Torritix.Enterprise.Client.Framework.Client
     /// The JSON form of the arguments and results of contract calls. The contract types take their
     /// values through a constructor; a value whose declared type is object carries its own type,
     /// so an Int32 or an enum comes back as itself. Only the types of the contracts, the framework
-    /// and plain data types of the base library are read back.
+    /// and plain data types of the base library are read back. Enums are written by name, so a
+    /// value of a type the reading side does not hold (a plugin's own enum at the CLI or the WMI
+    /// provider) comes back as its name, which the plugin's setting takes back.
     /// </summary>
     public static class CommandSerializer
     {
@@ -25,7 +27,7 @@ namespace Torritix.Enterprise.Client.Framework.Client
             TypeNameHandling = TypeNameHandling.Auto,
             SerializationBinder = new ContractBinder(),
             DateParseHandling = DateParseHandling.None,
-            Converters = { new SettingsNameConverter(), new OptionalConverter(), new VersionConverter() }
+            Converters = { new SettingsNameConverter(), new OptionalConverter(), new VersionConverter(), new StringEnumConverter() }
         });
 
         public static string Serialize(object value, Type declaredType)
@@ -100,8 +102,8 @@ namespace Torritix.Enterprise.Client.Framework.Client
                     return token.ToObject<object>();
                 }
 
-                var type = serializer.SerializationBinder.BindToType((string)token["$a"], (string)token["$t"]);
-                return token["$v"].ToObject(type, serializer);
+                var type = ((ContractBinder)serializer.SerializationBinder).BindToHeldType((string)token["$a"], (string)token["$t"]);
+                return type == null ? token["$v"].ToObject<object>() : token["$v"].ToObject(type, serializer);
             }
         }
 
@@ -202,7 +204,27 @@ namespace Torritix.Enterprise.Client.Framework.Client
 
             public override Type BindToType(string assemblyName, string typeName)
             {
-                var type = base.BindToType(assemblyName, typeName);
+                return Allowed(base.BindToType(assemblyName, typeName));
+            }
+
+            /// <summary>Null for a type whose assembly this side does not hold.</summary>
+            public Type BindToHeldType(string assemblyName, string typeName)
+            {
+                Type type;
+                try
+                {
+                    type = base.BindToType(assemblyName, typeName);
+                }
+                catch (JsonSerializationException)
+                {
+                    return null;
+                }
+
+                return Allowed(type);
+            }
+
+            private static Type Allowed(Type type)
+            {
                 if (!IsAllowed(type))
                 {
                     throw new JsonSerializationException("The type " + type + " is not read from a command");

@@ -80,7 +80,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             }
 
             var text = Convert.ToString(value, CultureInfo.InvariantCulture);
-            if (item.Metadata.SupportedValues.Length > 0 && !item.Metadata.SupportedValues.Any(supported => string.Equals(supported.Invariant, text, StringComparison.OrdinalIgnoreCase)))
+            if (item.Metadata.SupportedValues?.Length > 0 && !item.Metadata.SupportedValues.Any(supported => string.Equals(supported.Invariant, text, StringComparison.OrdinalIgnoreCase)))
             {
                 throw new UnsupportedValueException(string.Format("\"{0}\" is not a supported value of settings property \"{1}\"", text, name));
             }

@@ -1,6 +1,7 @@
 #nullable enable
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
@@ -29,7 +30,11 @@ namespace Torritix.Enterprise.Client.Framework.Settings
 
         public object GetValue() => _GetValue();
 
-        public Result SetValue(object value) => _SetValue(value);
+        /// <summary>
+        /// A value sent as text (as WMI and clients without the value's type send it) is first
+        /// brought to the type of the current value, which the setters cast to.
+        /// </summary>
+        public Result SetValue(object value) => _SetValue(value is string text && _GetValue() is object current && !(current is string) ? TypeDescriptor.GetConverter(current.GetType()).ConvertFromInvariantString(text) : value);
     }
 
     /// <summary>

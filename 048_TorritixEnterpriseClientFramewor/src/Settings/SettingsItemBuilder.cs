@@ -41,14 +41,13 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         {
             var localized = _Localization?.Get(name);
             var fullName = new SettingsName(GetFullName(name));
-            var values = supportedValues ?? new string[0];
             return new SettingsItem(
                 owner,
                 new DisplayableValue<SettingsName>(fullName, localized?.Name ?? fullName.ToString()),
                 new DisplayableValue<object>(value),
                 new SettingsItemMetadata(
                     new DisplayableValue<string>(description, localized?.Description ?? description),
-                    values.Select((item, index) => new DisplayableValue<string>(item, localized?.SupportedValues?.ElementAtOrDefault(index) ?? item)).ToArray(),
+                    supportedValues?.Select((item, index) => new DisplayableValue<string>(item, localized?.SupportedValues?.ElementAtOrDefault(index) ?? item)).ToArray(),
                     isReadOnly,
                     isInternal,
                     isLocked));
