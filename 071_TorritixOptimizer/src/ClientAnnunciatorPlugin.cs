@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Enterprise.Client.Framework;
+using Torritix.Enterprise.Client.Framework.Client;
 using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
 using Torritix.Obviria.Logger;
 
@@ -10,10 +11,11 @@ namespace Torritix.Optimizer.Service
 {
     /// <summary>
     /// Hands the plug-ins' messages to the registered clients: each client has a queue that its
-    /// connection takes the messages from (Receive).
+    /// connection takes the messages from (Receive, which the command router serves to the
+    /// clients of other processes).
     /// </summary>
     [PluginInfo(Id, "ClientAnnunciator", Version = "1.0", Description = "Tells connected clients what changed.")]
-    public sealed class ClientAnnunciatorPlugin : Plugin<ClientAnnunciatorPlugin>, IClientAnnunciator
+    public sealed class ClientAnnunciatorPlugin : Plugin<ClientAnnunciatorPlugin>, IClientAnnunciator, IClientMessageSource
     {
         public const string Id = "8E2D4B6A-1C39-4F75-A0D8-9B3E5C7F1A24";
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(ClientAnnunciatorPlugin));

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
 using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
 
 namespace Torritix.Enterprise.Client.Framework.Client
 {
@@ -32,6 +34,15 @@ namespace Torritix.Enterprise.Client.Framework.Client
         public T Create<T>(ClientInfo clientInfo) where T : IContract
         {
             return (T)new ContractProxy(typeof(T), _Factory.CreateChannel(), clientInfo, _AutoActivate == AutoActivate.Yes).GetTransparentProxy();
+        }
+
+        /// <summary>
+        /// Takes the messages that the service's client annunciator kept for a connection its
+        /// RegisterClient gave, since the connection last asked.
+        /// </summary>
+        public IReadOnlyList<Message> Receive(ConnectionContext context)
+        {
+            return (IReadOnlyList<Message>)CommandSerializer.Deserialize(_Factory.CreateChannel().Receive(context.ConnectionId), typeof(IReadOnlyList<Message>));
         }
 
         private sealed class ContractProxy : RealProxy

@@ -1,11 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
 using Torritix.Enterprise.Client.Framework.Contract.Fault;
 
 namespace Torritix.Enterprise.Client.Framework.Client
 {
     /// <summary>
-    /// The wire contract of the command router: one operation carries any contract call. A plug-in
+    /// The wire contract of the command router: one operation carries any contract call, another
+    /// hands a client that registered with the client annunciator its messages. A plug-in
     /// refused for its state answers with its state detail; any other error with its exception
     /// detail.
     /// </summary>
@@ -18,6 +22,22 @@ namespace Torritix.Enterprise.Client.Framework.Client
         [FaultContract(typeof(DependencyFailurePluginStateDetail))]
         [FaultContract(typeof(ExceptionDetail))]
         string Invoke(CommandRequest request);
+
+        /// <returns>
+        /// The messages sent to the connection since it last asked, as CommandSerializer writes
+        /// an IReadOnlyList of Message.
+        /// </returns>
+        [OperationContract]
+        [FaultContract(typeof(ExceptionDetail))]
+        string Receive(Guid connectionId);
+    }
+
+    /// <summary>
+    /// The client annunciator's side of Receive: it keeps each registered connection's messages.
+    /// </summary>
+    public interface IClientMessageSource
+    {
+        IReadOnlyList<Message> Receive(ConnectionContext context);
     }
 
     /// <summary>

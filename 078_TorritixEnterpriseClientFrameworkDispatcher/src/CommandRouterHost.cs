@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
@@ -7,6 +8,9 @@ using System.ServiceModel.Channels;
 using Torritix.Enterprise.Client.Framework.Agent;
 using Torritix.Enterprise.Client.Framework.Client;
 using Torritix.Enterprise.Client.Framework.Contract;
+using ClientMessage = Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator.Message;
+using ConnectionContext = Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator.ConnectionContext;
+using IClientAnnunciator = Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator.IClientAnnunciator;
 using Torritix.Enterprise.Client.Framework.Request;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceModel.Dispatcher;
@@ -15,7 +19,8 @@ namespace Torritix.Enterprise.Client.Framework.Dispatcher
 {
     /// <summary>
     /// Serves the contracts of the service's plug-ins to other processes at the address the
-    /// service's configuration gives its router.
+    /// service's configuration gives its router, and the client annunciator's messages to the
+    /// clients that registered with it.
     /// </summary>
     public sealed class CommandRouterHost : IDisposable
     {
@@ -111,6 +116,23 @@ namespace Torritix.Enterprise.Client.Framework.Dispatcher
                     var error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                     _Logger.Warn(request.Contract + "." + request.Method + " for " + request.ClientName + " failed", error);
                     throw (error as IFaultException)?.ToFaultException() ?? new FaultException<ExceptionDetail>(new ExceptionDetail(error), error.Message);
+                }
+            }
+
+            /// <summary>
+            /// The messages of the client annunciator plugin for a connection it registered.
+            /// </summary>
+            public string Receive(Guid connectionId)
+            {
+                try
+                {
+                    var annunciator = (IClientMessageSource)_Storage.FindPluginByType(typeof(IClientAnnunciator), true);
+                    return CommandSerializer.Serialize(annunciator.Receive(new ConnectionContext(connectionId)), typeof(IReadOnlyList<ClientMessage>));
+                }
+                catch (Exception e)
+                {
+                    _Logger.Warn("Receive for " + connectionId + " failed", e);
+                    throw new FaultException<ExceptionDetail>(new ExceptionDetail(e), e.Message);
                 }
             }
         }

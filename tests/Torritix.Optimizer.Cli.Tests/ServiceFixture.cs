@@ -1,39 +1,39 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Microsoft.Win32;
-using Torritix.Client.Framework.Agent;
-using Torritix.Client.Framework.Common;
 using Torritix.GalveVex.Sdk.Common;
-using Torritix.Optimizer.Service;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Torritix.Optimizer.Cli.Tests
 {
     /// <summary>
-    /// Runs the service as its Main does, with its data folder and registry in temporary folders,
-    /// and with the test assembly's LorveVan plug-in beside its own plug-ins.
+    /// Runs the service as the README starts it: its own process, named TorritixOptimizer (a copy
+    /// of mono, for the WMI provider's check), from its build folder with the plugins the build
+    /// lays there, over a data folder (with the app-config package laid out) and a registry of
+    /// the tests' own. The CLI runs from its own
+    /// folder; neither holds the plugins' assemblies.
     /// </summary>
     public sealed class ServiceFixture : IDisposable
     {
-        private readonly Agent _Agent;
-        private readonly Thread _Thread;
-
-        private static readonly string _RegistryFolder = Path.Combine(Path.GetTempPath(), "CliTests-Registry-" + Guid.NewGuid().ToString("N"));
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "CliTests-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _Service;
 
         static ServiceFixture()
         {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", _RegistryFolder);
+            // The service and the CLI processes take the same registry.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "Registry"));
         }
 
         public ServiceFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "CliTests-" + Guid.NewGuid().ToString("N"));
+            var dataFolder = Path.Combine(Root, "Data");
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Torritix\TorritixOptimizer"))
             {
-                key.SetValue("DataFolderName", DataFolder);
+                key.SetValue("DataFolderName", dataFolder);
             }
 
             var store = new X509Store(CommonValues.TorritixTrustCertificateStore, StoreLocation.LocalMachine);
@@ -41,26 +41,60 @@ namespace Torritix.Optimizer.Cli.Tests
             store.Add(new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigning.cer")));
             store.Close();
 
-            var config = Service.Program.CreateConfig();
-            config.PluginWildcards = new[] { "TorritixOptimizer.exe", typeof(ServiceFixture).Assembly.GetName().Name + ".dll" };
-            _Agent = new Agent(config);
-            _Thread = new Thread(_Agent.Run);
-            _Thread.Start();
-            for (int wait = 0; _Agent.PluginManager.FindPluginByType<ServiceBootstrap>(PluginResolution.Started) == null && wait < 600; wait++)
+            // The README's cp step: the app-config package's contents (its suggestions among them).
+            var folder = BuildFolder("TorritixOptimizer");
+            Copy(new DirectoryInfo(Path.Combine(folder, "Environment")), Path.Combine(dataFolder, "TorritixOptimizer", "Environment"));
+            var host = Path.Combine(folder, "TorritixOptimizer");
+            if (!File.Exists(host))
+            {
+                File.Copy(Process.GetCurrentProcess().MainModule.FileName, host);
+            }
+
+            var start = new ProcessStartInfo(host, "\"" + Path.Combine(folder, "TorritixOptimizer.exe") + "\"") { UseShellExecute = false, WorkingDirectory = folder };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            _Service = Process.Start(start);
+            var log = Path.Combine(dataFolder, "TorritixOptimizer", "Logs", "TorritixOptimizer.log");
+            for (int wait = 0; !(File.Exists(log) && Read(log).Contains("The optimizer service is started")) && wait < 600; wait++)
             {
                 Thread.Sleep(100);
             }
         }
 
-        public string DataFolder { get; }
+        /// <summary>A project's folder under artifacts/bin, beside the tests' own.</summary>
+        public static string BuildFolder(string project)
+        {
+            var tests = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(tests.Parent.Parent.FullName, project, tests.Name);
+        }
 
+        private static void Copy(DirectoryInfo from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in from.GetFiles())
+            {
+                file.CopyTo(Path.Combine(to, file.Name));
+            }
+
+            foreach (var folder in from.GetDirectories())
+            {
+                Copy(folder, Path.Combine(to, folder.Name));
+            }
+        }
+
+        private static string Read(string file)
+        {
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>Stops the service as Ctrl+C or SIGTERM does.</summary>
         public void Dispose()
         {
-            _Agent.Stop();
-            _Thread.Join();
-            _Agent.Dispose();
-            Directory.Delete(DataFolder, true);
-            Directory.Delete(_RegistryFolder, true);
+            Process.Start("kill", "-TERM " + _Service.Id).WaitForExit();
+            _Service.WaitForExit(60000);
+            Directory.Delete(Root, true);
         }
     }
 }
