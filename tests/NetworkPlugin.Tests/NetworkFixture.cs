@@ -22,10 +22,11 @@ using Xunit;
 namespace NetworkPluginTests
 {
     /// <summary>
-    /// Runs the service as its Main does, from the test folder, with its data folder and registry
-    /// in temporary folders. The host has no Intel connectivity services, so the first activation
-    /// (network optimization on) stops at the plug-in's own dependency check; the fixture then turns
-    /// the State setting off, as a user would, and the next call activates the plug-in.
+    /// Runs the service as its Main does, from the test folder, with its registry in a temporary
+    /// folder and its data folder named by DataFolderName as an installer sets it. The host has no
+    /// Intel connectivity services, so the first activation (network optimization on) stops at the
+    /// plug-in's own dependency check; the fixture then turns the State setting off, as a user
+    /// would, and the next call activates the plug-in.
     /// </summary>
     public sealed class NetworkFixture : IDisposable
     {
@@ -41,7 +42,9 @@ namespace NetworkPluginTests
 
         public NetworkFixture()
         {
-            DataFolder = Path.Combine(Root, "Data");
+            // The data folder's name as an installer sets it: a folder under CommonApplicationData.
+            var dataFolderName = Path.GetFileName(Root);
+            DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), dataFolderName);
             Backend = new TelemetryBackend(0, Path.Combine(Root, "Backend"));
             Backend.Start();
             var environment = Directory.CreateDirectory(Path.Combine(DataFolder, "TorritixOptimizer", "Environment")).FullName;
@@ -54,7 +57,7 @@ namespace NetworkPluginTests
 
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Torritix\TorritixOptimizer"))
             {
-                key.SetValue("DataFolderName", DataFolder);
+                key.SetValue("DataFolderName", dataFolderName);
             }
 
             var store = new X509Store(CommonValues.TorritixTrustCertificateStore, StoreLocation.LocalMachine);
@@ -126,6 +129,7 @@ namespace NetworkPluginTests
             Stop();
             Backend.Dispose();
             Directory.Delete(Root, true);
+            Directory.Delete(DataFolder, true);
         }
     }
 }

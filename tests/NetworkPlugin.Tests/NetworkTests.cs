@@ -79,6 +79,12 @@ namespace NetworkPluginTests
         }
 
         [Fact]
+        public void TheTelemetryLogIsWrittenInTheServiceDataFolder()
+        {
+            Assert.True(File.Exists(Path.Combine(_Service.DataFolder, "TorritixOptimizer", "Network.log")));
+        }
+
+        [Fact]
         public void SsidAndAccessPointListsAreSetAndReadBack()
         {
             Assert.True(Network.SetNetworkSSIDPreferredList(new List<string> { "Office", "Home" }));

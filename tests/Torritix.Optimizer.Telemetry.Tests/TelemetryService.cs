@@ -87,8 +87,8 @@ namespace Torritix.Optimizer.Telemetry.Tests
             // The installer's values. The keys stay open: under Mono, closing a key also closes the
             // handles LorveVan keeps open on it.
             var key = Registry.LocalMachine.CreateSubKey(ProductKey);
-            key.SetValue("InstallDateTime", "20260101");
-            key.SetValue("UpdateDateTime", "20260101");
+            key.SetValue("InstallDateTime", "2026-01-01 09:30:00");
+            key.SetValue("UpdateDateTime", "2026-01-01 09:30:00");
             key.CreateSubKey("Features").SetValue("Audio", "Selected");
             key.CreateSubKey("Features").SetValue("Network", "Selected");
             var policy = key.CreateSubKey("ConfigPolicy");
