@@ -2,8 +2,11 @@
 // (014) opens and drives on Windows. It keeps what the plug-in sets (the feature and button switches,
 // each button's light, visibility and breathing, the brightness, the click mode, the activation
 // status) and raises the driver's button-press and status callbacks. Attached, Detachable,
-// BiDirectionSwipe and Press play the device's side.
+// BiDirectionSwipe, Press and Activate play the device's side, also from outside the process: the
+// lines of the devices folder's CollaborationTouchpad file (see stubs/DeviceControl), "press
+// <Microphone|Camera|Share|Chat>" and "status <CtpStatus>".
 using System;
+using DeviceControl;
 
 namespace CollaborationTouchpadDevice
 {
@@ -40,6 +43,32 @@ namespace CollaborationTouchpadDevice
         private static readonly bool[] _Breathing = new bool[ButtonCount];
         private static Action<int, bool> _ButtonPressCallback;
         private static Action<CtpStatus> _StatusChangeCallback;
+        private static readonly string[] _ButtonNames = { "microphone", "camera", "share", "chat" };
+
+        static CtpDevice()
+        {
+            DeviceFolder.Watch("CollaborationTouchpad", (command, arguments) =>
+            {
+                switch (command)
+                {
+                    case "press" when arguments.Length == 1:
+                        int button = Array.IndexOf(_ButtonNames, arguments[0].ToLowerInvariant());
+                        if (!Press(button >= 0 ? button : int.Parse(arguments[0])))
+                        {
+                            throw new InvalidOperationException("not reported: the touchpad is not activated or the button not enabled");
+                        }
+                        break;
+                    case "status" when arguments.Length == 1:
+                        if (!Activate((CtpStatus)Enum.Parse(typeof(CtpStatus), arguments[0], true)))
+                        {
+                            throw new InvalidOperationException("the touchpad is not open");
+                        }
+                        break;
+                    default:
+                        throw DeviceFolder.Unknown(command);
+                }
+            });
+        }
 
         /// <summary>Whether a touchpad is attached.</summary>
         public static bool Attached { get; set; } = true;

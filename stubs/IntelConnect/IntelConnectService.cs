@@ -1,7 +1,11 @@
 // Stands in for the Intel Connectivity Network Service at the other end of the API's pipe, with
 // the Wi-Fi device it drives: it keeps the settings, lists and network contexts its clients set,
 // connects adapters to access points in range, suggests better ones, and sends the notifications
-// of these to every client that set a NotificationClient (on one delivery thread, in order).
+// of these to every client that set a NotificationClient (on one delivery thread, in order). The
+// device's side is played through Profiles, InRange, Connect and BetterNetworkFound, also from
+// outside the process: the lines of the devices folder's IntelConnect file (see
+// stubs/DeviceControl), "profile <ssid>", "inrange <ssid> <bssid> <score> [Public|Private|Corporate]",
+// "outofrange <ssid>", "connect <ssid>" and "better <ssid>".
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,6 +15,7 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DeviceControl;
 
 namespace IntelConnectApi
 {
@@ -57,6 +62,40 @@ namespace IntelConnectApi
 		static IntelConnectService()
 		{
 			Reset();
+			DeviceFolder.Watch("IntelConnect", (command, arguments) =>
+			{
+				switch (command)
+				{
+					case "profile" when arguments.Length == 1:
+						lock (Sync)
+						{
+							Profiles.Add(arguments[0]);
+						}
+						break;
+					case "inrange" when arguments.Length == 3 || arguments.Length == 4:
+						var ap = new AccessPoint { Ssid = arguments[0], Bssid = arguments[1], Score = int.Parse(arguments[2]) };
+						ap.NetworkType = arguments.Length == 4 ? arguments[3] : ap.NetworkType;
+						lock (Sync)
+						{
+							InRange.Add(ap);
+						}
+						break;
+					case "outofrange" when arguments.Length == 1:
+						lock (Sync)
+						{
+							InRange.RemoveAll(a => a.Ssid == arguments[0]);
+						}
+						break;
+					case "connect" when arguments.Length == 1:
+						Connect(arguments[0]);
+						break;
+					case "better" when arguments.Length == 1:
+						BetterNetworkFound(arguments[0]);
+						break;
+					default:
+						throw DeviceFolder.Unknown(command);
+				}
+			});
 		}
 
 		/// <summary>

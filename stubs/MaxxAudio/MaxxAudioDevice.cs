@@ -1,9 +1,18 @@
 // Stands in for the audio driver itself (a device, not here): the parameters and voice-signature chunks
-// the controllers set and read, and the changes the driver reports to every initialized controller.
-// SetParameter and Raise also let the device's side (a call starting, a new overlay style) be played.
+// the controllers set and read, which it keeps over restarts (MaxxAudio.state in the devices folder),
+// and the changes the driver reports to every initialized controller. SetParameter and Raise also
+// let the device's side (a call starting, a new overlay style) be played, also from outside the
+// process: the lines of the devices folder's MaxxAudio file (see stubs/DeviceControl), "set
+// <MADevID> <number>" and "raise <DOAPIValueType> [value]".
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+using DeviceControl;
 using MaxxAudioCommon;
 using TorritixOptimizerCommon;
 
@@ -54,6 +63,41 @@ namespace MaxxAudioAPOShellFactory.Controller
         };
 
         public static Version Version { get; } = new Version(13, 0, 0, 0);
+
+        private static string StatePath => Path.Combine(DeviceFolder.Path, "MaxxAudio.state");
+
+        static MaxxAudioDevice()
+        {
+            if (File.Exists(StatePath))
+            {
+                using (var stream = File.OpenRead(StatePath))
+                {
+                    var state = (State)new DataContractJsonSerializer(typeof(State)).ReadObject(stream);
+                    foreach (var parameter in state.Parameters)
+                    {
+                        _Parameters[(MADevID)Enum.Parse(typeof(MADevID), parameter.Key)] = parameter.Value;
+                    }
+                    _Enrolled.AddRange(state.Enrolled);
+                    _UnEnrolled.Clear();
+                    _UnEnrolled.AddRange(state.UnEnrolled);
+                }
+            }
+
+            DeviceFolder.Watch("MaxxAudio", (command, arguments) =>
+            {
+                switch (command)
+                {
+                    case "set" when arguments.Length == 2:
+                        SetParameter((MADevID)Enum.Parse(typeof(MADevID), arguments[0]), double.Parse(arguments[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "raise" when arguments.Length == 1 || arguments.Length == 2:
+                        Raise((DOAPIValueType)Enum.Parse(typeof(DOAPIValueType), arguments[0]), arguments.Length == 2 ? arguments[1] : null);
+                        break;
+                    default:
+                        throw DeviceFolder.Unknown(command);
+                }
+            });
+        }
 
         /// <summary>
         /// What the device finds of the voice it records; it decides the enrollment's final result too.
@@ -180,6 +224,7 @@ namespace MaxxAudioAPOShellFactory.Controller
                             _UnEnrolled.RemoveAll(item => item.EndpointId == data.EndpointId);
                             _Enrolled.RemoveAll(item => item.EndpointId == data.EndpointId);
                             _Enrolled.Add(data);
+                            Save();
                         }
                     }
                     Raise(DOAPIValueType.SoloModeFinalResult, verified);
@@ -194,6 +239,7 @@ namespace MaxxAudioAPOShellFactory.Controller
                         }
                         _UnEnrolled.Add(data);
                         lastRemoved = _Enrolled.Count == 0;
+                        Save();
                     }
                     if (lastRemoved)
                     {
@@ -213,8 +259,38 @@ namespace MaxxAudioAPOShellFactory.Controller
             {
                 bool changed = !_Parameters.TryGetValue(parameterId, out double old) || old != value;
                 _Parameters[parameterId] = value;
+                if (changed)
+                {
+                    Save();
+                }
                 return changed;
             }
+        }
+
+        /// <summary>
+        /// Writes what the driver keeps; called under the lock.
+        /// </summary>
+        private static void Save()
+        {
+            Directory.CreateDirectory(DeviceFolder.Path);
+            var state = new State { Parameters = _Parameters.ToDictionary(parameter => parameter.Key.ToString(), parameter => parameter.Value), Enrolled = _Enrolled.ToList(), UnEnrolled = _UnEnrolled.ToList() };
+            using (var stream = File.Create(StatePath))
+            {
+                new DataContractJsonSerializer(typeof(State)).WriteObject(stream, state);
+            }
+        }
+
+        [DataContract]
+        private sealed class State
+        {
+            [DataMember]
+            public Dictionary<string, double> Parameters { get; set; }
+
+            [DataMember]
+            public List<VoiceSignatureInfoData> Enrolled { get; set; }
+
+            [DataMember]
+            public List<VoiceSignatureInfoData> UnEnrolled { get; set; }
         }
     }
 }
