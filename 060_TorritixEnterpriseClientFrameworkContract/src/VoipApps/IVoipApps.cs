@@ -63,16 +63,16 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
     }
 
     /// <summary>
-    /// The VoIP apps plug-in sends the second name of each pair, the touchpad plug-in reads the
-    /// first: no app running, an app without a call, several calls at once, a call in progress,
-    /// a call.
+    /// The VoIP apps plugin sends the second name of each pair, the touchpad plugin reads the
+    /// first: an app without a call (the touchpad's NoApp, no meeting app, while the app is still
+    /// InApp), no app running, several calls at once, a call in progress, a call.
     /// </summary>
     public enum MeetingState
     {
         NoApp = 0,
-        Exited = NoApp,
+        Idle = NoApp,
         NotReady,
-        Idle = NotReady,
+        Exited = NotReady,
         Authenticating,
         Multiple = Authenticating,
         Paired,
