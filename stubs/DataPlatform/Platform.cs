@@ -1,12 +1,14 @@
 // Stands in for the data platform (DTP), a separate program of the maker that this tree does not
 // hold. Runs in the process of its client: it collects this machine's figures (MachineFigures) once
 // or periodically for the apps that ask, keeps the periodic samples, works out analytics over a time
-// range from them (AnalyticsCalculator) and hands new samples to subscribers.
+// range from them (AnalyticsCalculator) and hands new samples, and the BIOS's alerts as they come
+// (BiosAlerts), to subscribers.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Torritix.Enterprise.Client.Framework.BiosIntf;
 using Torritix.Enterprise.Client.Framework.Contract.DtpAdapter;
 
 namespace DataPlatform
@@ -52,6 +54,7 @@ namespace DataPlatform
                 }
 
                 _Timer = new Timer(_ => Tick(), null, TimeSpan.Zero, TimeSpan.FromSeconds(1));
+                BiosIntfAgent.AttributeChanged += OnBiosAttributeChanged;
             }
         }
 
@@ -59,6 +62,7 @@ namespace DataPlatform
         {
             lock (_Lock)
             {
+                BiosIntfAgent.AttributeChanged -= OnBiosAttributeChanged;
                 _Timer?.Dispose();
                 _Timer = null;
                 _ReadyAt = DateTimeOffset.MaxValue;
@@ -148,7 +152,7 @@ namespace DataPlatform
         public bool Subscribe(Guid appId, IEnumerable<Type> datatypes, Action<List<StampedDatatypeItem>> callback)
         {
             var subscribed = datatypes.ToList();
-            if (subscribed.Any(datatype => !_Figures.Readers.ContainsKey(datatype)))
+            if (subscribed.Any(datatype => !_Figures.Readers.ContainsKey(datatype) && datatype != typeof(BiosAlertMessage)))
             {
                 return false;
             }
@@ -167,6 +171,24 @@ namespace DataPlatform
             {
                 return datatypes.Select(datatype => _Subscriptions.Remove((appId, datatype))).ToList().Any(removed => removed);
             }
+        }
+
+        private void OnBiosAttributeChanged(string attribute, string value)
+        {
+            var eventType = BiosAlerts.EventType(attribute, value);
+            if (eventType == null)
+            {
+                return;
+            }
+
+            var items = new List<StampedDatatypeItem> { new StampedDatatypeItem { ItemId = attribute, Timestamp = DateTimeOffset.Now, Value = new BiosAlertMessage { EventType = eventType } } };
+            List<Action<List<StampedDatatypeItem>>> subscribers;
+            lock (_Lock)
+            {
+                subscribers = _Subscriptions.Where(subscription => subscription.Key.Type == typeof(BiosAlertMessage)).Select(subscription => subscription.Value).ToList();
+            }
+
+            subscribers.ForEach(subscriber => subscriber(items));
         }
 
         private List<StampedDatatypeItem> Read(Func<DateTimeOffset, IEnumerable<(string ItemId, object Value)>> reader, DateTimeOffset now)

@@ -274,4 +274,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.DtpAdapter
     {
         public List<ProcessInformation> ProcessInfoList { get; set; } = new List<ProcessInformation>();
     }
+
+    /// <summary>
+    /// A BIOS alert, which DTP hands to its subscribers as it comes. EventType names it: a
+    /// BiosAlert.PrivacyStatusAlertType member, "AlsStatusChange_Bright|Normal|Dark" (ambient
+    /// light), "StatusChange.&lt;code&gt;".
+    /// </summary>
+    public sealed class BiosAlertMessage
+    {
+        public string EventType { get; set; }
+    }
 }
