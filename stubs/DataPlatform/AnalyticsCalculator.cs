@@ -1,12 +1,13 @@
 // Stands in for the analytics of the data platform (DTP), a separate program of the maker that this
 // tree does not hold: works out each analysis over a time range from the periodic samples taken
-// from this machine's figures (shares of the samples in each band, averages, extremes).
+// from this machine's figures (shares of the samples in each band, averages, extremes; the battery
+// sessions by 024's state-time estimation).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Torritix.Enterprise.Client.Framework.Contract.DtpAdapter;
+using Torritix.GalveVex.Common.Utilities.Helpers;
 
 namespace DataPlatform
 {
@@ -50,7 +51,7 @@ namespace DataPlatform
             }
             else
             {
-                results = Battery(Values<PowerSource>(samples(typeof(PowerSource))), fromTime, toTime);
+                results = Battery(samples(typeof(PowerSource)), fromTime, toTime);
             }
 
             return results.Select(result => new StampedDatatypeItem { ItemId = result.ItemId, Timestamp = toTime, Value = result.Value }).ToList();
@@ -190,21 +191,22 @@ namespace DataPlatform
         }
 
         /// <summary>
-        /// The hours the machine was up in the range, split by the share of samples on mains power.
+        /// The hours on mains power and on battery in the range, as 024's state-time estimation makes
+        /// them out of the power-source samples (taken every sample interval), and their sum.
         /// </summary>
-        private static IEnumerable<(string, object)> Battery(List<PowerSource> samples, DateTimeOffset fromTime, DateTimeOffset toTime)
+        private static IEnumerable<(string, object)> Battery(List<StampedDatatypeItem> samples, DateTimeOffset fromTime, DateTimeOffset toTime)
         {
             if (samples.Count == 0)
             {
                 yield break;
             }
 
-            var now = DateTimeOffset.Now;
-            var bootTime = now - TimeSpan.FromSeconds(double.Parse(File.ReadAllText("/proc/uptime").Split(' ')[0], CultureInfo.InvariantCulture));
-            var on = new DateTimeOffset(Math.Min(toTime.UtcTicks, now.UtcTicks), TimeSpan.Zero) - new DateTimeOffset(Math.Max(fromTime.UtcTicks, bootTime.UtcTicks), TimeSpan.Zero);
-            var hoursOn = Math.Round(Math.Max(0, on.TotalHours), 2);
-            var hoursOnAc = Math.Round(hoursOn * Share(samples, sample => sample.OnAc) / 100, 2);
-            yield return ("Battery", new BatterySessionAnalysis { HoursOn = hoursOn, HoursOnAc = hoursOnAc, HoursOnBattery = Math.Round(hoursOn - hoursOnAc, 2) });
+            var interval = samples.Zip(samples.Skip(1), (first, next) => next.Timestamp - first.Timestamp).Where(gap => gap > TimeSpan.Zero).DefaultIfEmpty(Platform.DefaultInterval).Min();
+            var events = samples.Select(sample => (sample.Timestamp, ((PowerSource)sample.Value).OnAc ? StateTimeEstimationHelper.Event.State1 : StateTimeEstimationHelper.Event.State2, (TimeSpan?)null));
+            var (onAc, onBattery, _) = StateTimeEstimationHelper.Estimate(fromTime, toTime, events, interval, null);
+            var hoursOnAc = Math.Round(onAc.Sessions.Sum(session => session.EstimatedLength.TotalHours), 2);
+            var hoursOnBattery = Math.Round(onBattery.Sessions.Sum(session => session.EstimatedLength.TotalHours), 2);
+            yield return ("Battery", new BatterySessionAnalysis { HoursOn = Math.Round(hoursOnAc + hoursOnBattery, 2), HoursOnAc = hoursOnAc, HoursOnBattery = hoursOnBattery });
         }
     }
 }
