@@ -37,7 +37,11 @@ namespace NetworkPluginTests
         static NetworkFixture()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "Registry"));
+            Environment.SetEnvironmentVariable("TORRITIX_DEVICES", Directory.CreateDirectory(Path.Combine(Root, "Devices")).FullName);
         }
+
+        /// <summary>Gives the device stand-in a line, as from outside the process.</summary>
+        public void Device(string device, string line) => File.AppendAllText(Path.Combine(Root, "Devices", device), line + "\n");
 
         public NetworkFixture()
         {

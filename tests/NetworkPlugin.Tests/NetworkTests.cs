@@ -118,9 +118,11 @@ namespace NetworkPluginTests
         [Fact]
         public void NetworkContextCallsWorkOnTheContextsTheStandInReports()
         {
-            IntelConnectService.Connect("Home");
-            Thread.Sleep(20);
-            IntelConnectService.Connect("Office");
+            // The connections are given from outside.
+            _Service.Device("IntelConnect", "connect Home");
+            WaitFor(() => Network.GetConnectedNetworkSSID(), ssids => ssids != null && ssids.SequenceEqual(new[] { "Home" }));
+            _Service.Device("IntelConnect", "connect Office");
+            WaitFor(() => Network.GetConnectedNetworkSSID(), ssids => ssids != null && ssids.SequenceEqual(new[] { "Office" }));
 
             var connected = Network.GetConnectedNetworks().Single();
             Assert.Equal(("Office", ContextualNetworkType.Public, true), (connected.NetworkID, connected.NetworkType, connected.IsNew));

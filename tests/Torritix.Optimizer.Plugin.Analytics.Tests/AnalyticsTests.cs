@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -6,6 +7,7 @@ using System.Xml.Linq;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract.Analytics;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
+using Torritix.Enterprise.Client.Framework.Contract.DtpAdapter;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Xunit;
 
@@ -95,6 +97,21 @@ namespace Torritix.Optimizer.Plugin.Analytics.Tests
             info = analytics.GetSystemAnalysisInfo();
             Assert.Equal(new[] { 0u, 0u }, new[] { info.ReportCount, info.GeneratedReportCount });
             Assert.Equal(DateTime.MinValue, info.StartTime);
+        }
+
+        [Fact]
+        public void BatterySessionsCountTheSampledTimeOnly()
+        {
+            // Power-source samples a second apart for three seconds: the hours of the range before
+            // them (the machine was up, but nothing was sampled) are not counted.
+            var dtp = _Service.CommandRouter.Get<IDtpAdapter>();
+            var battery = new List<Type> { typeof(BatterySessionAnalysis) };
+            var from = DateTimeOffset.Now.AddHours(-10);
+            Assert.True(dtp.RequestPeriodicCollectionsForAnalytics(Guid.NewGuid(), battery, TimeSpan.FromSeconds(3), 1));
+            Thread.Sleep(4000);
+
+            var hours = (BatterySessionAnalysis)dtp.RetrieveAnalytics(typeof(BatterySessionAnalysis), from, DateTimeOffset.Now).Single().Value;
+            Assert.InRange(hours.HoursOn.Value, 0, 0.01);
         }
     }
 }

@@ -137,15 +137,14 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
         [Fact]
         public void Prestos3IsSupportedOnlyWithTheBiosAttributeEnabledAndTheEcInterface()
         {
+            // Enabled (as the BIOS stand-in starts), the EC interface (WMI) is asked next, which this host has not.
             Func<string, bool> answersFalseLogging = text => Logs(() => Assert.False(AppPerformance.IsPrestos3Supported()), text);
-            Assert.True(answersFalseLogging("Not Support GetBiosAttribute for Prestos3. Status: AttributeNotFound."));
+            Assert.True(answersFalseLogging("Prestos3. Value: True."));
             BiosIntfAgent.SetAttribute("Prestos3", "Disabled");
             Assert.True(answersFalseLogging("Prestos3. Value: False."));
-
-            // Enabled, the EC interface (WMI) is asked next, which this host has not.
-            BiosIntfAgent.SetAttribute("Prestos3", "Enabled");
-            Assert.True(answersFalseLogging("Prestos3. Value: True."));
             BiosIntfAgent.SetAttribute("Prestos3", null);
+            Assert.True(answersFalseLogging("Not Support GetBiosAttribute for Prestos3. Status: AttributeNotFound."));
+            BiosIntfAgent.SetAttribute("Prestos3", "Enabled");
         }
 
         [Fact]

@@ -201,12 +201,16 @@ namespace Torritix.Optimizer.Service.Tests
             Assert.True(toast.ActionTriggered(new ActionInfo { ContractName = "IAudio", FriendlyName = overlay.FriendlyName, ToastId = overlay.Id, Action = "Yes" }));
             Assert.Equal((double)DO_VoiceQualityMonitor_NotifyingState.Disable, Driver(MADevID.kSetVoiceQualityState));
 
-            // A call that ends takes the overlay away and tells the clients the voice settings; the
-            // dynamic-volume session's end shows its toast.
+            // A call (given from outside) that ends takes the overlay away and tells the clients the
+            // voice settings; the dynamic-volume session's end shows its toast.
             MaxxAudioDevice.Raise(DOAPIValueType.VoiceMonitor_OverlayStyle, DO_VoiceQualityMonitor_OverlayStyle.Default);
             Assert.Equal("VoiceQualityMonitoring", shown().Single().FriendlyName);
-            MaxxAudioDevice.SetParameter(MADevID.kIsCapturingStream, 1);
-            MaxxAudioDevice.SetParameter(MADevID.kIsCapturingStream, 0);
+            _Service.Service.Device("MaxxAudio", "set kIsCapturingStream 1");
+            _Service.Service.Device("MaxxAudio", "set kIsCapturingStream 0");
+            for (int wait = 0; wait < 50 && shown().Any(); wait++)
+            {
+                Thread.Sleep(100);
+            }
             Assert.Empty(shown());
             MaxxAudioDevice.Raise(DOAPIValueType.DVoipCallSessionEnded, null);
             Assert.Equal(("AudioDynamicVolume", false), (shown().Single().FriendlyName, shown().Single().IsOverlayDialog));

@@ -23,7 +23,7 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// The service with the VoIP apps and touchpad plug-ins, a BIOS with the touchpad enabled, telemetry
+    /// The service with the VoIP apps and touchpad plug-ins, the BIOS stand-in (the touchpad enabled), telemetry
     /// on towards the backend stand-in, and a registry of this test assembly's own.
     /// </summary>
     public sealed class CollaborationService : IDisposable
@@ -35,7 +35,6 @@ namespace Torritix.Optimizer.Service.Tests
 
         public CollaborationService()
         {
-            BiosIntfAgent.SetAttribute("CollaborationTouchpad", "Enabled");
             Service = new ServiceFixture();
             Backend = new TelemetryBackend(0, Path.Combine(Service.DataFolder, "Backend"));
             Backend.Start();
@@ -161,16 +160,18 @@ namespace Torritix.Optimizer.Service.Tests
                 Assert.Equal(State.Activated, Router.Get<ICollaborationTouchpad>().GetCurrentState());
                 Assert.True(Sent("CTP-SessionInfo", "SessionInfo", "Zoom"));
 
-                // A press turns the application's microphone on, which lights the button.
-                Assert.True(CtpDevice.Press((int)ButtonID.Microphone));
-                Assert.True(voip.GetButtonsState()[ButtonID.Microphone].On);
+                // A press given from outside turns the application's microphone on, which lights the button.
+                _Service.Service.Device("CollaborationTouchpad", "press Microphone");
+                WaitUntil(() => voip.GetButtonsState()[ButtonID.Microphone].On);
                 WaitUntil(() => CtpDevice.IsButtonLit((int)ButtonID.Microphone));
                 Assert.True(Sent("CTP-TapStatus", "MicrophoneTap", "ON"));
 
-                // The meeting's end deactivates the touchpad and sends the meeting's taps to the gains.
+                // The meeting's end deactivates the touchpad and sends the meeting's taps to the gains;
+                // with the application still running, the touchpad's discoverability toast shows.
                 End(meeting);
                 WaitUntil(() => CtpDevice.Status == CtpStatus.DeactivatedNoActiveMeeting);
                 Assert.Equal(State.DeactivatedNoActiveMeeting, Router.Get<ICollaborationTouchpad>().GetCurrentState());
+                WaitUntil(() => Router.Get<IToast>().GetList().Any(toast => toast.FriendlyName == "CTPDiscoverabilityToast"));
                 Assert.False(CtpDevice.Press((int)ButtonID.Camera));
                 WaitUntil(() => Taps().Any());
                 var taps = Taps().Single();

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using PlaTelemetryBackend;
 using Torritix.Client.Framework.Agent;
 using Torritix.Enterprise.Client.Framework.Agent;
-using Torritix.Enterprise.Client.Framework.BiosIntf;
 using Torritix.Enterprise.Client.Framework.Notification;
 
 namespace Torritix.Optimizer.Service.Tests
@@ -12,8 +11,8 @@ namespace Torritix.Optimizer.Service.Tests
     /// <summary>
     /// The service with the Privacy, System power configuration and power-management plug-ins over
     /// the BIOS stand-ins, started once for the tests, with a registry of this test assembly's own
-    /// (the service's registry values are machine-wide). The BIOS reports camera, microphone and
-    /// safe screen privacy, all off, with safe screen settable.
+    /// (the service's registry values are machine-wide). The BIOS stand-in starts with camera,
+    /// microphone and safe screen privacy, all off, with safe screen settable.
     /// </summary>
     public sealed class PowerService : IDisposable
     {
@@ -24,12 +23,6 @@ namespace Torritix.Optimizer.Service.Tests
 
         public PowerService()
         {
-            foreach (var attribute in new[] { "CameraPrivacy", "MicrophonePrivacy", "SafeScreenPrivacy" })
-            {
-                BiosIntfAgent.SetAttribute(attribute, "Disabled");
-            }
-            BiosIntfAgent.SetAttribute("SafeScreenControl", "Enabled");
-
             Service = new ServiceFixture();
             Backend = new TelemetryBackend(0, Path.Combine(Service.DataFolder, "Backend"));
             Backend.Start();

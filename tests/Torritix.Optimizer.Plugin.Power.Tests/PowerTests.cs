@@ -63,6 +63,27 @@ namespace Torritix.Optimizer.Service.Tests
                 BiosIntfAgent.SetAttribute("MicrophonePrivacy", "Disabled");
                 BiosIntfAgent.SetAttribute("SafeScreenControl", "Enabled");
                 BiosIntfAgent.SetAttribute("CameraPrivacy", "Disabled");
+                Router.Get<IToast>().RemoveByContractName("IPrivacy");
+            }
+        }
+
+        [Fact]
+        public void ACameraShutterClosedFromOutsideIsABiosAlertThatPrivacyShowsAsItsOverlay()
+        {
+            var toast = Router.Get<IToast>();
+            _Service.Service.Device("Bios", "set CameraPrivacy Enabled");
+            try
+            {
+                for (int wait = 0; wait < 50 && !toast.GetList().Any(item => item.ContractName == "IPrivacy" && item.FriendlyName == "Privacy_CameraLocked" && item.IsOverlayDialog); wait++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Contains(toast.GetList(), item => item.ContractName == "IPrivacy" && item.FriendlyName == "Privacy_CameraLocked" && item.IsOverlayDialog);
+            }
+            finally
+            {
+                BiosIntfAgent.SetAttribute("CameraPrivacy", "Disabled");
+                toast.RemoveByContractName("IPrivacy");
             }
         }
 

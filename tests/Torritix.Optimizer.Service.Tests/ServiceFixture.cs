@@ -16,7 +16,8 @@ namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
     /// Runs the service as its Main does, from the test folder, with its data folder in a temporary
-    /// folder (the DataFolderName registry value the service reads).
+    /// folder (the DataFolderName registry value the service reads) and the device stand-ins'
+    /// folder (TORRITIX_DEVICES) in it.
     /// </summary>
     public sealed class ServiceFixture : IDisposable
     {
@@ -27,6 +28,7 @@ namespace Torritix.Optimizer.Service.Tests
         public ServiceFixture()
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "OptimizerTests-" + Guid.NewGuid().ToString("N"));
+            System.Environment.SetEnvironmentVariable("TORRITIX_DEVICES", Directory.CreateDirectory(Path.Combine(DataFolder, "Devices")).FullName);
             using (var key = Registry.LocalMachine.CreateSubKey(ProductKey))
             {
                 key.SetValue("DataFolderName", DataFolder);
@@ -45,6 +47,9 @@ namespace Torritix.Optimizer.Service.Tests
         public string ServiceLog => File.ReadAllText(Path.Combine(DataFolder, "TorritixOptimizer", "Logs", "TorritixOptimizer.log"));
 
         public IPluginCommandRouter CommandRouter { get; private set; }
+
+        /// <summary>Gives the device stand-in a line, as from outside the process.</summary>
+        public void Device(string device, string line) => File.AppendAllText(Path.Combine(DataFolder, "Devices", device), line + "\n");
 
         /// <summary>Starts the service and waits until its bootstrap has activated the plug-ins.</summary>
         public void Start()
