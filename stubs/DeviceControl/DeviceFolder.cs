@@ -46,6 +46,10 @@ namespace DeviceControl
                     {
                         Take(device, command);
                     }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                    {
+                        // The folder went away or is not ours: the next look tries again.
+                    }
                     finally
                     {
                         Monitor.Exit(sync);
@@ -66,23 +70,15 @@ namespace DeviceControl
         {
             string file = System.IO.Path.Combine(Path, device);
             string taken = file + ".taken";
-            string[] lines;
-            try
-            {
-                if (!File.Exists(file))
-                {
-                    return;
-                }
-
-                File.Delete(taken);
-                File.Move(file, taken);
-                lines = File.ReadAllLines(taken);
-                File.Delete(taken);
-            }
-            catch (IOException)
+            if (!File.Exists(file))
             {
                 return;
             }
+
+            File.Delete(taken);
+            File.Move(file, taken);
+            string[] lines = File.ReadAllLines(taken);
+            File.Delete(taken);
 
             foreach (string line in lines)
             {
