@@ -8,8 +8,8 @@ using Torritix.Client.Framework.UX.WPF;
 namespace NGA.ThickClient.PreferencesPlugin
 {
     /// <summary>
-    /// The preferences plug-in: its page, and the services it shares with the telemetry consent
-    /// page plug-in.
+    /// The preferences plugin: its page, and the services it shares with the telemetry consent
+    /// page plugin.
     /// </summary>
     public interface INgaPreferencesPlugin : IThickClientPlugin, IConsolePagePlugin, IDisposable
     {
@@ -21,7 +21,7 @@ namespace NGA.ThickClient.PreferencesPlugin
 
         IDispatcherWrapper DispatcherWrapper { get; }
 
-        /// <summary>Called by the console once its plug-ins are loaded.</summary>
+        /// <summary>Called by the console once its plugins are loaded.</summary>
         void OnStartPlugin();
 
         /// <summary>Called by the console when it closes.</summary>
@@ -60,11 +60,11 @@ namespace NGA.ThickClient.PreferencesPlugin
     }
 
     /// <summary>
-    /// The user's preferences, kept by the notification manager's preference plug-in.
+    /// The user's preferences, kept by the notification manager's preference plugin.
     /// </summary>
     public interface ITelemetryService : IDisposable
     {
-        /// <summary>Raised with the preference plug-in's new condition.</summary>
+        /// <summary>Raised with the preference plugin's new condition.</summary>
         event EventHandler<PluginCondition> PreferencePluginConditionEvent;
 
         Task<PluginCondition> GetPreferencePluginConditionAsync();
@@ -78,11 +78,11 @@ namespace NGA.ThickClient.PreferencesPlugin
 
     /// <summary>
     /// The system-wide telemetry consent, kept by the notification manager's telemetry consent
-    /// plug-in.
+    /// plugin.
     /// </summary>
     public interface ITelemetryConsentService : IDisposable
     {
-        /// <summary>Raised with the consent plug-in's new condition.</summary>
+        /// <summary>Raised with the consent plugin's new condition.</summary>
         event EventHandler<PluginCondition> TelemetryConsentPluginConditionEvent;
 
         /// <summary>Raised when the consent has changed, by anyone.</summary>

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace NGA.ThickClient.PreferencesPlugin
 {
     /// <summary>
-    /// The preferences page; its view model comes from the preferences plug-in, which configures
+    /// The preferences page; its view model comes from the preferences plugin, which configures
     /// it when the page is first shown.
     /// </summary>
     public partial class NGAPreferencesPage : UserControl

@@ -39,7 +39,7 @@ namespace NGA.ThickClient.PreferencesPlugin
 
         public string DoneText => Resources.Resources.Ok_Button;
 
-        /// <summary>The privacy notice the page shows; null until the preferences plug-in has written it.</summary>
+        /// <summary>The privacy notice the page shows; null until the preferences plugin has written it.</summary>
         public Uri PrivacyHtmlUri => string.IsNullOrEmpty(_privacyHtmlStorage.FilePath) ? null : new Uri(_privacyHtmlStorage.FilePath);
 
         /// <summary>The consent shown; null until it has been read.</summary>

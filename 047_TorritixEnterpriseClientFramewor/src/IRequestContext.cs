@@ -1,7 +1,7 @@
 namespace Torritix.Enterprise.Client.Framework.Request
 {
     /// <summary>
-    /// Who a call came from: an external client (ExternalRequestContext) or another plug-in
+    /// Who a call came from: an external client (ExternalRequestContext) or another plugin
     /// (InternalRequestContext).
     /// </summary>
     public interface IRequestContext

@@ -5,7 +5,7 @@ using Torritix.Obviria.Configuration;
 namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
-    /// Gives a plug-in's configuration class T the values of the product's environment file
+    /// Gives a plugin's configuration class T the values of the product's environment file
     /// Environment\[T].cfg, held in memory; without the file T keeps its defaults.
     /// </summary>
     public class ConfigurationHandler<T> : IConfigurationHandler

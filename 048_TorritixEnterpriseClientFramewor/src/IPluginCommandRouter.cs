@@ -8,18 +8,18 @@ using Torritix.Enterprise.Client.Framework.Contract.ServiceProxy;
 namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
-    /// How a plug-in reaches the other plug-ins: their contracts, and events to all that listen.
+    /// How a plugin reaches the other plugins: their contracts, and events to all that listen.
     /// </summary>
     public interface IPluginCommandRouter
     {
         /// <summary>
-        /// A proxy of the plug-in implementing the contract, which activates it on each call; null
-        /// when no plug-in implements it.
+        /// A proxy of the plugin implementing the contract, which activates it on each call; null
+        /// when no plugin implements it.
         /// </summary>
         T Get<T>() where T : IContract;
 
         /// <summary>
-        /// Sends the event to every plug-in notified of it; the source is the caller's contract.
+        /// Sends the event to every plugin notified of it; the source is the caller's contract.
         /// </summary>
         void NotifyAll(Guid eventId, string eventType, IReadOnlyList<NotificationArgument> args);
     }

@@ -16,7 +16,7 @@ namespace Torritix.Enterprise.Client.Framework
     /// <summary>
     /// The service's logging: Logs\TorritixOptimizer.log in the data folder (Info and up, Debug and
     /// up in debug mode), and the gains records (levels 8000 to 9999) as XML entries in
-    /// Gains\[level name].xml, which the Gains plug-in reads back.
+    /// Gains\[level name].xml, which the Gains plugin reads back.
     /// </summary>
     public static class Log
     {

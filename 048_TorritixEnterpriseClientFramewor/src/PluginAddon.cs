@@ -9,8 +9,8 @@ using Torritix.Enterprise.Client.Framework.Settings;
 namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
-    /// Extends a plug-in from outside: it sees the plug-in's settings, router and storage, and
-    /// runs beside the plug-in's own start, stop, activation and deactivation.
+    /// Extends a plugin from outside: it sees the plugin's settings, router and storage, and
+    /// runs beside the plugin's own start, stop, activation and deactivation.
     /// </summary>
     public abstract class PluginAddon
     {
@@ -51,8 +51,8 @@ namespace Torritix.Enterprise.Client.Framework
     }
 
     /// <summary>
-    /// Makes an add-on for each plug-in. Providers are found by reflection, public or not, in the
-    /// loaded assemblies and in those the plug-in's assembly references.
+    /// Makes an add-on for each plugin. Providers are found by reflection, public or not, in the
+    /// loaded assemblies and in those the plugin's assembly references.
     /// </summary>
     public abstract class PluginAddonProvider
     {

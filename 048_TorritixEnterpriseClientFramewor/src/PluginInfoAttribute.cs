@@ -3,7 +3,7 @@ using System;
 namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
-    /// Identifies a plug-in class: exactly one on each Plugin&lt;T&gt; (see PluginMetadata).
+    /// Identifies a plugin class: exactly one on each Plugin&lt;T&gt; (see PluginMetadata).
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class PluginInfoAttribute : Attribute

@@ -15,10 +15,10 @@ using Torritix.Obviria.Logger;
 namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
-    /// The plug-in side of the host: the agent starts and stops it, the plug-in manager activates
-    /// and deactivates it, the event manager notifies it, and other plug-ins call its contract.
+    /// The plugin side of the host: the agent starts and stops it, the plugin manager activates
+    /// and deactivates it, the event manager notifies it, and other plugins call its contract.
     /// Start builds the settings and configuration handlers and the add-ons, then runs OnStart;
-    /// activation leaves the plug-in Inactive unless OnActivate sets another state. An exception
+    /// activation leaves the plugin Inactive unless OnActivate sets another state. An exception
     /// from OnStart, OnActivate or OnDeactivate leaves it Failed.
     /// </summary>
     public abstract class PluginPrinciple : IAgentPlugin, IContract, IManagedPlugin, IPluginNotificationHandler
@@ -43,7 +43,7 @@ namespace Torritix.Enterprise.Client.Framework
 
         public event PluginStateChangedEventHandler PluginStateChanged;
 
-        /// <summary>The contract the plug-in implements.</summary>
+        /// <summary>The contract the plugin implements.</summary>
         public Type ContractType { get; }
 
         /// <summary>The contract name without its leading I ("Gains").</summary>
@@ -55,7 +55,7 @@ namespace Torritix.Enterprise.Client.Framework
 
         public IPluginCommandRouter CommandRouter => _CommandRouter ?? (_CommandRouter = new PluginCommandRouter(PluginStorage, ContractType));
 
-        /// <summary>The host's scheduler, seen as this plug-in's events only.</summary>
+        /// <summary>The host's scheduler, seen as this plugin's events only.</summary>
         public IPluginScheduler Scheduler => _Scheduler ?? (_Scheduler = CreateScheduler(PluginStorage.GetScheduler()));
 
         public IPluginSettingsWirable PluginSettings => _PluginSettings;
@@ -163,7 +163,7 @@ namespace Torritix.Enterprise.Client.Framework
         }
 
         /// <summary>
-        /// A plug-in that is not activated takes the event only when its activation mode lets the
+        /// A plugin that is not activated takes the event only when its activation mode lets the
         /// event activate it.
         /// </summary>
         void IPluginNotificationHandler.OnNotification(Guid eventId, string source, string eventType, IReadOnlyList<NotificationArgument> args)
@@ -179,7 +179,7 @@ namespace Torritix.Enterprise.Client.Framework
         }
 
         /// <summary>
-        /// Registers the plug-in with the event manager: NotifyIncluding and NotifyExcluding name
+        /// Registers the plugin with the event manager: NotifyIncluding and NotifyExcluding name
         /// the events, anything else gets them all.
         /// </summary>
         protected void EnableNotifying(NotifyingActivationMode activationMode, NotifyingMode notifyingMode)
@@ -229,13 +229,13 @@ namespace Torritix.Enterprise.Client.Framework
         {
         }
 
-        /// <summary>Called once at start: the handlers of the plug-in's settings.</summary>
+        /// <summary>Called once at start: the handlers of the plugin's settings.</summary>
         protected virtual SettingsRequestHandler[] CreateSettingsHandler()
         {
             return new SettingsRequestHandler[0];
         }
 
-        /// <summary>Called once at start: the handler of the plug-in's configuration, or null.</summary>
+        /// <summary>Called once at start: the handler of the plugin's configuration, or null.</summary>
         protected virtual IConfigurationHandler CreateConfigurationHandler()
         {
             return null;
@@ -250,8 +250,8 @@ namespace Torritix.Enterprise.Client.Framework
         internal abstract IPluginScheduler CreateScheduler(Obviria.Scheduler.IScheduler scheduler);
 
         /// <summary>
-        /// Sets the passing state, runs the add-ons and the plug-in, and then the end state unless
-        /// the plug-in set another one.
+        /// Sets the passing state, runs the add-ons and the plugin, and then the end state unless
+        /// the plugin set another one.
         /// </summary>
         private void Change(PluginState passing, PluginStateInfo end, Action action, Func<PluginAddon, Action> addonAction)
         {
@@ -278,7 +278,7 @@ namespace Torritix.Enterprise.Client.Framework
             }
         }
 
-        /// <summary>An add-on that fails is logged; the plug-in goes on.</summary>
+        /// <summary>An add-on that fails is logged; the plugin goes on.</summary>
         private void Run(Action action, PluginAddon addon)
         {
             Run(_ => action(), (object)null, addon);
@@ -298,13 +298,13 @@ namespace Torritix.Enterprise.Client.Framework
     }
 
     /// <summary>
-    /// Base of every optimizer plug-in T, which carries one PluginInfo attribute and implements one
+    /// Base of every optimizer plugin T, which carries one PluginInfo attribute and implements one
     /// contract; the agent creates it through its (IAgent) constructor.
     /// </summary>
     public abstract class Plugin<T> : PluginPrinciple
         where T : Plugin<T>
     {
-        /// <summary>The plug-in last created.</summary>
+        /// <summary>The plugin last created.</summary>
         public static T Instance { get; private set; }
 
         protected Plugin(IAgent agent)

@@ -4,8 +4,8 @@ using Torritix.Enterprise.Client.Framework.Agent;
 namespace Torritix.Enterprise.Client.Framework
 {
     /// <summary>
-    /// What a plug-in and its add-ons reach of the host: the plug-in manager, and (static, for
-    /// code that has no plug-in at hand) the registry by full path.
+    /// What a plugin and its add-ons reach of the host: the plugin manager, and (static, for
+    /// code that has no plugin at hand) the registry by full path.
     /// </summary>
     public sealed class Storage
     {

@@ -5,7 +5,7 @@ using System.Linq;
 namespace Torritix.Enterprise.Client.Framework.Contract
 {
     /// <summary>
-    /// Maps contract names ("IAudio") to the contract interfaces of this assembly, and plug-ins to
+    /// Maps contract names ("IAudio") to the contract interfaces of this assembly, and plugins to
     /// the contract they implement.
     /// </summary>
     public static class ContractManager
@@ -23,7 +23,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract
         }
 
         /// <summary>
-        /// The most derived contract interface the plug-in implements; null when it implements
+        /// The most derived contract interface the plugin implements; null when it implements
         /// none beyond IContract.
         /// </summary>
         public static Type GetImplementedContract(this IContract contractPlugin)

@@ -4,7 +4,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Toast;
 namespace Torritix.Enterprise.Client.Framework.Contract
 {
     /// <summary>
-    /// Base of every plug-in contract: the members each plug-in answers whatever its state.
+    /// Base of every plugin contract: the members each plugin answers whatever its state.
     /// </summary>
     public interface IContract
     {

@@ -4,7 +4,7 @@ using Torritix.GalveVex.Sdk.Common.PluginInterfaces.DataManager;
 
 namespace Torritix.GalveVex.Common
 {
-    /// <summary>Ids of the data platform's plug-ins, per sub-agent.</summary>
+    /// <summary>Ids of the data platform's plugins, per sub-agent.</summary>
     public static class PluginInformation
     {
         public static class Transmission

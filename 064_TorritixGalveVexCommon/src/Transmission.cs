@@ -115,7 +115,7 @@ namespace Torritix.GalveVex.Common
         public override void WriteJson(JsonWriter writer, Transmitter value, JsonSerializer serializer) => writer.WriteValue(value.Name);
     }
 
-    /// <summary>Keeps the transmission queue across restarts: a plug-in of the transmission agent.</summary>
+    /// <summary>Keeps the transmission queue across restarts: a plugin of the transmission agent.</summary>
     public interface IDataManager : Torritix.Client.Framework.Interfaces.IAgentPlugin
     {
         Task PersistQueueItemAsync(DateTimeOffset actionTime, TransmissionDataUnit dataUnit, CancellationToken cancellationToken);

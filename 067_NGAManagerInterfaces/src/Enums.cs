@@ -1,6 +1,6 @@
 namespace NGA.Manager.Interfaces
 {
-    /// <summary>Which systray plug-in kind shows a custom operation, or which kind a removal ends.</summary>
+    /// <summary>Which systray plugin kind shows a custom operation, or which kind a removal ends.</summary>
     public enum NotificationType
     {
         CustomNotification,

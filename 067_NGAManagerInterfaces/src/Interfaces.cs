@@ -24,7 +24,7 @@ namespace NGA.Manager.Interfaces
     }
 
     /// <summary>
-    /// Implemented by a plug-in that sends notifications, to receive its users' answers.
+    /// Implemented by a plugin that sends notifications, to receive its users' answers.
     /// </summary>
     public interface INotificationResponse : IFrameworkPlugin
     {
@@ -52,7 +52,7 @@ namespace NGA.Manager.Interfaces
         public string ProtocolUri { get; set; }
     }
 
-    /// <summary>The page plug-in a launch opens, what it is handed and its priority.</summary>
+    /// <summary>The page plugin a launch opens, what it is handed and its priority.</summary>
     public class ProtocolParameters
     {
         public ProtocolParameters(Guid startingPlugin, string pluginParamter = null, int? pluginPriority = null)

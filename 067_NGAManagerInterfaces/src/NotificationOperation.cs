@@ -21,7 +21,7 @@ namespace NGA.Manager.Interfaces
 
     /// <summary>
     /// A notification operation with its payload: each kind sets its own payload property and
-    /// leaves the others null. Custom notifications and popups are rendered by the systray plug-in
+    /// leaves the others null. Custom notifications and popups are rendered by the systray plugin
     /// <see cref="SysTrayPluginId"/> from <see cref="CustomNotification"/>.
     /// </summary>
     public class NotificationOperation : INotificationOperation

@@ -9,8 +9,8 @@ using Torritix.Client.Framework.Plugin.SecureStorage.Interfaces;
 namespace NGA.Storage
 {
     /// <summary>
-    /// One store of the secure storage plug-in, holding values as JSON. Values typed by an
-    /// interface keep their concrete type in the JSON. The plug-in is looked up on each call, so
+    /// One store of the secure storage plugin, holding values as JSON. Values typed by an
+    /// interface keep their concrete type in the JSON. The plugin is looked up on each call, so
     /// a call fails with <see cref="SecureStorageNotInitializedException"/> while it is missing.
     /// </summary>
     public class StorageWrapper
@@ -66,7 +66,7 @@ namespace NGA.Storage
     }
 
     /// <summary>
-    /// Storage keys made of two parts joined by '_' (a SID or plug-in id, then an id).
+    /// Storage keys made of two parts joined by '_' (a SID or plugin id, then an id).
     /// </summary>
     public static class KeyHelper
     {

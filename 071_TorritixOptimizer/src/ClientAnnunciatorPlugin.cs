@@ -10,7 +10,7 @@ using Torritix.Obviria.Logger;
 namespace Torritix.Optimizer.Service
 {
     /// <summary>
-    /// Hands the plug-ins' messages to the registered clients: each client has a queue that its
+    /// Hands the plugins' messages to the registered clients: each client has a queue that its
     /// connection takes the messages from (Receive, which the command router serves to the
     /// clients of other processes).
     /// </summary>

@@ -35,8 +35,8 @@ namespace Torritix.Optimizer.Service
         }
 
         /// <summary>
-        /// The agent loads its plug-ins (the bootstrap and the framework plug-ins) from this
-        /// assembly and the framework's auto-update plug-in (which the Update plug-in brings), if
+        /// The agent loads its plugins (the bootstrap and the framework plugins) from this
+        /// assembly and the framework's auto-update plugin (which the Update plugin brings), if
         /// signed by a listed certificate that the Trust store holds.
         /// </summary>
         public static UnifiedAgentConfig CreateConfig()

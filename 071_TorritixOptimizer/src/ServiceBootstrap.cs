@@ -17,9 +17,9 @@ using Torritix.Optimizer.Endpoint;
 namespace Torritix.Optimizer.Service
 {
     /// <summary>
-    /// Starts the optimizer once the framework plug-ins are started: the event manager, the
-    /// scheduler (data folder\Schedule\Scheduler.dat) and the plug-in manager, which takes the
-    /// framework plug-ins, loads the plug-ins Plugins.xml lists from the service's folder and
+    /// Starts the optimizer once the framework plugins are started: the event manager, the
+    /// scheduler (data folder\Schedule\Scheduler.dat) and the plugin manager, which takes the
+    /// framework plugins, loads the plugins Plugins.xml lists from the service's folder and
     /// activates them all. Stopping deactivates them.
     /// </summary>
     [PluginRequires(Id = SettingsPlugin.Id), PluginRequires(Id = ToastPlugin.Id), PluginRequires(Id = ClientAnnunciatorPlugin.Id)]
@@ -36,7 +36,7 @@ namespace Torritix.Optimizer.Service
             _Storage = new AgentPluginStorage(agent);
         }
 
-        /// <summary>The service's own command router, which calls the plug-ins in-process.</summary>
+        /// <summary>The service's own command router, which calls the plugins in-process.</summary>
         public IPluginCommandRouter CommandRouter { get; private set; }
 
         public AgentPluginInfo GetAgentPluginInfo()
@@ -50,7 +50,7 @@ namespace Torritix.Optimizer.Service
             _Scheduler = new EventScheduler(Path.Combine(ApplicationData.LocalFolder, "Schedule", "Scheduler.dat"));
             _Storage.SetScheduler(_Scheduler);
             // The LorveVan library's start: its settings file (OOBE completion), the installed
-            // app-config package expanded before the plug-ins read it, the package's regular
+            // app-config package expanded before the plugins read it, the package's regular
             // update, and the wait for Windows setup to end.
             LorveVan.ConfigurationManager.ConfigureSettingsFile();
             LorveVan.ConfigurationManager.Initialize();

@@ -12,10 +12,10 @@ using Torritix.Enterprise.Client.Framework.Settings;
 namespace Torritix.Optimizer.Service
 {
     /// <summary>
-    /// The settings of every plug-in: a name's first part is the plug-in's settings root (its
-    /// contract name), the rest is the name within the plug-in's settings handlers.
+    /// The settings of every plugin: a name's first part is the plugin's settings root (its
+    /// contract name), the rest is the name within the plugin's settings handlers.
     /// </summary>
-    [PluginInfo(Id, "Settings", Version = "1.0", Description = "The settings of all plug-ins.")]
+    [PluginInfo(Id, "Settings", Version = "1.0", Description = "The settings of all plugins.")]
     public sealed class SettingsPlugin : Plugin<SettingsPlugin>, ISettings, IAggregatedSettings
     {
         public const string Id = "5C3A9E1F-2B47-4D8A-B6C0-7E1D9F2A4B63";
@@ -35,7 +35,7 @@ namespace Torritix.Optimizer.Service
 
         public object GetValue(SettingsName name) => Find(name, out var relative).GetValue(relative);
 
-        /// <summary>Null for a name no plug-in holds.</summary>
+        /// <summary>Null for a name no plugin holds.</summary>
         public SettingsItem GetItem(SettingsName name) => FindPlugin(name)?.PluginSettings.GetItem(Relative(name));
 
         public IReadOnlyList<SettingsItem> GetItemList() => GetItemList("*", (Predicate<SettingsBaseItemMetadata>)null);

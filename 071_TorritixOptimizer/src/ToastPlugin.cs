@@ -11,12 +11,12 @@ using Torritix.Obviria.Configuration;
 namespace Torritix.Optimizer.Service
 {
     /// <summary>
-    /// Keeps the plug-ins' toasts and overlay dialogs and hands them to the notification host,
+    /// Keeps the plugins' toasts and overlay dialogs and hands them to the notification host,
     /// unless notifications are off, or off for the toast's contract or friendly name; hands the
-    /// user's actions back to the plug-in that sent the toast. What is turned off is kept in the
+    /// user's actions back to the plugin that sent the toast. What is turned off is kept in the
     /// IToast settings (Toast.ToastSettings.cfg in the data folder).
     /// </summary>
-    [PluginInfo(Id, "Toast", Version = "1.0", Description = "Shows the plug-ins' toasts.")]
+    [PluginInfo(Id, "Toast", Version = "1.0", Description = "Shows the plugins' toasts.")]
     public sealed class ToastPlugin : Plugin<ToastPlugin>, IToast
     {
         public const string Id = "2F7B9C4D-6E18-4A53-8B0F-D1C3E5A7B946";
@@ -80,8 +80,8 @@ namespace Torritix.Optimizer.Service
         public bool RemoveAll() => Remove(item => true);
 
         /// <summary>
-        /// Hands the action to the plug-in of the action's contract and takes the toast away; false
-        /// when no plug-in has that contract.
+        /// Hands the action to the plugin of the action's contract and takes the toast away; false
+        /// when no plugin has that contract.
         /// </summary>
         public bool ActionTriggered(ActionInfo actionInfo)
         {
@@ -173,7 +173,7 @@ namespace Torritix.Optimizer.Service
     /// </summary>
     internal sealed class ToastSettings : Config<ToastSettings>
     {
-        public static ConfigItem<bool> GlobalNotificationsEnabled => Get(true, new SettingsMetadata("Shows the plug-ins' toasts and dialogs", new[] { bool.TrueString, bool.FalseString }));
+        public static ConfigItem<bool> GlobalNotificationsEnabled => Get(true, new SettingsMetadata("Shows the plugins' toasts and dialogs", new[] { bool.TrueString, bool.FalseString }));
 
         public static ConfigItem<string[]> DisabledContractNames => Get(new string[0], new SettingsMetadata("Contracts whose toasts are turned off", isInternal: true));
 

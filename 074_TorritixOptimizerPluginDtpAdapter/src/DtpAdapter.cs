@@ -10,7 +10,7 @@ using Torritix.Obviria.Logger;
 namespace Torritix.Optimizer.Plugin.DtpAdapter
 {
     /// <summary>
-    /// The service's way to the data platform (DTP) for the other plug-ins: one-off and periodic
+    /// The service's way to the data platform (DTP) for the other plugins: one-off and periodic
     /// collection, analytics over a time range and subscriptions. A subscriber gets its items through
     /// <see cref="IDtpCallback"/> of the contract it names, reached through the command router.
     /// </summary>
@@ -84,7 +84,7 @@ namespace Torritix.Optimizer.Plugin.DtpAdapter
         }
 
         /// <summary>
-        /// The items go to the plug-in implementing pluginType (a contract) as they are collected;
+        /// The items go to the plugin implementing pluginType (a contract) as they are collected;
         /// its periodic request decides how often.
         /// </summary>
         public bool Subscribe(Guid appId, Type pluginType, List<Type> datatypeTypes)

@@ -11,7 +11,7 @@ using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
 namespace Torritix.Enterprise.Client.Framework.Client
 {
     /// <summary>
-    /// Calls the contracts of the plug-ins of another process (the optimizer service) through its
+    /// Calls the contracts of the plugins of another process (the optimizer service) through its
     /// command router.
     /// </summary>
     public sealed class CommandRouterClient

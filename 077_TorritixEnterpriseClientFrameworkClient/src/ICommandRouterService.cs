@@ -9,7 +9,7 @@ namespace Torritix.Enterprise.Client.Framework.Client
 {
     /// <summary>
     /// The wire contract of the command router: one operation carries any contract call, another
-    /// hands a client that registered with the client annunciator its messages. A plug-in
+    /// hands a client that registered with the client annunciator its messages. A plugin
     /// refused for its state answers with its state detail; any other error with its exception
     /// detail.
     /// </summary>

@@ -18,7 +18,7 @@ using Torritix.Obviria.ServiceModel.Dispatcher;
 namespace Torritix.Enterprise.Client.Framework.Dispatcher
 {
     /// <summary>
-    /// Serves the contracts of the service's plug-ins to other processes at the address the
+    /// Serves the contracts of the service's plugins to other processes at the address the
     /// service's configuration gives its router, and the client annunciator's messages to the
     /// clients that registered with it.
     /// </summary>
@@ -34,7 +34,7 @@ namespace Torritix.Enterprise.Client.Framework.Dispatcher
 
         /// <returns>
         /// Null when the router has no address or cannot listen: the service then runs on for its
-        /// own plug-ins only.
+        /// own plugins only.
         /// </returns>
         public static CommandRouterHost Open(string routerId, IPluginStorage storage)
         {
@@ -82,7 +82,7 @@ namespace Torritix.Enterprise.Client.Framework.Dispatcher
             }
 
             /// <summary>
-            /// Finds the plug-in of the contract, activates it (as the service's own contract
+            /// Finds the plugin of the contract, activates it (as the service's own contract
             /// proxies do, members of IContract excepted) and calls it in the caller's external
             /// request context. An exception that knows its fault returns that fault; any other
             /// returns its exception detail.

@@ -17,12 +17,12 @@ using Torritix.GalveVex.Sdk.Common;
 namespace Torritix.Client.Framework.AutoUpdate
 {
     /// <summary>
-    /// The auto-update plug-in of an agent. A product registers its update server: each check
+    /// The auto-update plugin of an agent. A product registers its update server: each check
     /// downloads the manifest DLL, which must be signed by a signer the agents trust
     /// (<see cref="CommonValues"/>), and reads its JSON; a version above the running program's is an
     /// update. Its package is downloaded beside the manifest, verified the same way, verified again
     /// right before it runs, and succeeds when it exits with 0 (or 3010, reboot required). Steps run
-    /// one at a time on the plug-in's own thread.
+    /// one at a time on the plugin's own thread.
     /// </summary>
     public sealed class AutoUpdatePlugin : IAgentPlugin, IAutoUpdate, IDisposable
     {

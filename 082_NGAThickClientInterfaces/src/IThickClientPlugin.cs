@@ -4,7 +4,7 @@ using Torritix.Client.Framework.UX.WPF;
 namespace NGA.ThickClient.Interfaces
 {
     /// <summary>
-    /// A plug-in of the thick client (the MyTorritix console).
+    /// A plugin of the thick client (the MyTorritix console).
     /// </summary>
     public interface IThickClientPlugin : IConsolePlugin
     {

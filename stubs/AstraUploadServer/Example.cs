@@ -1,4 +1,4 @@
-// The SDK example: does what the upload plug-in (026) does with the Astra SDK, against the upload
+// The SDK example: does what the upload plugin (026) does with the Astra SDK, against the upload
 // service stand-in (UploadServer.cs) that the configuration points at.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
-// Stands in for the collaboration touchpad's driver (a device, not here), which the touchpad plug-in
-// (014) opens and drives on Windows. It keeps what the plug-in sets (the feature and button switches,
+// Stands in for the collaboration touchpad's driver (a device, not here), which the touchpad plugin
+// (014) opens and drives on Windows. It keeps what the plugin sets (the feature and button switches,
 // each button's light, visibility and breathing, the brightness, the click mode, the activation
 // status) and raises the driver's button-press and status callbacks. Attached, Detachable,
 // BiDirectionSwipe, Press and Activate play the device's side, also from outside the process: the

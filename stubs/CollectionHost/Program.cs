@@ -1,6 +1,6 @@
 // Stands in for the maker's collection host and system-notification host, which load the camera
 // collector (027), the network retrievers (028) and the system-notification providers (029) as
-// plug-ins. It does each host's part once: it calls the collector's [CollectionMethod] for all
+// plugins. It does each host's part once: it calls the collector's [CollectionMethod] for all
 // cameras, asks the static retriever for every adapter, and creates, activates and deactivates each
 // provider, printing what comes back or the failure the call ends in.
 using System;

@@ -1,5 +1,5 @@
 // Stands in for the MyTorritix console (the thick client), a WPF host program of the maker that
-// loads the page plug-ins 040-044. It does the console's part that runs without WPF: it loads each
+// loads the page plugins 040-044. It does the console's part that runs without WPF: it loads each
 // [Plugin] class of the NGA.ThickClient.*Plugin.dll files beside it through its constructor, handing
 // in the console's services, keeps the gear menu, navigation, events and home-page queue, and hands
 // out the interfaces the running notification manager publishes to user sessions, through the
@@ -30,7 +30,7 @@ namespace ConsoleHost
 
         /// <param name="dataDirectory">The console's data folder.</param>
         /// <param name="agentName">The agent whose published interfaces the console hands out (the notification manager), or null.</param>
-        /// <param name="log">Where the plug-ins' logs go.</param>
+        /// <param name="log">Where the plugins' logs go.</param>
         public ExampleConsole(string dataDirectory, string agentName, TextWriter log)
         {
             ConsoleDataDirectory = dataDirectory;
@@ -49,7 +49,7 @@ namespace ConsoleHost
         /// <summary>The gear menu's items, in their order.</summary>
         public List<GearMenuItem> GearMenu { get; } = new List<GearMenuItem>();
 
-        /// <summary>What the window showed: a plug-in id, "home" or "back".</summary>
+        /// <summary>What the window showed: a plugin id, "home" or "back".</summary>
         public List<string> Shown { get; } = new List<string>();
 
         public List<(PrioritizedShowPlugin Page, int Priority)> HomePageQueue { get; } = new List<(PrioritizedShowPlugin, int)>();
@@ -57,8 +57,8 @@ namespace ConsoleHost
         public List<string> RaisedEvents { get; } = new List<string>();
 
         /// <summary>
-        /// Creates every console plug-in class of the plug-in files in the folder, then tells them
-        /// that all are loaded and starts the preferences plug-in.
+        /// Creates every console plugin class of the plugin files in the folder, then tells them
+        /// that all are loaded and starts the preferences plugin.
         /// </summary>
         public void LoadPlugins(string folder)
         {
@@ -154,7 +154,7 @@ namespace ConsoleHost
         public IFrameworkPlugin FindPluginByGuid(Guid pluginId) => Plugins.FirstOrDefault(p => IdOf(p) == pluginId);
 
         /// <summary>
-        /// A console plug-in of the type, else the interface of the type that the notification
+        /// A console plugin of the type, else the interface of the type that the notification
         /// manager publishes to user sessions, while it runs.
         /// </summary>
         public T FindPluginByType<T>() where T : class
@@ -170,7 +170,7 @@ namespace ConsoleHost
             }
         }
 
-        /// <summary>What the console does when it closes: it stops the preferences plug-in and disposes the plug-ins.</summary>
+        /// <summary>What the console does when it closes: it stops the preferences plugin and disposes the plugins.</summary>
         public void Dispose()
         {
             if (_closed)

@@ -1,5 +1,5 @@
 // Stands in for the coclasses of the DataVault collector's COM server (a collector service of the
-// maker, not in this tree), as the legacy DataVault path of the Analytics plug-in (DdvComWrapper)
+// maker, not in this tree), as the legacy DataVault path of the Analytics plugin (DdvComWrapper)
 // creates them. Plain stand-in: performance mode has nothing to switch and no periodic record is held.
 // Built into Torritix.Optimizer.Plugin.Analytics beside the collector's interfaces (011's
 // DataVault/CollectorAPI), which these classes implement.

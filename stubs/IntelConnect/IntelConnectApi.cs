@@ -1,5 +1,5 @@
 // Stands in for the Intel connectivity API (IntelConnectApi.dll), the client side of the pipe to
-// the Intel Connectivity Network Service: the types the Network plug-in (017) uses. The service
+// the Intel Connectivity Network Service: the types the Network plugin (017) uses. The service
 // end is IntelConnectService in this folder.
 using System;
 using System.Collections.Generic;

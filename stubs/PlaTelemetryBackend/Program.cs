@@ -9,7 +9,7 @@ namespace PlaTelemetryBackend
     {
         /// <summary>
         /// PlaTelemetryBackend [--port N] [--folder DIR]. Serves until Ctrl-C, printing each record;
-        /// the Telemetry plug-in reaches it through EndpointUrl http://127.0.0.1:N/ in its .cfg files.
+        /// the Telemetry plugin reaches it through EndpointUrl http://127.0.0.1:N/ in its .cfg files.
         /// </summary>
         public static int Main(string[] args)
         {

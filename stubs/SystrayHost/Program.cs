@@ -21,7 +21,7 @@ internal static class Program
 {
     private const string Manager = "NGA.NotificationManager";
 
-    /// <summary>The example producer's id; its answers wait in the response cache, as no plug-in has it.</summary>
+    /// <summary>The example producer's id; its answers wait in the response cache, as no plugin has it.</summary>
     private static readonly Guid ProducerId = new( "{0b6f3a9c-5d24-4e17-a8c2-7f9e1d3b6a50}" );
 
     private static readonly JsonSerializerSettings PrintSettings = new() { NullValueHandling = NullValueHandling.Ignore, Converters = { new StringEnumConverter() } };

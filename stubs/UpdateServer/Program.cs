@@ -9,7 +9,7 @@ namespace UpdateServer
         /// <summary>
         /// UpdateServer [--port N] [--folder DIR]. Serves the files of DIR (by default its own folder,
         /// which the build gives the signed manifest DLL and package) until Ctrl-C, printing each
-        /// request; the Update plug-in reaches it through UpdateUrl in its UpdateConfig.cfg.
+        /// request; the Update plugin reaches it through UpdateUrl in its UpdateConfig.cfg.
         /// </summary>
         public static int Main(string[] args)
         {

@@ -13,7 +13,7 @@ using Xunit;
 namespace LorveVan.Tests
 {
     /// <summary>
-    /// Each test starts the service, calls the LorveVan plug-in and library as their callers do,
+    /// Each test starts the service, calls the LorveVan plugin and library as their callers do,
     /// and stops it.
     /// </summary>
     public sealed class LorveVanTests : IClassFixture<LorveVanServiceFixture>, IDisposable
@@ -102,8 +102,8 @@ namespace LorveVan.Tests
             Assert.Equal(FeatureValue.False, ConfigurationManager.GetSelectedFeature(FeatureName.Power));
             Assert.True(ConfigurationManager.IsSilentInstall());
 
-            // Headless mode leaves out the plug-ins that need a user; the unselected Power feature
-            // its three plug-ins.
+            // Headless mode leaves out the plugins that need a user; the unselected Power feature
+            // its three plugins.
             Assert.Equal(new[] { "IAnalytics", "IAudio", "IBatteryExtender", "ICollaboration", "IDynamicCharge", "IProximitySensor", "ISystemPowerConfiguration" },
                 ConfigurationManager.GetExclusionList().OrderBy(name => name, StringComparer.Ordinal));
         }

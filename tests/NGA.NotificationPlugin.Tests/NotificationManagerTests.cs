@@ -22,7 +22,7 @@ namespace NGA.NotificationManager.Tests
 {
     /// <summary>
     /// Runs the notification manager as its program joins it (its agent configuration, the signed
-    /// plug-ins beside it) with the test producer plug-in, and plays the systray.
+    /// plugins beside it) with the test producer plugin, and plays the systray.
     /// </summary>
     public class NotificationManagerTests : IDisposable
     {
@@ -50,7 +50,7 @@ namespace NGA.NotificationManager.Tests
             }
             catch (IOException)
             {
-                // A plug-in's background writer may still be finishing; the temp folder stays.
+                // A plugin's background writer may still be finishing; the temp folder stays.
             }
         }
 

@@ -21,7 +21,7 @@ namespace NGA.Plugins.Tests
 {
     /// <summary>
     /// Runs the notification manager as its program joins it (its agent configuration, the signed
-    /// plug-ins beside it), for the user of this process's session, and plays the systray. The
+    /// plugins beside it), for the user of this process's session, and plays the systray. The
     /// tests have a registry of their own, so that other test programs running at the same time do
     /// not see their keys.
     /// </summary>
@@ -64,7 +64,7 @@ namespace NGA.Plugins.Tests
             }
             catch (IOException)
             {
-                // A plug-in's background writer may still be finishing; the temp folder stays.
+                // A plugin's background writer may still be finishing; the temp folder stays.
             }
         }
 

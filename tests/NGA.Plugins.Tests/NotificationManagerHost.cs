@@ -10,7 +10,7 @@ namespace NGA.NotificationManager;
 
 /// <summary>
 /// The manager's agent run on a thread of the test process, for the tests' calls: it is ready
-/// once the notification plug-in has restored its queue and tells its systray so.
+/// once the notification plugin has restored its queue and tells its systray so.
 /// </summary>
 internal sealed class NotificationManagerHost : IDisposable
 {
@@ -48,13 +48,13 @@ internal sealed class NotificationManagerHost : IDisposable
         if ( !ready.Wait( TimeSpan.FromSeconds( 30 ) ) )
         {
             agent.Dispose();
-            throw new TimeoutException( "The notification plug-in did not start; see the agent's log" );
+            throw new TimeoutException( "The notification plugin did not start; see the agent's log" );
         }
 
         return new NotificationManagerHost( agent, thread, systray );
     }
 
-    /// <summary>Stops the agent and waits until its plug-ins are stopped.</summary>
+    /// <summary>Stops the agent and waits until its plugins are stopped.</summary>
     public void Dispose()
     {
         Agent.Dispose();

@@ -75,7 +75,7 @@ namespace NGA.Plugins.Tests
             }, secondStart.TakeWhile(t => !t.StartsWith("ListenFor")).ToArray());
         }
 
-        /// <summary>Starts the manager until its consent plug-in listens; the transitions its log tells from the one given on.</summary>
+        /// <summary>Starts the manager until its consent plugin listens; the transitions its log tells from the one given on.</summary>
         private async Task<string[]> StartUntilListening(int skip)
         {
             using (Start())

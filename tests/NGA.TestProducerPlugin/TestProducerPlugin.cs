@@ -10,7 +10,7 @@ using Torritix.Client.Framework.Interfaces;
 namespace NGA.TestProducerPlugin
 {
     /// <summary>
-    /// Stands for a plug-in that sends notifications (such as 035): keeps the answers it receives.
+    /// Stands for a plugin that sends notifications (such as 035): keeps the answers it receives.
     /// </summary>
     [Plugin(Id, "Test producer")]
     public sealed class TestProducerPlugin : IAgentPlugin, INotificationResponse

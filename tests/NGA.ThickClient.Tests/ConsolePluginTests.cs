@@ -24,7 +24,7 @@ using SessionHelper = NGA.Common.SessionHelper;
 namespace NGA.ThickClient.Tests
 {
     /// <summary>
-    /// The page plug-ins as the console creates them (the console example), with a registry of
+    /// The page plugins as the console creates them (the console example), with a registry of
     /// their own.
     /// </summary>
     public class ConsolePluginTests : IDisposable
@@ -58,7 +58,7 @@ namespace NGA.ThickClient.Tests
             }
             catch (IOException)
             {
-                // A plug-in's background writer may still be finishing; the temp folder stays.
+                // A plugin's background writer may still be finishing; the temp folder stays.
             }
         }
 
@@ -186,7 +186,7 @@ namespace NGA.ThickClient.Tests
         [DllImport("libc")]
         private static extern int symlink(string target, string linkPath);
 
-        /// <summary>The first-launch consent page plug-in the preferences plug-in queues (not in the tree).</summary>
+        /// <summary>The first-launch consent page plugin the preferences plugin queues (not in the tree).</summary>
         [Plugin("{9C0454AA-6B66-49A8-9AEE-33E8869923A2}", "Telemetry consent first launch page")]
         private sealed class FirstLaunchPage : IConsolePagePlugin
         {

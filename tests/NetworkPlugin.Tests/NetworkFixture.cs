@@ -25,8 +25,8 @@ namespace NetworkPluginTests
     /// Runs the service as its Main does, from the test folder, with its registry in a temporary
     /// folder and its data folder named by DataFolderName as an installer sets it. The host has no
     /// Intel connectivity services, so the first activation (network optimization on) stops at the
-    /// plug-in's own dependency check; the fixture then turns the State setting off, as a user
-    /// would, and the next call activates the plug-in.
+    /// plugin's own dependency check; the fixture then turns the State setting off, as a user
+    /// would, and the next call activates the plugin.
     /// </summary>
     public sealed class NetworkFixture : IDisposable
     {
@@ -70,7 +70,7 @@ namespace NetworkPluginTests
             store.Close();
             Log.Configure(1);
 
-            // The plug-in checks for its SDK at the base folder + "Plugins\IntelConnectApi.dll"; under
+            // The plugin checks for its SDK at the base folder + "Plugins\IntelConnectApi.dll"; under
             // Mono the test domain's base folder has no trailing separator, so the SDK goes where
             // that path leads.
             string sdk = (AppDomain.CurrentDomain.BaseDirectory + @"Plugins\IntelConnectApi.dll").Replace('\\', '/');
@@ -91,10 +91,10 @@ namespace NetworkPluginTests
 
         public string ServiceLog => File.ReadAllText(Path.Combine(DataFolder, "TorritixOptimizer", "Logs", "TorritixOptimizer.log"));
 
-        /// <summary>The plug-in's state after the service's first start.</summary>
+        /// <summary>The plugin's state after the service's first start.</summary>
         public PluginStateInfo FirstState { get; }
 
-        /// <summary>The plug-in's state once the State setting is off.</summary>
+        /// <summary>The plugin's state once the State setting is off.</summary>
         public PluginStateInfo ActivatedState { get; }
 
         public IPluginCommandRouter Router { get; private set; }

@@ -20,7 +20,7 @@ using Xunit;
 namespace NetworkPluginTests
 {
     /// <summary>
-    /// Each test calls the Network plug-in through the service's command router while the Intel
+    /// Each test calls the Network plugin through the service's command router while the Intel
     /// connectivity stand-in plays the device: Profiles Home, Office and Cafe; Home (score 60),
     /// Office (80, a public network) and the unprofiled Guest (40) in range.
     /// </summary>
@@ -71,7 +71,7 @@ namespace NetworkPluginTests
         [Fact]
         public void TheServiceActivatesNetworkOverTheStandIns()
         {
-            // With optimization on, the plug-in's own check finds no connectivity services here.
+            // With optimization on, the plugin's own check finds no connectivity services here.
             Assert.Equal(DependencyFailCode.ExternalFeatureInitFailCode01, Assert.IsType<DependencyFailurePluginStateInfo>(_Service.FirstState).FailCode);
             Assert.Equal(PluginState.Busy, _Service.ActivatedState.State);
             Assert.Contains("IntelConnectApi.dll version", _Service.ServiceLog);
@@ -211,7 +211,7 @@ namespace NetworkPluginTests
             Assert.Equal(new[] { "Office" }, WaitFor(() => Network.GetConnectedNetworkSSID(), ssids => ssids.SequenceEqual(new[] { "Office" })));
         }
 
-        /// <summary>A plug-in that takes the NetworkChanged events.</summary>
+        /// <summary>A plugin that takes the NetworkChanged events.</summary>
         private sealed class Subscriber : IContract, IPluginNotificationHandler
         {
             private readonly BlockingCollection<NetworkContextEventArgs> _Received = new BlockingCollection<NetworkContextEventArgs>();

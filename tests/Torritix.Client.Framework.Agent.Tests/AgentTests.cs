@@ -13,7 +13,7 @@ using Xunit;
 namespace Torritix.Client.Framework.Agent.Tests
 {
     /// <summary>
-    /// Runs the agent as 009's Main sets it up, on plug-ins laid in the agent's folder (the test folder).
+    /// Runs the agent as 009's Main sets it up, on plugins laid in the agent's folder (the test folder).
     /// </summary>
     public class AgentTests : IDisposable
     {
@@ -70,8 +70,8 @@ namespace Torritix.Client.Framework.Agent.Tests
 
                 Assert.Empty(_calls);
                 Assert.Empty(_events);
-                Assert.Contains($"Refused plug-in assembly {copy}: {reason}", log);
-                Assert.Contains("No plug-in matching", log);
+                Assert.Contains($"Refused plugin assembly {copy}: {reason}", log);
+                Assert.Contains("No plugin matching", log);
             }
             finally
             {
@@ -79,7 +79,7 @@ namespace Torritix.Client.Framework.Agent.Tests
             }
         }
 
-        /// <summary>Runs an agent until it has started its plug-ins; returns its log.</summary>
+        /// <summary>Runs an agent until it has started its plugins; returns its log.</summary>
         private string RunAgent(string wildcard)
         {
             var config = new UnifiedAgentConfig(Guid.NewGuid(), Guid.NewGuid())

@@ -18,7 +18,7 @@ using Xunit;
 namespace Torritix.GalveVex.Tests
 {
     /// <summary>
-    /// A data manager on <see cref="BaseDataManager"/>, joined to the data-store plug-in by an agent
+    /// A data manager on <see cref="BaseDataManager"/>, joined to the data-store plugin by an agent
     /// as a sub-agent joins them.
     /// </summary>
     public class DataManagerTests : IDisposable

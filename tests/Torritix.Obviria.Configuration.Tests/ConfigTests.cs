@@ -12,7 +12,7 @@ using Xunit;
 namespace Torritix.Obviria.Configuration.Tests
 {
     /// <summary>
-    /// Config classes written the way the plug-ins write theirs, one per test so that the static
+    /// Config classes written the way the plugins write theirs, one per test so that the static
     /// bindings of one test do not reach another.
     /// </summary>
     public class ConfigTests

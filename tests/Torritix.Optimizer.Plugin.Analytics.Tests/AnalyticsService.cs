@@ -15,7 +15,7 @@ using Xunit;
 namespace Torritix.Optimizer.Plugin.Analytics.Tests
 {
     /// <summary>
-    /// Runs the service as its Main does, with the Analytics and DtpAdapter plug-ins beside it, its
+    /// Runs the service as its Main does, with the Analytics and DtpAdapter plugins beside it, its
     /// data folder and registry in temporary folders.
     /// </summary>
     public sealed class AnalyticsService : IDisposable

@@ -14,8 +14,8 @@ using Xunit;
 namespace Torritix.Optimizer.Plugin.Analytics.Tests
 {
     /// <summary>
-    /// Calls the Analytics plug-in through the service's command router; it collects through the
-    /// DtpAdapter plug-in from this machine's figures.
+    /// Calls the Analytics plugin through the service's command router; it collects through the
+    /// DtpAdapter plugin from this machine's figures.
     /// </summary>
     public sealed class AnalyticsTests : IClassFixture<AnalyticsService>
     {

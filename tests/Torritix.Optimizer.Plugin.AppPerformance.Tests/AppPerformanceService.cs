@@ -23,9 +23,9 @@ using Xunit;
 namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
 {
     /// <summary>
-    /// Runs the service as its Main does, with the AppPerformance plug-in and this assembly's
-    /// plug-ins beside it, its data folder and registry in temporary folders. The profiles in
-    /// Profiles are laid into the plug-in's data folder first, as the installer does.
+    /// Runs the service as its Main does, with the AppPerformance plugin and this assembly's
+    /// plugins beside it, its data folder and registry in temporary folders. The profiles in
+    /// Profiles are laid into the plugin's data folder first, as the installer does.
     /// </summary>
     public sealed class AppPerformanceService : IDisposable
     {
@@ -66,7 +66,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
             WaitUntil(() => (bootstrap = _Agent.PluginManager.FindPluginByType<ServiceBootstrap>(PluginResolution.Started)) != null);
             CommandRouter = bootstrap.CommandRouter;
 
-            // State on needs the process monitoring (WMI): with it off the plug-in activates.
+            // State on needs the process monitoring (WMI): with it off the plugin activates.
             CommandRouter.Get<ISettings>().SetValue("IAppPerformance.State", false);
         }
 
@@ -99,7 +99,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
     }
 
     /// <summary>
-    /// Stands for another plug-in of the product: it holds the named settings (Settings.Name) in
+    /// Stands for another plugin of the product: it holds the named settings (Settings.Name) in
     /// Values, which the tests read and preset.
     /// </summary>
     public abstract class SettingsHolder<T> : Plugin<T> where T : SettingsHolder<T>

@@ -19,7 +19,7 @@ using Xunit;
 namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
 {
     /// <summary>
-    /// The plug-in's jobs through the service's command router. The Windows hosts (WMI process and
+    /// The plugin's jobs through the service's command router. The Windows hosts (WMI process and
     /// power watching, the EC interface, ForegroundWatcher.exe) are missing here, and their paths
     /// end in the code's own handling.
     /// </summary>

@@ -23,7 +23,7 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// The service with the Audio plug-in over the driver stand-in, started once for the tests, with
+    /// The service with the Audio plugin over the driver stand-in, started once for the tests, with
     /// a registry of this test assembly's own (the service's registry values are machine-wide).
     /// </summary>
     public sealed class AudioService : IDisposable
@@ -61,7 +61,7 @@ namespace Torritix.Optimizer.Service.Tests
     }
 
     /// <summary>
-    /// Each test calls the Audio plug-in through the service's command router and plays the driver's
+    /// Each test calls the Audio plugin through the service's command router and plays the driver's
     /// side on the stand-in; what a test changes on the driver it sets back.
     /// </summary>
     public sealed class AudioTests : IClassFixture<AudioService>

@@ -23,7 +23,7 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// The service with the VoIP apps and touchpad plug-ins, the BIOS stand-in (the touchpad enabled), telemetry
+    /// The service with the VoIP apps and touchpad plugins, the BIOS stand-in (the touchpad enabled), telemetry
     /// on towards the backend stand-in, and a registry of this test assembly's own.
     /// </summary>
     public sealed class CollaborationService : IDisposable
@@ -221,7 +221,7 @@ namespace Torritix.Optimizer.Service.Tests
             Assert.True(settings.SetValue("ICollaborationTouchpad.BrightnessLevel", "ALS1").IsSucceeded());
             Assert.Equal((false, 1), (BiosIntfWrapper.DklEventsEnabled, CtpDevice.Brightness));
 
-            // The device forgets its level when opened again; the plug-in sets it back.
+            // The device forgets its level when opened again; the plugin sets it back.
             _Service.Service.Stop();
             _Service.Service.Start();
             settings = Router.Get<ISettings>();

@@ -9,7 +9,7 @@ using Torritix.Enterprise.Client.Framework.Notification;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// The service with the Privacy, System power configuration and power-management plug-ins over
+    /// The service with the Privacy, System power configuration and power-management plugins over
     /// the BIOS stand-ins, started once for the tests, with a registry of this test assembly's own
     /// (the service's registry values are machine-wide). The BIOS stand-in starts with camera,
     /// microphone and safe screen privacy, all off, with safe screen settable.

@@ -21,7 +21,7 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// Each test calls the plug-ins through the service's command router and plays the hardware's
+    /// Each test calls the plugins through the service's command router and plays the hardware's
     /// side on the BIOS stand-ins; what a test changes there it sets back.
     /// </summary>
     public sealed class PowerTests : IClassFixture<PowerService>
@@ -249,7 +249,7 @@ namespace Torritix.Optimizer.Service.Tests
             }
         }
 
-        /// <summary>A plug-in that takes the USTTStateChanged events' values.</summary>
+        /// <summary>A plugin that takes the USTTStateChanged events' values.</summary>
         private sealed class Subscriber : IContract, IPluginNotificationHandler
         {
             public BlockingCollection<object> Received { get; } = new BlockingCollection<object>();

@@ -12,7 +12,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Update;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// The service with the Update plug-in, whose configuration points at the update server
+    /// The service with the Update plugin, whose configuration points at the update server
     /// stand-in (serving a copy of the signed manifest and package) and Telemetry at the backend
     /// stand-in. The registry is this test assembly's own, with the policy key made before LorveVan
     /// opens it. Ready once the product's first check (60 s after the registration) has answered.

@@ -14,7 +14,7 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// Each test calls the Update plug-in through the service's command router once the product's
+    /// Each test calls the Update plugin through the service's command router once the product's
     /// first check has found the stand-in's update; a test that uses the update up checks again.
     /// </summary>
     public sealed class UpdateTests : IClassFixture<UpdateService>
@@ -30,10 +30,10 @@ namespace Torritix.Optimizer.Service.Tests
 
         private string Log => _Service.Service.ServiceLog;
 
-        /// <summary>What the service logged of the plug-in's toasts from the log's position on.</summary>
+        /// <summary>What the service logged of the plugin's toasts from the log's position on.</summary>
         private string Toasts(int from) => string.Join("|", Log.Substring(from).Split('\n').Where(line => line.Contains("Toast toast IUpdate/UpdateNotification")).Select(line => line.Substring(line.IndexOf('"'))));
 
-        /// <summary>Has the auto-update plug-in check again, as the poll does.</summary>
+        /// <summary>Has the auto-update plugin check again, as the poll does.</summary>
         private void CheckAgain()
         {
             ((IAutoUpdate)AgentInstance.Current.FindPluginByType(typeof(IAutoUpdate))).RaiseTrigger(StateTrigger.CheckForUpdateRequested);
@@ -81,7 +81,7 @@ namespace Torritix.Optimizer.Service.Tests
             Assert.True(_Service.Sent("UpdateInstalledPendingReboot"));
             Assert.True(_Service.Sent("DownValidated") && _Service.Sent("UpdateReadyToInstall"));
             Assert.False(Update.IsUpdateAvailable());
-            // Asked from the UI, the plug-in opens the UI (cmd start in the user's session, which
+            // Asked from the UI, the plugin opens the UI (cmd start in the user's session, which
             // Linux lacks: logged) and the Completed toast has no Launch button.
             Assert.Equal("\"Toast_Updates_InProgress\" \"\" []|\"Toast_Updates_Completed\" \"\" []", Toasts(from));
             Assert.Contains("Failed to launch \\cmd.exe in the user session", Log.Substring(from));
@@ -106,7 +106,7 @@ namespace Torritix.Optimizer.Service.Tests
         }
     }
 
-    /// <summary>The headless policy turns the plug-in off for good: it never registers for updates.</summary>
+    /// <summary>The headless policy turns the plugin off for good: it never registers for updates.</summary>
     public sealed class HeadlessUpdateTests : IClassFixture<HeadlessUpdateService>
     {
         private readonly HeadlessUpdateService _Service;

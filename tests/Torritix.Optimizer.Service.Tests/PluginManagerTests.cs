@@ -21,8 +21,8 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// The plug-in manager's state rules, over a storage that holds a bootstrap IMonitor plug-in
-    /// and loads an IBattery plug-in.
+    /// The plugin manager's state rules, over a storage that holds a bootstrap IMonitor plugin
+    /// and loads an IBattery plugin.
     /// </summary>
     public sealed class PluginManagerTests : IDisposable
     {
@@ -90,7 +90,7 @@ namespace Torritix.Optimizer.Service.Tests
         private PluginManager Create(string lists)
         {
             File.WriteAllText(_ListFile, "<Plugins>" + lists + "</Plugins>");
-            var manager = new PluginManager(_ListFile, "plug-in folder");
+            var manager = new PluginManager(_ListFile, "plugin folder");
             manager.Create(new Storage(_Monitor, _Battery));
             return manager;
         }
@@ -127,7 +127,7 @@ namespace Torritix.Optimizer.Service.Tests
 
         private sealed class BatteryPlugin : FakePlugin, IBattery { }
 
-        /// <summary>Holds the bootstrap plug-in; loads the other one for its wildcard.</summary>
+        /// <summary>Holds the bootstrap plugin; loads the other one for its wildcard.</summary>
         private sealed class Storage : IPluginStorage
         {
             private readonly FakePlugin _Bootstrap;

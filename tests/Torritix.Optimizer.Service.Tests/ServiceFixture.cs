@@ -51,7 +51,7 @@ namespace Torritix.Optimizer.Service.Tests
         /// <summary>Gives the device stand-in a line, as from outside the process.</summary>
         public void Device(string device, string line) => File.AppendAllText(Path.Combine(DataFolder, "Devices", device), line + "\n");
 
-        /// <summary>Starts the service and waits until its bootstrap has activated the plug-ins.</summary>
+        /// <summary>Starts the service and waits until its bootstrap has activated the plugins.</summary>
         public void Start()
         {
             _Agent = new Agent(Program.CreateConfig());

@@ -18,7 +18,7 @@ using Xunit;
 namespace Torritix.Optimizer.Service.Tests
 {
     /// <summary>
-    /// Each test starts the service, calls its plug-ins through the service's own command router
+    /// Each test starts the service, calls its plugins through the service's own command router
     /// and stops it.
     /// </summary>
     public sealed class ServiceTests : IClassFixture<ServiceFixture>, IDisposable

@@ -15,7 +15,7 @@ using Xunit;
 namespace Torritix.Optimizer.Telemetry.Tests
 {
     /// <summary>
-    /// Each test starts the backend stand-in and the service, and calls the plug-ins through the
+    /// Each test starts the backend stand-in and the service, and calls the plugins through the
     /// service's own command router.
     /// </summary>
     public sealed class TelemetryTests

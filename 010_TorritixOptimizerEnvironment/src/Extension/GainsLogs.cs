@@ -15,7 +15,7 @@ namespace Torritix.Optimizer.Environment.Extension
         AdaptiveWorkloadOptimization,
 
         /// <summary>
-        /// The names the Gains plug-in uses for the same types.
+        /// The names the Gains plugin uses for the same types.
         /// </summary>
         ChargeMode = Power,
         PowerGains = Power,

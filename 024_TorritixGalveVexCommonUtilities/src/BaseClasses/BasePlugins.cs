@@ -11,7 +11,7 @@ using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
 namespace Torritix.GalveVex.Common.Utilities.BaseClasses;
 
 /// <summary>
-/// A data-platform plug-in of an agent: its identity comes from its [DtpPlugin] attribute; start
+/// A data-platform plugin of an agent: its identity comes from its [DtpPlugin] attribute; start
 /// and stop reach <see cref="OnPluginStart"/> and <see cref="OnPluginStop"/>.
 /// </summary>
 public abstract class BaseDtpPlugin : IAgentPlugin
@@ -51,7 +51,7 @@ public abstract class BaseDtpPlugin : IAgentPlugin
 	}
 }
 
-/// <summary>Base of the plug-ins that send data units to one kind of server.</summary>
+/// <summary>Base of the plugins that send data units to one kind of server.</summary>
 public abstract class BaseTransmitterPlugin : BaseDtpPlugin, ITransmitter
 {
 	protected BaseTransmitterPlugin(string logId) : base(logId)
@@ -64,7 +64,7 @@ public abstract class BaseTransmitterPlugin : BaseDtpPlugin, ITransmitter
 
 	public abstract Task<ITransmissionResultAction> TransmitDataAsync(TransmissionDataUnit dataUnit, IWebProxy proxy, CancellationToken ct);
 
-	/// <summary>Which plug-in sends, for the log.</summary>
+	/// <summary>Which plugin sends, for the log.</summary>
 	protected string GetTransmissionInfo()
 	{
 		AgentPluginInfo info = GetAgentPluginInfo();
@@ -72,7 +72,7 @@ public abstract class BaseTransmitterPlugin : BaseDtpPlugin, ITransmitter
 	}
 }
 
-/// <summary>Base of the plug-ins that collect a datatype through their [CollectionMethod].</summary>
+/// <summary>Base of the plugins that collect a datatype through their [CollectionMethod].</summary>
 public abstract class BaseCollectorPlugin : BaseDtpPlugin
 {
 	protected BaseCollectorPlugin(string logId) : base(logId)

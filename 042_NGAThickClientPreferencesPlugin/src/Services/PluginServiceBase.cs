@@ -8,9 +8,9 @@ using Torritix.Client.Framework.UX.WPF;
 namespace NGA.ThickClient.PreferencesPlugin.Services
 {
     /// <summary>
-    /// Reaches a plug-in of the notification manager through the interface the manager publishes
-    /// to user sessions, which the console's plug-in manager hands out once it is connected, and
-    /// follows the plug-in's condition.
+    /// Reaches a plugin of the notification manager through the interface the manager publishes
+    /// to user sessions, which the console's plugin manager hands out once it is connected, and
+    /// follows the plugin's condition.
     /// </summary>
     /// <typeparam name="TPlugin">The published interface.</typeparam>
     public abstract class PluginServiceBase<TPlugin> : IDisposable where TPlugin : class
@@ -35,11 +35,11 @@ namespace NGA.ThickClient.PreferencesPlugin.Services
 
         protected static string Sid => UserSid.Value;
 
-        /// <summary>The plug-in; throws while the console has not got it.</summary>
+        /// <summary>The plugin; throws while the console has not got it.</summary>
         protected TPlugin Plugin => FindPlugin() ?? throw new InvalidOperationException($"{typeof(TPlugin).Name} is not available");
 
         /// <summary>
-        /// Running while the plug-in is there and, when it reports its condition, reports running.
+        /// Running while the plugin is there and, when it reports its condition, reports running.
         /// </summary>
         protected async Task<PluginCondition> GetConditionAsync()
         {
@@ -52,10 +52,10 @@ namespace NGA.ThickClient.PreferencesPlugin.Services
             return plugin is IFrameworkPluginConditionNotification notification ? await notification.CurrentConditionAsync() : new PluginRunningCondition();
         }
 
-        /// <summary>The plug-in reported a new condition.</summary>
+        /// <summary>The plugin reported a new condition.</summary>
         protected abstract void OnConditionChanged(PluginCondition condition);
 
-        /// <summary>The plug-in has just been found; hook its events here.</summary>
+        /// <summary>The plugin has just been found; hook its events here.</summary>
         protected virtual void OnPluginFound(TPlugin plugin)
         {
         }
@@ -68,7 +68,7 @@ namespace NGA.ThickClient.PreferencesPlugin.Services
             }
         }
 
-        /// <summary>Looks the plug-in up until the console has it; null before.</summary>
+        /// <summary>Looks the plugin up until the console has it; null before.</summary>
         private TPlugin FindPlugin()
         {
             lock (_lock)

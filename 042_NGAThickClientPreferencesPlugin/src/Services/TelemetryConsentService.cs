@@ -9,7 +9,7 @@ using Torritix.Client.Framework.UX.WPF;
 namespace NGA.ThickClient.PreferencesPlugin.Services
 {
     /// <summary>
-    /// The system-wide telemetry consent, in the notification manager's telemetry consent plug-in.
+    /// The system-wide telemetry consent, in the notification manager's telemetry consent plugin.
     /// </summary>
     public class TelemetryConsentService : PluginServiceBase<ITelemetryConsentUpdateUnelevated>, ITelemetryConsentService
     {

@@ -9,7 +9,7 @@ using Torritix.Client.Framework.UX.WPF;
 namespace NGA.ThickClient.PreferencesPlugin.Services
 {
     /// <summary>
-    /// The console user's preferences, as JSON in the notification manager's preference plug-in.
+    /// The console user's preferences, as JSON in the notification manager's preference plugin.
     /// </summary>
     public class TelemetryService : PluginServiceBase<IPreferenceUnelevated>, ITelemetryService
     {

@@ -21,7 +21,7 @@ namespace Torritix.Enterprise.Client.Framework.Notification
         Activate = 2,
 
         /// <summary>
-        /// The names plug-ins use for Activate: an inactive plug-in is activated to take the
+        /// The names plugins use for Activate: an inactive plugin is activated to take the
         /// event.
         /// </summary>
         Always = Activate,

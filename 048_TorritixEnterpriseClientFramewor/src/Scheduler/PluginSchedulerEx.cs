@@ -6,7 +6,7 @@ using Torritix.Obviria.Scheduler;
 namespace Torritix.Enterprise.Client.Framework.Scheduler
 {
     /// <summary>
-    /// The scheduler calls by the scheduler's own event ids, as some plug-ins write them.
+    /// The scheduler calls by the scheduler's own event ids, as some plugins write them.
     /// </summary>
     public static class PluginSchedulerEx
     {

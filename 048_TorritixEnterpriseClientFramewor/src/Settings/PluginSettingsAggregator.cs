@@ -9,7 +9,7 @@ using Torritix.Enterprise.Client.Framework.Request;
 namespace Torritix.Enterprise.Client.Framework.Settings
 {
     /// <summary>
-    /// The settings of one plug-in over its handlers, asked in the order they were added. A change
+    /// The settings of one plugin over its handlers, asked in the order they were added. A change
     /// is refused when the setting is locked, read-only, internal (to an external client) or not
     /// one of its supported values; it can be cancelled by a Changing handler.
     /// </summary>

@@ -5,7 +5,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 namespace Torritix.Enterprise.Client.Framework.Settings
 {
     /// <summary>
-    /// Thrown for a settings name that no plug-in holds (yet).
+    /// Thrown for a settings name that no plugin holds (yet).
     /// </summary>
     [ExcludeFromCodeCoverage]
     public sealed class PropertyNotFoundException : SettingsException

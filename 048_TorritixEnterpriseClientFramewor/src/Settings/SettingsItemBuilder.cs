@@ -7,8 +7,8 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 namespace Torritix.Enterprise.Client.Framework.Settings
 {
     /// <summary>
-    /// Builds the items of one plug-in: the name gets the plug-in's settings root in front, and
-    /// the texts come from the plug-in's localization where it has one.
+    /// Builds the items of one plugin: the name gets the plugin's settings root in front, and
+    /// the texts come from the plugin's localization where it has one.
     /// </summary>
     public sealed class SettingsItemBuilder
     {

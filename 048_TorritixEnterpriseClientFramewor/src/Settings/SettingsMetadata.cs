@@ -6,7 +6,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
 {
     /// <summary>
     /// The description of a setting: its text, the values it takes and its flags. The other
-    /// constructors take the words some plug-ins use for the same flags.
+    /// constructors take the words some plugins use for the same flags.
     /// </summary>
     public sealed class SettingsMetadata : ConfigMetadata
     {

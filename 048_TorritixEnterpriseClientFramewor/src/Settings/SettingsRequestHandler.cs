@@ -7,14 +7,14 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 namespace Torritix.Enterprise.Client.Framework.Settings
 {
     /// <summary>
-    /// Serves a part of a plug-in's settings. Names are relative to the plug-in's settings root;
+    /// Serves a part of a plugin's settings. Names are relative to the plugin's settings root;
     /// items carry full names. A handler answers null for a name it does not hold.
     /// </summary>
     public abstract class SettingsRequestHandler
     {
         private IPluginSettingsAggregator? _Aggregator;
 
-        /// <summary>Builds the items of the plug-in the handler was created for.</summary>
+        /// <summary>Builds the items of the plugin the handler was created for.</summary>
         protected SettingsItemBuilder SettingsItemBuilder => _Aggregator?.SettingsItemBuilder ?? throw new InvalidOperationException("The settings handler is not created yet");
 
         protected internal virtual void OnCreate(IPluginSettingsAggregator aggregator)

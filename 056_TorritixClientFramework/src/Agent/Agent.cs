@@ -17,9 +17,9 @@ using Torritix.UnifiedAgent.Common;
 namespace Torritix.Client.Framework.Agent
 {
     /// <summary>
-    /// Host of an agent program. <see cref="Run"/> loads the validly signed plug-ins that match the
+    /// Host of an agent program. <see cref="Run"/> loads the validly signed plugins that match the
     /// configured wildcards from the agent's own folder, starts them in the order their
-    /// requirements give, publishes the configured plug-ins and blocks until the agent is stopped
+    /// requirements give, publishes the configured plugins and blocks until the agent is stopped
     /// (<see cref="Stop"/>, SIGINT/SIGTERM under Mono, Ctrl+C elsewhere); then it stops them.
     /// </summary>
     public sealed class Agent : IAgent, IDisposable
@@ -85,7 +85,7 @@ namespace Torritix.Client.Framework.Agent
                 List<IAgentPlugin> loaded = LoadPlugins<IAgentPlugin>(new PluginSource.PluginSourcesBuilder<IAgentPlugin>(_log).AddDirectory(folder, wildcards).Build());
                 if (loaded.Count == 0)
                 {
-                    _log.Warning($"No plug-in matching {string.Join(", ", wildcards)} was loaded from {folder}; the agent runs without plug-ins");
+                    _log.Warning($"No plugin matching {string.Join(", ", wildcards)} was loaded from {folder}; the agent runs without plugins");
                 }
 
                 List<IFrameworkPlugin> started = loaded.Where(StartOne).Cast<IFrameworkPlugin>().ToList();
@@ -96,7 +96,7 @@ namespace Torritix.Client.Framework.Agent
 
                 Publish();
                 ReportActiveSession();
-                _log.Info($"Agent running with {started.Count} plug-in(s)");
+                _log.Info($"Agent running with {started.Count} plugin(s)");
                 _stop.WaitOne();
                 _log.Info("Agent stopping");
                 _endpoint?.Dispose();
@@ -104,7 +104,7 @@ namespace Torritix.Client.Framework.Agent
             }
         }
 
-        /// <summary>Makes <see cref="Run"/> stop the plug-ins and return.</summary>
+        /// <summary>Makes <see cref="Run"/> stop the plugins and return.</summary>
         public void Stop() => _stop.Set();
 
         public List<T> LoadPlugins<T>(IEnumerable<IPluginSource> sources) where T : IAgentPlugin
@@ -117,7 +117,7 @@ namespace Torritix.Client.Framework.Agent
                     string refusal = PluginValidator.GetRefusal(file, _config);
                     if (refusal != null)
                     {
-                        _log.Error($"Refused plug-in assembly {file}: {refusal}");
+                        _log.Error($"Refused plugin assembly {file}: {refusal}");
                         continue;
                     }
 
@@ -128,7 +128,7 @@ namespace Torritix.Client.Framework.Agent
                     }
                     catch (Exception e)
                     {
-                        _log.Error(e, $"Cannot load plug-in assembly {file}");
+                        _log.Error(e, $"Cannot load plugin assembly {file}");
                         continue;
                     }
 
@@ -137,18 +137,18 @@ namespace Torritix.Client.Framework.Agent
                         ConstructorInfo constructor = type.GetConstructor(new[] { typeof(IAgent) });
                         if (constructor == null)
                         {
-                            _log.Warning($"Plug-in {type.FullName} has no (IAgent) constructor");
+                            _log.Warning($"Plugin {type.FullName} has no (IAgent) constructor");
                             continue;
                         }
 
                         try
                         {
                             created.Add((T)constructor.Invoke(new object[] { this }));
-                            _log.Info($"Loaded plug-in {type.FullName} from {file}");
+                            _log.Info($"Loaded plugin {type.FullName} from {file}");
                         }
                         catch (TargetInvocationException e)
                         {
-                            _log.Error(e.InnerException, $"Plug-in {type.FullName} failed to construct");
+                            _log.Error(e.InnerException, $"Plugin {type.FullName} failed to construct");
                         }
                     }
                 }
@@ -187,7 +187,7 @@ namespace Torritix.Client.Framework.Agent
             }
         }
 
-        /// <summary>Stops the plug-ins that are still started and disposes every loaded plug-in.</summary>
+        /// <summary>Stops the plugins that are still started and disposes every loaded plugin.</summary>
         public void Dispose()
         {
             Stop();
@@ -209,7 +209,7 @@ namespace Torritix.Client.Framework.Agent
                     }
                     catch (Exception e)
                     {
-                        _log.Error(e, $"Plug-in {plugin.GetType().FullName} failed to dispose");
+                        _log.Error(e, $"Plugin {plugin.GetType().FullName} failed to dispose");
                     }
                 }
 
@@ -230,12 +230,12 @@ namespace Torritix.Client.Framework.Agent
             {
                 plugin.OnStartPlugin();
                 _plugins.AddStarted(plugin);
-                _log.Info($"Started plug-in {plugin.GetType().FullName}");
+                _log.Info($"Started plugin {plugin.GetType().FullName}");
                 return true;
             }
             catch (Exception e)
             {
-                _log.Error(e, $"Plug-in {plugin.GetType().FullName} failed to start");
+                _log.Error(e, $"Plugin {plugin.GetType().FullName} failed to start");
                 return false;
             }
         }
@@ -248,11 +248,11 @@ namespace Torritix.Client.Framework.Agent
                 try
                 {
                     plugin.OnStopPlugin();
-                    _log.Info($"Stopped plug-in {plugin.GetType().FullName}");
+                    _log.Info($"Stopped plugin {plugin.GetType().FullName}");
                 }
                 catch (Exception e)
                 {
-                    _log.Error(e, $"Plug-in {plugin.GetType().FullName} failed to stop");
+                    _log.Error(e, $"Plugin {plugin.GetType().FullName} failed to stop");
                 }
             }
 
@@ -263,7 +263,7 @@ namespace Torritix.Client.Framework.Agent
         }
 
         /// <summary>
-        /// Puts each plug-in after the plug-ins it requires (by id) among those loaded together;
+        /// Puts each plugin after the plugins it requires (by id) among those loaded together;
         /// otherwise keeps the load order.
         /// </summary>
         private List<T> OrderByRequirements<T>(List<T> plugins) where T : IAgentPlugin
@@ -292,7 +292,7 @@ namespace Torritix.Client.Framework.Agent
                     }
                     else if (!requirement.AllowDynamicResolving && _plugins.Loaded.All(loaded => IdOf(loaded) != id))
                     {
-                        _log.Warning($"Plug-in {plugin.GetType().FullName} requires plug-in {requirement.Id}, which is not loaded");
+                        _log.Warning($"Plugin {plugin.GetType().FullName} requires plugin {requirement.Id}, which is not loaded");
                     }
                 }
 
@@ -304,7 +304,7 @@ namespace Torritix.Client.Framework.Agent
         }
 
         /// <summary>
-        /// Offers the interfaces of each plug-in to publish to the local processes, on the agent's
+        /// Offers the interfaces of each plugin to publish to the local processes, on the agent's
         /// endpoint (see <see cref="PublishedInterfaceServer"/>): to elevated and to user session
         /// clients.
         /// </summary>
@@ -321,7 +321,7 @@ namespace Torritix.Client.Framework.Agent
                 IAgentPlugin plugin = _plugins.Loaded.FirstOrDefault(loaded => IdOf(loaded) == id);
                 if (plugin == null)
                 {
-                    _log.Warning($"Plug-in {id:B} to publish is not loaded");
+                    _log.Warning($"Plugin {id:B} to publish is not loaded");
                     continue;
                 }
 
@@ -329,7 +329,7 @@ namespace Torritix.Client.Framework.Agent
                 IEnumerable<Type> elevated = type.GetCustomAttributes<PublishedInterfaceAttribute>().SelectMany(a => a.Interfaces);
                 IEnumerable<Type> unelevated = type.GetCustomAttributes<PublishedUnelevatedInterfaceAttribute>().SelectMany(a => a.Interfaces);
                 endpoint.Publish(plugin, elevated, unelevated);
-                _log.Info($"Published plug-in {type.FullName}: {string.Join(", ", elevated.Select(t => t.Name))}; unelevated: {string.Join(", ", unelevated.Select(t => t.Name))}");
+                _log.Info($"Published plugin {type.FullName}: {string.Join(", ", elevated.Select(t => t.Name))}; unelevated: {string.Join(", ", unelevated.Select(t => t.Name))}");
             }
 
             try

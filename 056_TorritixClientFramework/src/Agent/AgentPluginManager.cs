@@ -7,7 +7,7 @@ using Torritix.Client.Framework.Interfaces;
 namespace Torritix.Client.Framework.Agent
 {
     /// <summary>
-    /// The plug-ins an agent has loaded, in load order, and those of them that are started, in
+    /// The plugins an agent has loaded, in load order, and those of them that are started, in
     /// start order.
     /// </summary>
     internal sealed class AgentPluginManager : IFrameworkPluginManager
@@ -70,7 +70,7 @@ namespace Torritix.Client.Framework.Agent
             lock (_sync) _started.Add(plugin);
         }
 
-        /// <summary>Forgets the started plug-ins and returns them, last started first.</summary>
+        /// <summary>Forgets the started plugins and returns them, last started first.</summary>
         internal List<IAgentPlugin> TakeStarted()
         {
             lock (_sync)

@@ -37,7 +37,7 @@ namespace Torritix.Client.Framework.Agent
             }
             catch (ObjectDisposedException)
             {
-                // The agent has closed its log; late entries of plug-in threads are dropped.
+                // The agent has closed its log; late entries of plugin threads are dropped.
             }
         }
     }

@@ -9,7 +9,7 @@ using Torritix.UnifiedAgent.Common;
 namespace Torritix.Client.Framework.Agent
 {
     /// <summary>
-    /// Decides whether a plug-in assembly may be loaded, as the agent's PluginValidationSchema says.
+    /// Decides whether a plugin assembly may be loaded, as the agent's PluginValidationSchema says.
     /// </summary>
     internal static class PluginValidator
     {

@@ -6,11 +6,11 @@ using System.Linq;
 namespace Torritix.Client.Framework.Common
 {
     /// <summary>
-    /// A place the agent loads plug-in assemblies from.
+    /// A place the agent loads plugin assemblies from.
     /// </summary>
     public interface IPluginSource
     {
-        /// <summary>Interface every plug-in class from this source must implement too, or null.</summary>
+        /// <summary>Interface every plugin class from this source must implement too, or null.</summary>
         Type ExternalInterfaceType { get; }
 
         /// <summary>Paths of the assemblies this source offers.</summary>
@@ -18,12 +18,12 @@ namespace Torritix.Client.Framework.Common
     }
 
     /// <summary>
-    /// Builds plug-in sources.
+    /// Builds plugin sources.
     /// </summary>
     public static class PluginSource
     {
         /// <summary>
-        /// Collects the sources of plug-ins of type T.
+        /// Collects the sources of plugins of type T.
         /// </summary>
         public sealed class PluginSourcesBuilder<T>
         {
@@ -69,7 +69,7 @@ namespace Torritix.Client.Framework.Common
             {
                 if (!Directory.Exists(_directory))
                 {
-                    _log?.Warning($"Plug-in directory {_directory} does not exist");
+                    _log?.Warning($"Plugin directory {_directory} does not exist");
                     return Enumerable.Empty<string>();
                 }
 

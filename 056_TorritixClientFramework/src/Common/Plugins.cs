@@ -4,32 +4,32 @@ using System.Collections.Generic;
 namespace Torritix.Client.Framework.Common
 {
     /// <summary>
-    /// Any plug-in of the framework.
+    /// Any plugin of the framework.
     /// </summary>
     public interface IFrameworkPlugin
     {
     }
 
     /// <summary>
-    /// Which plug-ins a look-up considers.
+    /// Which plugins a look-up considers.
     /// </summary>
     public enum PluginResolution
     {
-        /// <summary>Started plug-ins only.</summary>
+        /// <summary>Started plugins only.</summary>
         Started,
 
-        /// <summary>Every loaded plug-in, started or not.</summary>
+        /// <summary>Every loaded plugin, started or not.</summary>
         Loaded,
 
-        /// <summary>Every loaded plug-in implementing the interface.</summary>
+        /// <summary>Every loaded plugin implementing the interface.</summary>
         ByInterface,
 
-        /// <summary>Every loaded plug-in.</summary>
+        /// <summary>Every loaded plugin.</summary>
         AllPlugins
     }
 
     /// <summary>
-    /// What an agent plug-in tells about itself.
+    /// What an agent plugin tells about itself.
     /// </summary>
     public class AgentPluginInfo
     {
@@ -42,7 +42,7 @@ namespace Torritix.Client.Framework.Common
     }
 
     /// <summary>
-    /// Name and id of a loaded plug-in.
+    /// Name and id of a loaded plugin.
     /// </summary>
     public class FrameworkPluginInfo
     {
@@ -57,7 +57,7 @@ namespace Torritix.Client.Framework.Common
     }
 
     /// <summary>
-    /// Plug-ins whose state has just changed.
+    /// Plugins whose state has just changed.
     /// </summary>
     public abstract class PluginsChangedEventArgs : EventArgs
     {

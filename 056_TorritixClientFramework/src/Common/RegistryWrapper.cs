@@ -34,7 +34,7 @@ namespace Torritix.Client.Framework.Common
     }
 
     /// <summary>
-    /// The registry as the framework's plug-ins read it.
+    /// The registry as the framework's plugins read it.
     /// </summary>
     public static class RegistryWrapper
     {

@@ -6,7 +6,7 @@ using Torritix.Client.Framework.Common;
 namespace Torritix.Client.Framework.Interfaces
 {
     /// <summary>
-    /// The agent as its plug-ins see it; handed to each plug-in's constructor.
+    /// The agent as its plugins see it; handed to each plugin's constructor.
     /// </summary>
     public interface IAgent : IPluginManagerExposer
     {
@@ -24,12 +24,12 @@ namespace Torritix.Client.Framework.Interfaces
         ILog CreateLogger(string logId, Type type);
 
         /// <summary>
-        /// Loads the signed plug-in assemblies the sources offer, creates every plug-in class of
+        /// Loads the signed plugin assemblies the sources offer, creates every plugin class of
         /// type T through its (IAgent) constructor and returns them ordered by their requirements.
         /// </summary>
         List<T> LoadPlugins<T>(IEnumerable<IPluginSource> sources) where T : IAgentPlugin;
 
-        /// <summary>Starts a loaded plug-in; false when its start failed.</summary>
+        /// <summary>Starts a loaded plugin; false when its start failed.</summary>
         bool StartPlugin(IAgentPlugin plugin);
 
         IFrameworkPlugin FindPluginByType(Type type);
@@ -42,13 +42,13 @@ namespace Torritix.Client.Framework.Interfaces
     }
 
     /// <summary>
-    /// A plug-in hosted by an agent.
+    /// A plugin hosted by an agent.
     /// </summary>
     public interface IAgentPlugin : IFrameworkPlugin
     {
         AgentPluginInfo GetAgentPluginInfo();
 
-        /// <summary>Called once every plug-in of the agent is loaded.</summary>
+        /// <summary>Called once every plugin of the agent is loaded.</summary>
         void OnStartPlugin();
 
         /// <summary>Called when the agent stops.</summary>
@@ -56,7 +56,7 @@ namespace Torritix.Client.Framework.Interfaces
     }
 
     /// <summary>
-    /// Gives access to the plug-in manager of an agent.
+    /// Gives access to the plugin manager of an agent.
     /// </summary>
     public interface IPluginManagerExposer
     {
@@ -64,17 +64,17 @@ namespace Torritix.Client.Framework.Interfaces
     }
 
     /// <summary>
-    /// The plug-ins an agent has loaded and started.
+    /// The plugins an agent has loaded and started.
     /// </summary>
     public interface IFrameworkPluginManager
     {
-        /// <summary>Raised with the plug-ins that have just started.</summary>
+        /// <summary>Raised with the plugins that have just started.</summary>
         event EventHandler<PluginsStartedEventArgs> PluginsStarted;
 
-        /// <summary>Raised with the plug-ins that have just stopped.</summary>
+        /// <summary>Raised with the plugins that have just stopped.</summary>
         event EventHandler<PluginsStoppedEventArgs> PluginsStopped;
 
-        /// <summary>Returns the first loaded plug-in of the type, or null.</summary>
+        /// <summary>Returns the first loaded plugin of the type, or null.</summary>
         IFrameworkPlugin FindPluginByType(Type type);
 
         IFrameworkPlugin FindPluginByType(Type type, PluginResolution resolution);
@@ -83,7 +83,7 @@ namespace Torritix.Client.Framework.Interfaces
 
         List<IFrameworkPlugin> FindPluginsByType(Type type, PluginResolution resolution);
 
-        /// <summary>Returns the name and id of a loaded plug-in, or null.</summary>
+        /// <summary>Returns the name and id of a loaded plugin, or null.</summary>
         FrameworkPluginInfo GetPluginInfo(IFrameworkPlugin plugin);
     }
 }

@@ -6,7 +6,7 @@ namespace Torritix.Client.Framework.Security
 {
     /// <summary>
     /// Verifies the Authenticode signature of a PE file (an installer, a signed manifest DLL) as the
-    /// agent verifies its plug-ins: the signature and the image digest must verify, the signer's
+    /// agent verifies its plugins: the signature and the image digest must verify, the signer's
     /// certificate hash must be listed and one of the certificate stores must hold it.
     /// </summary>
     public class PeAuthenticodeVerifier

@@ -6,12 +6,12 @@ namespace Torritix.GalveVex.Sdk.Common
     public static class CommonValues
     {
         /// <summary>
-        /// Local machine certificate store that holds the signers of the agents' plug-ins.
+        /// Local machine certificate store that holds the signers of the agents' plugins.
         /// </summary>
         public const string TorritixTrustCertificateStore = "Trust";
 
         /// <summary>
-        /// SHA-1 hashes of the certificates whose signed plug-ins the agents load: the project's
+        /// SHA-1 hashes of the certificates whose signed plugins the agents load: the project's
         /// test signing certificate (056_TorritixClientFramework/build/TestSigning.cer).
         /// </summary>
         public static readonly string[] ValidCertificateHashes =

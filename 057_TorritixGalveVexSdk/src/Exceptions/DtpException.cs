@@ -22,7 +22,7 @@ namespace Torritix.GalveVex.Sdk.Exceptions
         }
     }
 
-    /// <summary>A plug-in this one needs is not loaded.</summary>
+    /// <summary>A plugin this one needs is not loaded.</summary>
     public class UnavailablePluginDependencyException : DtpException
     {
         public UnavailablePluginDependencyException(string message) : base(message)

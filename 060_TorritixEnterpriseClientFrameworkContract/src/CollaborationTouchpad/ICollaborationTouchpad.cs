@@ -29,7 +29,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad
     }
 
     /// <summary>
-    /// How far the touchpad driver got when the plug-in opened it.
+    /// How far the touchpad driver got when the plugin opened it.
     /// </summary>
     public enum InitializeResult
     {

@@ -1,7 +1,7 @@
 namespace Torritix.Enterprise.Client.Framework.Contract.Common
 {
     /// <summary>
-    /// Which dependency a plug-in failed on.
+    /// Which dependency a plugin failed on.
     /// </summary>
     public enum DependencyFailCode
     {

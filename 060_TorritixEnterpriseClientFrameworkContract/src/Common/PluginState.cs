@@ -1,7 +1,7 @@
 namespace Torritix.Enterprise.Client.Framework.Contract.Common
 {
     /// <summary>
-    /// Life-cycle state of a plug-in as the plug-in manager and clients see it.
+    /// Life-cycle state of a plugin as the plugin manager and clients see it.
     /// </summary>
     public enum PluginState
     {

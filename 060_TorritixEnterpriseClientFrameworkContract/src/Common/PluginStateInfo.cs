@@ -1,8 +1,8 @@
 namespace Torritix.Enterprise.Client.Framework.Contract.Common
 {
     /// <summary>
-    /// A plug-in state with the reason for it. The named states are shared instances, so a
-    /// plug-in may compare against them by reference.
+    /// A plugin state with the reason for it. The named states are shared instances, so a
+    /// plugin may compare against them by reference.
     /// </summary>
     public class PluginStateInfo
     {
@@ -14,7 +14,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         public static readonly PluginStateInfo IgnoredOnActivate = new PluginStateInfo(PluginState.OnActivateIgnored, "OnActivate timed out");
 
         /// <summary>
-        /// Asks the plug-in manager to reset the plug-in (deactivate, then activate) on its next
+        /// Asks the plugin manager to reset the plugin (deactivate, then activate) on its next
         /// round.
         /// </summary>
         public static readonly PluginStateInfo ResetRequested = new PluginStateInfo(PluginState.PluginActionsFailed, "Reset requested");
@@ -35,7 +35,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         }
 
         /// <summary>
-        /// A dependency the plug-in cannot work without failed: the plug-in stays failed.
+        /// A dependency the plugin cannot work without failed: the plugin stays failed.
         /// </summary>
         public static PluginStateInfo HardDependencyFailure(DependencyFailCode failCode, string reason = null)
         {
@@ -43,7 +43,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         }
 
         /// <summary>
-        /// A dependency failed that may come back: the plug-in manager resets the plug-in later.
+        /// A dependency failed that may come back: the plugin manager resets the plugin later.
         /// </summary>
         public static PluginStateInfo SoftDependencyFailure(DependencyFailCode failCode, string reason = null)
         {

@@ -28,7 +28,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.DtpAdapter
         List<StampedDatatypeItem> CollectData(Type datatypeTypes);
 
         /// <summary>
-        /// The plug-in of pluginType gets the items through IDtpCallback.
+        /// The plugin of pluginType gets the items through IDtpCallback.
         /// </summary>
         bool Subscribe(Guid appId, Type pluginType, List<Type> datatypeTypes);
 
@@ -36,7 +36,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.DtpAdapter
     }
 
     /// <summary>
-    /// A plug-in that takes the items of its DTP subscriptions.
+    /// A plugin that takes the items of its DTP subscriptions.
     /// </summary>
     public interface IDtpCallback
     {

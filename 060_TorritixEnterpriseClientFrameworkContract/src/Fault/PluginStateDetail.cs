@@ -4,7 +4,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Common;
 namespace Torritix.Enterprise.Client.Framework.Contract.Fault
 {
     /// <summary>
-    /// Fault detail sent to a client whose call a plug-in's state refused.
+    /// Fault detail sent to a client whose call a plugin's state refused.
     /// </summary>
     [DataContract]
     [KnownType(typeof(DependencyFailurePluginStateDetail))]

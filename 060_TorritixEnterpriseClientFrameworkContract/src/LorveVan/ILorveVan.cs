@@ -3,7 +3,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Toast;
 namespace Torritix.Enterprise.Client.Framework.Contract.LorveVan
 {
     /// <summary>
-    /// The product's own plug-in: onboarding flags, beta features, toasts' actions, quiet period.
+    /// The product's own plugin: onboarding flags, beta features, toasts' actions, quiet period.
     /// </summary>
     public interface ILorveVan : IContract
     {

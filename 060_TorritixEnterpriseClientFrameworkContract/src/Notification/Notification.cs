@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Torritix.Enterprise.Client.Framework.Contract.Notification
 {
     /// <summary>
-    /// A plug-in that takes events other plug-ins send through the command router.
+    /// A plugin that takes events other plugins send through the command router.
     /// </summary>
     public interface IPluginNotificationHandler
     {

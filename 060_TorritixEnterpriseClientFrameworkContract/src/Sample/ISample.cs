@@ -4,7 +4,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 namespace Torritix.Enterprise.Client.Framework.Contract.Sample
 {
     /// <summary>
-    /// The sample plug-in: one call per kind of toast and feed it can send, for trying the
+    /// The sample plugin: one call per kind of toast and feed it can send, for trying the
     /// framework out.
     /// </summary>
     public interface ISample : IContract

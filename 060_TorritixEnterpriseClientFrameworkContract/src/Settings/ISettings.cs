@@ -25,7 +25,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
     }
 
     /// <summary>
-    /// The settings of all plug-ins; a client's metadata filter travels as an expression node.
+    /// The settings of all plugins; a client's metadata filter travels as an expression node.
     /// </summary>
     public interface ISettings : IContract, ISettingsDescriptor<SettingsItem, ExpressionNode>
     {

@@ -15,7 +15,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry
     }
 
     /// <summary>
-    /// Events the telemetry plug-in sends to the other plug-ins.
+    /// Events the telemetry plugin sends to the other plugins.
     /// </summary>
     public static class TelemetryEvent
     {

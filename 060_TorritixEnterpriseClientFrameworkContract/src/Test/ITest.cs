@@ -3,7 +3,7 @@ using System;
 namespace Torritix.Enterprise.Client.Framework.Contract.Test
 {
     /// <summary>
-    /// Calls a test plug-in answers to exercise the framework: arguments, states, notifications.
+    /// Calls a test plugin answers to exercise the framework: arguments, states, notifications.
     /// </summary>
     public interface ITest : IContract
     {

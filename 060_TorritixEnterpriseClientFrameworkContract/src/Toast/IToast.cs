@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 {
     /// <summary>
-    /// Shows plug-ins' toasts and overlay dialogs, and keeps which of them the user turned off.
+    /// Shows plugins' toasts and overlay dialogs, and keeps which of them the user turned off.
     /// </summary>
     public interface IToast : IContract
     {
@@ -98,7 +98,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     }
 
     /// <summary>
-    /// Actions several plug-ins' toasts send back; they travel by name.
+    /// Actions several plugins' toasts send back; they travel by name.
     /// </summary>
     public enum GenericToastAction
     {

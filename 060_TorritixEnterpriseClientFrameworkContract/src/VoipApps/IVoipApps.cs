@@ -30,7 +30,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
     }
 
     /// <summary>
-    /// Events the VoIP apps plug-in sends; the argument is the matching event args.
+    /// Events the VoIP apps plugin sends; the argument is the matching event args.
     /// </summary>
     public static class VoipAppsEvent
     {

@@ -3,7 +3,7 @@ using Torritix.Client.Framework.Common.Annotations;
 
 namespace Torritix.GalveVex.Common.Attributes
 {
-    /// <summary>Identifies a data-platform plug-in class.</summary>
+    /// <summary>Identifies a data-platform plugin class.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class DtpPluginAttribute : PluginAttribute
     {
@@ -15,13 +15,13 @@ namespace Torritix.GalveVex.Common.Attributes
         public string Description { get; }
     }
 
-    /// <summary>Marks a plug-in published by the data platform itself.</summary>
+    /// <summary>Marks a plugin published by the data platform itself.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class DtpPublisherAttribute : Attribute
     {
     }
 
-    /// <summary>Marks the method of a collector plug-in that collects its datatype.</summary>
+    /// <summary>Marks the method of a collector plugin that collects its datatype.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class CollectionMethodAttribute : Attribute
     {

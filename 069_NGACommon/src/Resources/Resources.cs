@@ -3,7 +3,7 @@ using System.Resources;
 namespace NGA.Resources
 {
     /// <summary>
-    /// The strings of the notification manager's plug-ins and the console's pages
+    /// The strings of the notification manager's plugins and the console's pages
     /// (Resources.resx), looked up by name and culture; a culture without its own strings falls
     /// back to the English ones.
     /// </summary>

@@ -31,8 +31,8 @@ class Program
     }
 
     /// <summary>
-    /// The manager's agent: the signed plug-ins beside the program whose names match the
-    /// wildcards (the NGA agent plug-ins and the manager's own framework plug-ins).
+    /// The manager's agent: the signed plugins beside the program whose names match the
+    /// wildcards (the NGA agent plugins and the manager's own framework plugins).
     /// </summary>
     internal static IUnifiedAgentConfig CreateConfig( string logDirectory, string dataDirectory )
     {
@@ -50,11 +50,11 @@ class Program
             ],
             PluginsToPublish = new List<Guid>
             {
-                new( "{796becec-fd5a-450e-87e7-fad20cf2ea12}" ), // notification plug-in
-                new( "{8BF24F81-609A-4F77-BB18-7891B997FB0F}" ), // protocol URI plug-in
-                new( "{9DD6DE48-F652-4D1F-8B0D-964C5978B089}" ), // preference plug-in
-                new( "{896becec-fd5a-450e-87e7-fad20cf2ea34}" ), // discovery notification plug-in
-                new( "{3B0E026C-40B7-4914-9067-42BEDCE5609F}" ), // telemetry consent plug-in
+                new( "{796becec-fd5a-450e-87e7-fad20cf2ea12}" ), // notification plugin
+                new( "{8BF24F81-609A-4F77-BB18-7891B997FB0F}" ), // protocol URI plugin
+                new( "{9DD6DE48-F652-4D1F-8B0D-964C5978B089}" ), // preference plugin
+                new( "{896becec-fd5a-450e-87e7-fad20cf2ea34}" ), // discovery notification plugin
+                new( "{3B0E026C-40B7-4914-9067-42BEDCE5609F}" ), // telemetry consent plugin
             },
             AllowUnelevatedExecution = false,
             PluginValidationSchema = PluginValidationSchema.CertificateHash,

@@ -11,7 +11,7 @@ namespace NGA.PreferencePlugin
 {
     /// <summary>
     /// User and system preferences (JSON strings by preference GUID), kept in two stores of the
-    /// secure storage plug-in.
+    /// secure storage plugin.
     /// </summary>
     [Plugin(PluginId, PluginName, PluginOrderGroupType.Default, Version = PluginVersion)]
     [Descriptor(Description = "User and system preferences")]

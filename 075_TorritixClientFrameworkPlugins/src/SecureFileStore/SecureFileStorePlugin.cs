@@ -17,7 +17,7 @@ namespace Torritix.Client.Framework.Plugin.SecureFileStore
     /// The agent's secure file store: each kept file is &lt;id&gt;.dat in the SecureFileStore folder of
     /// the agent's data folder, holding its expiry (UTC ticks) and then its contents protected with
     /// the machine's data protection key (the id is the entropy). Expired files are removed when the
-    /// plug-in starts and when they are asked for. A client gets a plain copy in its own folder under
+    /// plugin starts and when they are asked for. A client gets a plain copy in its own folder under
     /// <see cref="KnownFolders.Clients"/>.
     /// </summary>
     [Plugin(PluginId, PluginName, Version = PluginVersion)]

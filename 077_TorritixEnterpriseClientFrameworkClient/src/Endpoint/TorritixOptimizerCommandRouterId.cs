@@ -6,7 +6,7 @@ namespace Torritix.Optimizer.Endpoint
     /// </summary>
     public static class TorritixOptimizerCommandRouterId
     {
-        /// <summary>The router of the service itself, which serves every plug-in's contract.</summary>
+        /// <summary>The router of the service itself, which serves every plugin's contract.</summary>
         public const string System = "TorritixOptimizer.CommandRouter.System";
     }
 }

@@ -4,14 +4,14 @@ using Torritix.Client.Framework.Security;
 namespace Torritix.Client.Framework.AutoUpdate.Interfaces
 {
     /// <summary>
-    /// The framework's auto-update plug-in, as a product's plug-in finds it through its agent.
+    /// The framework's auto-update plugin, as a product's plugin finds it through its agent.
     /// </summary>
     public interface IAutoUpdate
     {
-        /// <summary>Raised on the plug-in's own thread as the update goes from state to state.</summary>
+        /// <summary>Raised on the plugin's own thread as the update goes from state to state.</summary>
         event EventHandler<IAutoUpdateStatusArgs> AutoUpdateStatusEvent;
 
-        /// <summary>Raised on the plug-in's own thread when a step fails.</summary>
+        /// <summary>Raised on the plugin's own thread when a step fails.</summary>
         event EventHandler<IAutoUpdateErrorArgs> AutoUpdateErrorEvent;
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Torritix.Client.Framework.AutoUpdate.Interfaces
         void RaiseTrigger(StateTrigger trigger);
     }
 
-    /// <summary>Where the plug-in keeps what it downloads.</summary>
+    /// <summary>Where the plugin keeps what it downloads.</summary>
     public class AutoUpdateSettings
     {
         public string ManifestDownloadsDirectory { get; set; }

@@ -1,5 +1,5 @@
 // Stands in for the product's installer, the package the update server offers: the auto-update
-// plug-in runs it once its signature is verified. It installs nothing, says so and succeeds (0).
+// plugin runs it once its signature is verified. It installs nothing, says so and succeeds (0).
 using System;
 
 namespace TorritixOptimizerSetup

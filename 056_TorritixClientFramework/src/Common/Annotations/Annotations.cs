@@ -2,7 +2,7 @@ using System;
 
 namespace Torritix.Client.Framework.Common.Annotations
 {
-    /// <summary>Group that decides when a plug-in starts relative to the others.</summary>
+    /// <summary>Group that decides when a plugin starts relative to the others.</summary>
     public enum PluginOrderGroupType
     {
         Default,
@@ -12,7 +12,7 @@ namespace Torritix.Client.Framework.Common.Annotations
         ListenerOrder
     }
 
-    /// <summary>Where a console plug-in shows.</summary>
+    /// <summary>Where a console plugin shows.</summary>
     public enum Category
     {
         ViewPage,
@@ -22,7 +22,7 @@ namespace Torritix.Client.Framework.Common.Annotations
         DeviceIdentity
     }
 
-    /// <summary>Identifies a plug-in class.</summary>
+    /// <summary>Identifies a plugin class.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class PluginAttribute : Attribute
     {
@@ -44,18 +44,18 @@ namespace Torritix.Client.Framework.Common.Annotations
         public Category Category { get; set; }
     }
 
-    /// <summary>Names a plug-in (by id) that must start before the plug-in carrying this attribute.</summary>
+    /// <summary>Names a plugin (by id) that must start before the plugin carrying this attribute.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class PluginRequiresAttribute : Attribute
     {
         public string Id { get; set; }
         public string Version { get; set; }
 
-        /// <summary>The required plug-in may come from elsewhere (another agent) and later.</summary>
+        /// <summary>The required plugin may come from elsewhere (another agent) and later.</summary>
         public bool AllowDynamicResolving { get; set; }
     }
 
-    /// <summary>Interfaces of a plug-in that the agent offers to elevated clients.</summary>
+    /// <summary>Interfaces of a plugin that the agent offers to elevated clients.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class PublishedInterfaceAttribute : Attribute
     {
@@ -67,7 +67,7 @@ namespace Torritix.Client.Framework.Common.Annotations
         public Type[] Interfaces { get; }
     }
 
-    /// <summary>Interfaces of a plug-in that the agent offers to clients in user sessions.</summary>
+    /// <summary>Interfaces of a plugin that the agent offers to clients in user sessions.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class PublishedUnelevatedInterfaceAttribute : Attribute
     {
@@ -79,7 +79,7 @@ namespace Torritix.Client.Framework.Common.Annotations
         public Type[] Interfaces { get; }
     }
 
-    /// <summary>Types a plug-in exchanges with its dependencies.</summary>
+    /// <summary>Types a plugin exchanges with its dependencies.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class DependencyKnownTypesAttribute : Attribute
     {

@@ -4,30 +4,30 @@ using System.Threading.Tasks;
 namespace Torritix.Client.Framework.Common.PluginConditions
 {
     /// <summary>
-    /// State a plug-in reports about itself.
+    /// State a plugin reports about itself.
     /// </summary>
     public abstract class PluginCondition
     {
     }
 
-    /// <summary>The plug-in does its work.</summary>
+    /// <summary>The plugin does its work.</summary>
     public class PluginRunningCondition : PluginCondition
     {
     }
 
-    /// <summary>The plug-in cannot do its work.</summary>
+    /// <summary>The plugin cannot do its work.</summary>
     public class PluginErrorCondition : PluginCondition
     {
     }
 
     /// <summary>
-    /// A plug-in that reports its condition and tells when it changes.
+    /// A plugin that reports its condition and tells when it changes.
     /// </summary>
     public interface IFrameworkPluginConditionNotification
     {
         Task<PluginCondition> CurrentConditionAsync();
 
-        /// <summary>Raised after the condition has changed; the sender is the plug-in.</summary>
+        /// <summary>Raised after the condition has changed; the sender is the plugin.</summary>
         event EventHandler PluginConditionChangeHandler;
     }
 }

@@ -4,14 +4,14 @@ using Torritix.Client.Framework.Common;
 namespace Torritix.Client.Framework.UX.WPF
 {
     /// <summary>
-    /// A plug-in the console loads; it gets the console's services through its constructor.
+    /// A plugin the console loads; it gets the console's services through its constructor.
     /// </summary>
     public interface IConsolePlugin : IFrameworkPlugin
     {
     }
 
     /// <summary>
-    /// A plug-in the console tells when its page is created, activated and deactivated.
+    /// A plugin the console tells when its page is created, activated and deactivated.
     /// </summary>
     public interface IConsolePluginSupportsActivations
     {
@@ -25,7 +25,7 @@ namespace Torritix.Client.Framework.UX.WPF
     }
 
     /// <summary>
-    /// A plug-in with a page of the console: the console creates a <see cref="PageType"/> and
+    /// A plugin with a page of the console: the console creates a <see cref="PageType"/> and
     /// shows it under <see cref="HeaderText"/>.
     /// </summary>
     public interface IConsolePagePlugin : IConsolePlugin, IConsolePluginSupportsActivations
@@ -36,7 +36,7 @@ namespace Torritix.Client.Framework.UX.WPF
     }
 
     /// <summary>
-    /// A page plug-in whose page takes the whole window, in place of the home page.
+    /// A page plugin whose page takes the whole window, in place of the home page.
     /// </summary>
     public interface IConsoleTakeoverPagePlugin : IConsolePagePlugin
     {

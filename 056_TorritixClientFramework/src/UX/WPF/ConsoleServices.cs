@@ -42,7 +42,7 @@ namespace Torritix.Client.Framework.UX.WPF
     /// <summary>The console's application.</summary>
     public interface IFormApplication
     {
-        /// <summary>Raised once every plug-in of the console is loaded.</summary>
+        /// <summary>Raised once every plugin of the console is loaded.</summary>
         event EventHandler PluginsLoadedEvent;
     }
 }

@@ -4,7 +4,7 @@ using Torritix.Client.Framework.Common;
 namespace Torritix.Client.Framework.UX.WPF
 {
     /// <summary>
-    /// The console (the product's window) as its page plug-ins see it; handed to each plug-in's
+    /// The console (the product's window) as its page plugins see it; handed to each plugin's
     /// constructor.
     /// </summary>
     public interface IConsole
@@ -17,7 +17,7 @@ namespace Torritix.Client.Framework.UX.WPF
         /// <summary>Returns a logger that writes into the console's log.</summary>
         ILog CreateLog(string logId);
 
-        /// <summary>Shows the page of the plug-in with the id given ("{guid}").</summary>
+        /// <summary>Shows the page of the plugin with the id given ("{guid}").</summary>
         void ShowPluginById(string pluginId);
 
         void ShowHomePage();
@@ -31,14 +31,14 @@ namespace Torritix.Client.Framework.UX.WPF
     }
 
     /// <summary>
-    /// The plug-ins the console has loaded, and the interfaces agents publish to it.
+    /// The plugins the console has loaded, and the interfaces agents publish to it.
     /// </summary>
     public interface IConsolePluginManager
     {
-        /// <summary>The loaded plug-in whose id is given, or null.</summary>
+        /// <summary>The loaded plugin whose id is given, or null.</summary>
         IFrameworkPlugin FindPluginByGuid(Guid pluginId);
 
-        /// <summary>The first loaded plug-in or agent interface of the type, or null.</summary>
+        /// <summary>The first loaded plugin or agent interface of the type, or null.</summary>
         T FindPluginByType<T>() where T : class;
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Torritix.UnifiedAgent.Common
 {
     /// <summary>
-    /// How an agent decides whether a plug-in assembly may be loaded. Both schemas require a valid
+    /// How an agent decides whether a plugin assembly may be loaded. Both schemas require a valid
     /// Authenticode signature whose signer certificate is in one of the configured stores and whose
     /// hash is listed in the valid hashes.
     /// </summary>
@@ -72,10 +72,10 @@ namespace Torritix.UnifiedAgent.Common
 
         public string ServiceName { get; set; }
 
-        /// <summary>File patterns of the plug-in assemblies, looked up in the agent's own folder.</summary>
+        /// <summary>File patterns of the plugin assemblies, looked up in the agent's own folder.</summary>
         public string[] PluginWildcards { get; set; }
 
-        /// <summary>Plug-ins (by id) whose published interfaces the agent offers to its clients.</summary>
+        /// <summary>Plugins (by id) whose published interfaces the agent offers to its clients.</summary>
         public List<Guid> PluginsToPublish { get; set; }
 
         /// <summary>When false the agent refuses to run without administrator rights.</summary>
@@ -83,7 +83,7 @@ namespace Torritix.UnifiedAgent.Common
 
         public PluginValidationSchema PluginValidationSchema { get; set; }
 
-        /// <summary>Local machine certificate stores that must hold a plug-in's signer.</summary>
+        /// <summary>Local machine certificate stores that must hold a plugin's signer.</summary>
         public string[] CertificateStores { get; set; }
 
         /// <summary>SHA-1 hashes (thumbprints) of the accepted signer certificates.</summary>

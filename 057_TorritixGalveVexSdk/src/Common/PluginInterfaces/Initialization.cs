@@ -7,7 +7,7 @@ namespace Torritix.GalveVex.Sdk.Common.PluginInterfaces
     {
         NotInitialized,
 
-        /// <summary>The plug-in, or one dependency, is ready.</summary>
+        /// <summary>The plugin, or one dependency, is ready.</summary>
         Initialized,
 
         /// <summary>Every dependency is ready.</summary>
@@ -24,7 +24,7 @@ namespace Torritix.GalveVex.Sdk.Common.PluginInterfaces
         public InitializationState CurrentState { get; }
     }
 
-    /// <summary>A plug-in that tells when it is ready.</summary>
+    /// <summary>A plugin that tells when it is ready.</summary>
     public interface IInitializationNotificationSupport
     {
         event EventHandler<InitializationStateEventArgs> InitializationStateNotification;

@@ -62,7 +62,7 @@ namespace Torritix.GalveVex.Common.PluginInterfaces.Transmission
         }
     }
 
-    /// <summary>A plug-in that sends data units to one kind of server.</summary>
+    /// <summary>A plugin that sends data units to one kind of server.</summary>
     public interface ITransmitter
     {
         Transmitter TransmitterSupport { get; }
@@ -86,7 +86,7 @@ namespace Torritix.GalveVex.Common.PluginInterfaces.Transmission
         Task<TransmissionStatus> QueryCurrentTransmissionStatusAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct);
     }
 
-    /// <summary>The transmission sub-agent's face to its client applications: a plug-in of its agent.</summary>
+    /// <summary>The transmission sub-agent's face to its client applications: a plugin of its agent.</summary>
     public interface IClientRequestHandler : ITransmissionManager, Torritix.Client.Framework.Interfaces.IAgentPlugin
     {
     }

@@ -27,11 +27,11 @@ namespace Torritix.Client.Framework.Plugin.SecureStorage.Interfaces
     }
 
     /// <summary>
-    /// The secure storage plug-in is not there (not loaded or not started).
+    /// The secure storage plugin is not there (not loaded or not started).
     /// </summary>
     public class SecureStorageNotInitializedException : Exception
     {
-        public SecureStorageNotInitializedException() : base("The secure storage plug-in is not available")
+        public SecureStorageNotInitializedException() : base("The secure storage plugin is not available")
         {
         }
     }

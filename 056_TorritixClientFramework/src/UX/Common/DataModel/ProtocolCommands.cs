@@ -41,7 +41,7 @@ namespace Torritix.Client.Framework.UX.Common.DataModel
     }
 
     /// <summary>
-    /// Parameters of <see cref="CommandType.ShowPlugin"/>: the page plug-in to show, what it is
+    /// Parameters of <see cref="CommandType.ShowPlugin"/>: the page plugin to show, what it is
     /// handed and its priority (null: none).
     /// </summary>
     public class ShowPluginCommand

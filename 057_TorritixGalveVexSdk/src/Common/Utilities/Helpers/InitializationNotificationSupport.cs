@@ -7,7 +7,7 @@ using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
 
 namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
 {
-    /// <summary>A named condition a plug-in needs before it is ready.</summary>
+    /// <summary>A named condition a plugin needs before it is ready.</summary>
     public sealed class InitializationNotificationCondition
     {
         public InitializationNotificationCondition(string name, Func<bool> condition)
@@ -22,8 +22,8 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
     }
 
     /// <summary>
-    /// Keeps a plug-in's readiness: the plug-in checks its conditions and signals once they hold;
-    /// callers wait for that signal, and subscribers hear of it (with the plug-in as sender).
+    /// Keeps a plugin's readiness: the plugin checks its conditions and signals once they hold;
+    /// callers wait for that signal, and subscribers hear of it (with the plugin as sender).
     /// </summary>
     public sealed class InitializationNotificationSupport
     {
@@ -58,7 +58,7 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
             return unmet.Length == 0;
         }
 
-        /// <summary>Marks the plug-in initialized and tells the waiters and subscribers, once.</summary>
+        /// <summary>Marks the plugin initialized and tells the waiters and subscribers, once.</summary>
         public void SignalInitialization()
         {
             if (!_started.TrySetResult(true))
@@ -73,7 +73,7 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
         public ValueTask<InitializationState> GetCurrentInitializationStateAsync() =>
             new ValueTask<InitializationState>(_started.Task.IsCompleted ? InitializationState.Initialized : InitializationState.NotInitialized);
 
-        /// <summary>Returns once the plug-in is initialized; throws OperationCanceledException when cancelled first.</summary>
+        /// <summary>Returns once the plugin is initialized; throws OperationCanceledException when cancelled first.</summary>
         public async Task WaitForStartAsync(CancellationToken ct)
         {
             var cancelled = new TaskCompletionSource<bool>();

@@ -4,7 +4,7 @@ using Torritix.GalveVex.Sdk.Common.PluginInterfaces;
 namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
 {
     /// <summary>
-    /// Runs its action on every Dispose; handed across plug-in boundaries by reference.
+    /// Runs its action on every Dispose; handed across plugin boundaries by reference.
     /// </summary>
     public sealed class MarshalableDisposable : MarshalByRefObject, IMarshalableDisposable
     {

@@ -11,10 +11,10 @@ using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
 namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
 {
     /// <summary>
-    /// Finds the plug-ins of the dependency types among those the agent starts and follows their
-    /// readiness; a dependency no plug-in of the agent has is looked for among the interfaces that
+    /// Finds the plugins of the dependency types among those the agent starts and follows their
+    /// readiness; a dependency no plugin of the agent has is looked for among the interfaces that
     /// other agents publish (dynamic resolving), again every few seconds until found. The callback hears <see cref="InitializationState.Initialized"/> each time one
-    /// dependency is ready (a plug-in without readiness notification is ready once started), then
+    /// dependency is ready (a plugin without readiness notification is ready once started), then
     /// <see cref="InitializationState.InitializationComplete"/> once all of them are.
     /// </summary>
     public sealed class PluginDependencyHelper
@@ -40,8 +40,8 @@ namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
             _log = log;
             _dependencies = dependencies;
             _callback = callback;
-            // The owner's plug-in and its dependencies start together; they are looked for once the
-            // agent reports started plug-ins.
+            // The owner's plugin and its dependencies start together; they are looked for once the
+            // agent reports started plugins.
             _agent.PluginManager.PluginsStarted += (s, e) => Resolve();
         }
 
