@@ -92,6 +92,7 @@ namespace Torritix.Client.Framework.Ipc
             string message = (string)token["message"];
             var inner = (Exception)ToValue(token["inner"], typeof(Exception));
             Type thrown = Type.GetType((string)token["type"], false);
+            thrown = thrown != null && type.IsAssignableFrom(thrown) ? thrown : null;
             ConstructorInfo withInner = thrown?.GetConstructor(new[] { typeof(string), typeof(Exception) });
             ConstructorInfo withMessage = thrown?.GetConstructor(new[] { typeof(string) });
             return withInner != null && (inner != null || withMessage == null) ? (Exception)withInner.Invoke(new object[] { message, inner })

@@ -16,11 +16,11 @@ using Torritix.Client.Framework.Common;
 namespace Torritix.Client.Framework.Ipc
 {
     /// <summary>
-    /// The endpoint of an agent: offers the published interfaces of its plug-ins to the local
+    /// The endpoint of an agent: offers the published interfaces of its plugins to the local
     /// processes, on a Unix socket named after the agent (see
     /// <see cref="PublishedInterfaceClient.EndpointPath"/>). Interfaces published to elevated
     /// callers are served to root only, those published unelevated to any local user. Calls run on
-    /// the plug-in, their tasks are awaited here, and the callbacks they take (delegates, observers)
+    /// the plugin, their tasks are awaited here, and the callbacks they take (delegates, observers)
     /// call back to the caller.
     /// </summary>
     public sealed class PublishedInterfaceServer : IDisposable
@@ -38,7 +38,7 @@ namespace Torritix.Client.Framework.Ipc
             _log = log;
         }
 
-        /// <summary>Offers the plug-in's interfaces: the elevated ones to root, the unelevated ones to anyone.</summary>
+        /// <summary>Offers the plugin's interfaces: the elevated ones to root, the unelevated ones to anyone.</summary>
         public void Publish(object plugin, IEnumerable<Type> elevated, IEnumerable<Type> unelevated)
         {
             foreach (Type contract in elevated)
@@ -62,7 +62,8 @@ namespace Torritix.Client.Framework.Ipc
             // Any local user may connect; what each may call is decided per interface.
             chmod(_path, Convert.ToUInt32("666", 8));
             _listener.Listen(16);
-            new Thread(AcceptClients) { IsBackground = true, Name = "IPC endpoint" }.Start();
+            Socket listener = _listener;
+            new Thread(() => AcceptClients(listener)) { IsBackground = true, Name = "IPC endpoint" }.Start();
             _log.Info($"Published interfaces on {_path}");
         }
 
@@ -78,13 +79,13 @@ namespace Torritix.Client.Framework.Ipc
         [DllImport("libc", SetLastError = true)]
         private static extern int getsockopt(IntPtr socket, int level, int name, out PeerCredentials credentials, ref int length);
 
-        private void AcceptClients()
+        private void AcceptClients(Socket listener)
         {
             try
             {
                 while (true)
                 {
-                    Socket socket = _listener.Accept();
+                    Socket socket = listener.Accept();
                     int length = Marshal.SizeOf(typeof(PeerCredentials));
                     bool elevated = getsockopt(socket.Handle, SolSocket, SoPeerCred, out PeerCredentials peer, ref length) == 0 && peer.Uid == 0;
                     var session = new Session(this, elevated);
@@ -92,7 +93,7 @@ namespace Torritix.Client.Framework.Ipc
                     session.Connection.Closed += (sender, e) => session.Close();
                 }
             }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is NullReferenceException)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
             {
                 _log.Info($"Endpoint {_path} closed");
             }
