@@ -14,6 +14,7 @@ namespace Torritix.Tests.Shared
     internal sealed class ProgramProcess : IDisposable
     {
         private readonly Process _process;
+        private string _copy;
 
         static ProgramProcess()
         {
@@ -32,7 +33,20 @@ namespace Torritix.Tests.Shared
         /// <summary>Starts the program; with a user id, as that user.</summary>
         public static ProgramProcess Start(string name, string arguments = "", int? user = null, bool readOutput = false)
         {
-            string program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", name, "debug", name + ".exe"));
+            string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", name, "debug"));
+            if (user != null)
+            {
+                // Another user may not read the build's folder: the program runs from a copy in the temp folder.
+                string copy = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + "." + Guid.NewGuid().ToString("N"))).FullName;
+                foreach (string file in Directory.GetFiles(folder))
+                {
+                    File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+                }
+
+                folder = copy;
+            }
+
+            string program = Path.Combine(folder, name + ".exe");
             var start = new ProcessStartInfo(user == null ? "mono" : "setpriv", $"{(user == null ? "" : $"--reuid={user} --regid={user} --clear-groups mono ")}\"{program}\" {arguments}")
             {
                 UseShellExecute = false,
@@ -44,7 +58,7 @@ namespace Torritix.Tests.Shared
                 start.EnvironmentVariables["HOME"] = Path.GetTempPath();
             }
 
-            return new ProgramProcess(Process.Start(start));
+            return new ProgramProcess(Process.Start(start)) { _copy = user == null ? null : folder };
         }
 
         /// <summary>Runs the program to its end; its exit code and what it printed.</summary>
@@ -67,6 +81,10 @@ namespace Torritix.Tests.Shared
             }
 
             _process.Dispose();
+            if (_copy != null)
+            {
+                Directory.Delete(_copy, true);
+            }
         }
 
         [DllImport("libc")]
