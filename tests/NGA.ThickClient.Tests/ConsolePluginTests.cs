@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using ConsoleHost;
 using Microsoft.Win32;
@@ -15,7 +14,6 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Ipc;
 using Torritix.Client.Framework.UX.WPF;
-using Torritix.GalveVex.Sdk.Common;
 using Xunit;
 using SessionHelper = NGA.Common.SessionHelper;
 
@@ -37,11 +35,6 @@ namespace NGA.ThickClient.Tests
         static ConsolePluginTests()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "NGA.ThickClient.Tests.Registry"));
-            // What the README's certmgr command does.
-            var store = new X509Store(CommonValues.TorritixTrustCertificateStore, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigning.cer")));
-            store.Close();
             // A process started outside any session gets one, as a user's logon would give it.
             if (getsid(0) == 0)
             {

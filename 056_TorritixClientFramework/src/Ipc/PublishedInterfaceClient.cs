@@ -20,9 +20,11 @@ namespace Torritix.Client.Framework.Ipc
     {
         private static readonly Dictionary<string, IpcConnection> Connections = new Dictionary<string, IpcConnection>();
 
-        /// <summary>The socket of the agent's endpoint, in the common application data folder.</summary>
-        public static string EndpointPath(string agentName) =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "Agents", agentName + ".sock");
+        /// <summary>The folder of the agents' endpoints, in the common application data folder.</summary>
+        private static readonly string EndpointFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "Agents");
+
+        /// <summary>The socket of the agent's endpoint.</summary>
+        public static string EndpointPath(string agentName) => Path.Combine(EndpointFolder, agentName + ".sock");
 
         /// <summary>
         /// The interface as the agent publishes it, or null when the agent is not running or
@@ -58,8 +60,7 @@ namespace Torritix.Client.Framework.Ipc
         /// </summary>
         public static object Find(Type contract)
         {
-            string folder = Path.GetDirectoryName(EndpointPath(""));
-            foreach (string endpoint in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.sock") : new string[0])
+            foreach (string endpoint in Directory.Exists(EndpointFolder) ? Directory.GetFiles(EndpointFolder, "*.sock") : new string[0])
             {
                 try
                 {
@@ -196,9 +197,15 @@ namespace Torritix.Client.Framework.Ipc
             /// </summary>
             private JToken Argument(Type type, object value, bool removing)
             {
-                if (value == null || value is System.Threading.CancellationToken || !IpcConnection.IsCallback(type))
+                if (value is System.Threading.CancellationToken)
                 {
-                    return value is System.Threading.CancellationToken ? JValue.CreateNull() : IpcConnection.ToToken(value);
+                    // The agent runs the call with no cancellation.
+                    return JValue.CreateNull();
+                }
+
+                if (value == null || !IpcConnection.IsCallback(type))
+                {
+                    return IpcConnection.ToToken(value);
                 }
 
                 lock (_connection.Callbacks)

@@ -203,9 +203,14 @@ namespace Torritix.Client.Framework.Ipc
 
             private object Argument(Type type, JToken token)
             {
-                if (type == typeof(CancellationToken) || !IpcConnection.IsCallback(type) || token.Type == JTokenType.Null)
+                if (type == typeof(CancellationToken))
                 {
-                    return type == typeof(CancellationToken) ? CancellationToken.None : IpcConnection.ToValue(token, type);
+                    return CancellationToken.None;
+                }
+
+                if (!IpcConnection.IsCallback(type) || token.Type == JTokenType.Null)
+                {
+                    return IpcConnection.ToValue(token, type);
                 }
 
                 long id = (long)token["callback"];
