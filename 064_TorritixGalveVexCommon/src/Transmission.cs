@@ -115,8 +115,11 @@ namespace Torritix.GalveVex.Common
         public override void WriteJson(JsonWriter writer, Transmitter value, JsonSerializer serializer) => writer.WriteValue(value.Name);
     }
 
-    /// <summary>Keeps the transmission queue across restarts: a plugin of the transmission agent.</summary>
-    public interface IDataManager : Torritix.Client.Framework.Interfaces.IAgentPlugin
+    /// <summary>
+    /// Keeps the transmission queue across restarts: a plugin of the transmission agent. It tells
+    /// when it is ready through its own initialization members.
+    /// </summary>
+    public interface IDataManager : Torritix.Client.Framework.Interfaces.IAgentPlugin, Torritix.GalveVex.Sdk.Common.PluginInterfaces.IInitializationNotificationSupport
     {
         Task PersistQueueItemAsync(DateTimeOffset actionTime, TransmissionDataUnit dataUnit, CancellationToken cancellationToken);
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using AgentPluginInfo = Torritix.Client.Framework.Common.AgentPluginInfo;
 using Torritix.Client.Framework.Common.Annotations;
@@ -66,6 +67,17 @@ namespace Torritix.Optimizer.Service
                     _Logger.Warn("The OOBE state is unknown", e);
                 }
             });
+            // The environment add-on ships beside the plugins; loaded before they are created, it
+            // reaches those that do not reference it, the first of them (Telemetry) too.
+            try
+            {
+                Assembly.Load("Torritix.Optimizer.Environment");
+            }
+            catch (FileNotFoundException e)
+            {
+                _Logger.Warn("The plugins' environment add-on is not installed", e);
+            }
+
             _PluginManager = new PluginManager(Path.Combine(ApplicationData.InstallFolder, "Plugins.xml"), ApplicationData.InstallFolder);
             _Storage.SetPluginManager(_PluginManager);
             CommandRouter = new PluginCommandRouter(_Storage, null);

@@ -1,10 +1,12 @@
 // Stands in for the data platform's (DTP) BIOS alert collection, a part of a separate program of
-// the maker: the BIOS (its stand-in, stubs/BiosIntf) reports a change of a privacy device, and of
-// the ambient light while its keyboard-light events are on, as an alert.
+// the maker: the BIOS (its stand-in, stubs/BiosIntf) reports a change of a privacy device, of
+// the ambient light while its keyboard-light events are on, and a status change (its
+// StatusChange attribute set to a code, such as ENTERING_DOCK for a dock change), as an alert.
 using System;
 using System.Collections.Generic;
 using Torritix.Enterprise.Client.Framework.BiosIntf;
 using Torritix.Enterprise.Client.Framework.Contract.BiosAlert;
+using Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message.StatusChange;
 
 namespace DataPlatform
 {
@@ -33,6 +35,11 @@ namespace DataPlatform
             if (value != null && string.Equals(attribute, "AmbientLight", StringComparison.OrdinalIgnoreCase) && BiosIntfWrapper.DklEventsEnabled)
             {
                 return "AlsStatusChange_" + value;
+            }
+
+            if (string.Equals(attribute, "StatusChange", StringComparison.OrdinalIgnoreCase) && Enum.TryParse(value, out StatusChangeEventCode code))
+            {
+                return "StatusChange." + code;
             }
 
             return null;

@@ -1,7 +1,8 @@
 // Stands in for the Intel Connectivity Network Service at the other end of the API's pipe, with
 // the Wi-Fi device it drives: it keeps the settings, lists and network contexts its clients set,
 // connects adapters to access points in range, suggests better ones, and sends the notifications
-// of these to every client that set a NotificationClient (on one delivery thread, in order). The
+// of these to every client that set a NotificationClient (on one delivery thread, in order; a
+// client that unsets it gets none of those still queued, once the one in hand is delivered). The
 // device's side is played through Profiles, InRange, Connect and BetterNetworkFound, also from
 // outside the process: the lines of the devices folder's IntelConnect file (see
 // stubs/DeviceControl), "profile <ssid>", "inrange <ssid> <bssid> <score> [Public|Private|Corporate]",
@@ -40,6 +41,7 @@ namespace IntelConnectApi
 	public static class IntelConnectService
 	{
 		internal static readonly object Sync = new object();
+		private static readonly object _delivering = new object();
 		private static readonly BlockingCollection<Action> _deliveries = new BlockingCollection<Action>();
 		private static readonly Dictionary<IntelConnectClient, IIntelConnectNotifyClient> _clients = new Dictionary<IntelConnectClient, IIntelConnectNotifyClient>();
 		private static readonly Dictionary<string, TelemtrySummaryStatsPerDay> _stats = new Dictionary<string, TelemtrySummaryStatsPerDay>();
@@ -253,13 +255,19 @@ namespace IntelConnectApi
 
 		internal static void Attach(IntelConnectClient client, IIntelConnectNotifyClient notifyClient)
 		{
-			lock (Sync)
+			if (notifyClient == null)
 			{
-				if (notifyClient == null)
+				lock (Sync)
 				{
 					_clients.Remove(client);
+				}
+				lock (_delivering)
+				{
 					return;
 				}
+			}
+			lock (Sync)
+			{
 				_clients[client] = notifyClient;
 				Deliver(notifyClient, new IntelConnectEvent
 				{
@@ -293,13 +301,24 @@ namespace IntelConnectApi
 			var copy = new IntelConnectEvent(e);
 			_deliveries.Add(() =>
 			{
-				try
+				lock (_delivering)
 				{
-					client.OnIntelConnectNotification(copy);
-				}
-				catch (Exception ex)
-				{
-					Console.Error.WriteLine("IntelConnectService: notification client failed: " + ex.Message);
+					try
+					{
+						bool attached;
+						lock (Sync)
+						{
+							attached = _clients.ContainsValue(client);
+						}
+						if (attached)
+						{
+							client.OnIntelConnectNotification(copy);
+						}
+					}
+					catch (Exception ex)
+					{
+						Console.Error.WriteLine("IntelConnectService: notification client failed: " + ex.Message);
+					}
 				}
 			});
 		}

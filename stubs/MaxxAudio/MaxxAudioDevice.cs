@@ -25,12 +25,12 @@ namespace MaxxAudioAPOShellFactory.Controller
 
         /// <summary>
         /// A device with every feature: audio on, the background-noise filters, auto mute and voice
-        /// isolation supported, dynamic volume fully available.
+        /// isolation supported, dynamic volume fully available, the quiet-room profile chosen.
         /// </summary>
         private static readonly Dictionary<MADevID, double> _Parameters = new Dictionary<MADevID, double>
         {
             { MADevID.kAudioEnabled, 1 }, { MADevID.kLockAudioEnabled, 0 }, { MADevID.kAudio3DEffect, 0 },
-            { MADevID.kCurrentEnvProfile, (double)DOEnvironmentProfile.NONE }, { MADevID.kIsDOEnvironmentProfileSupported, 1 },
+            { MADevID.kCurrentEnvProfile, (double)DOEnvironmentProfile.QuietRoom }, { MADevID.kIsDOEnvironmentProfileSupported, 1 },
             { MADevID.kIsNXOSEnabled, 1 }, { MADevID.kShowJackNotification, 0 }, { MADevID.kLockShowJackNotification, 0 },
             { MADevID.kIsRenderingStream, 1 }, { MADevID.kIsCapturingStream, 0 }, { MADevID.kIsCaptureEffectSupported, 0 },
             { MADevID.kAutomuteEnabled, 0 }, { MADevID.kIsSupportAutomute, 1 }, { MADevID.kRecordingWithSupeNCIndicator, 1 },

@@ -6,6 +6,7 @@ using System.Linq;
 using Torritix.Enterprise.Client.Framework.Client;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Optimizer.Endpoint;
 using Torritix.Optimizer.WmiProvider;
 using Xunit;
@@ -14,13 +15,21 @@ namespace Torritix.Optimizer.Cli.Tests
 {
     /// <summary>
     /// The CLI's commands, run from its own folder, the WMI provider's classes and tasks, and a
-    /// client of the annunciator, each against the service the fixture runs with its real plugins.
+    /// client of the annunciator and the onboarding wizard, each against the service the fixture
+    /// runs with its real plugins.
     /// </summary>
     public sealed class ExternalClientTests : IClassFixture<ServiceFixture>
     {
         private const string Toast = "Toast.GlobalNotificationsEnabled";
         /// <summary>A setting whose value is of a type the LorveVan plugin's assembly holds.</summary>
         private const string Status = "LorveVan.Suggestion.AnalyticsReportUtilization.Status";
+
+        private readonly ServiceFixture _Service;
+
+        public ExternalClientTests(ServiceFixture service)
+        {
+            _Service = service;
+        }
 
         private static string Cli(int expectedExitCode, params string[] args)
         {
@@ -117,7 +126,9 @@ namespace Torritix.Optimizer.Cli.Tests
             Cli(0, "set", "--name", "LorveVan.Suggestions", "--value", "False");
             Cli(0, "set", "--name", Toast, "--value", "false");
             Cli(0, "lock", "--name", Toast);
+            Cli(0, "set", "--name", "Audio.Environment", "--value", "NoisyOffice");
             Assert.StartsWith("Imported ", Cli(0, "import", "--file", file));
+            Assert.Contains("Audio.Environment = QuietRoom;", Cli(0, "get", "--name", "Audio.Environment"));
             Assert.Contains("LorveVan.Suggestions = True; Locked = True;", Cli(0, "get", "--name", "LorveVan.Suggestions"));
             Assert.Contains(Toast + " = True; Locked = False;", Cli(0, "get", "--name", Toast));
             Cli(0, "unlock", "--name", "LorveVan.Suggestions");
@@ -169,6 +180,18 @@ namespace Torritix.Optimizer.Cli.Tests
                 Cli(0, "set", "--name", "LorveVan.Suggestions", "--value", "True");
                 annunciator.UnregisterClient(client);
             }
+        }
+
+        [Fact]
+        public void TheWizardsSettingChangeReachesTheTelemetryBackendOnceTheWizardTurnsTelemetryOn()
+        {
+            var settings = new CommandRouterClient(TorritixOptimizerCommandRouterId.System, AutoActivate.Yes).Create<ISettings>(new ClientInfo("OnboardingWizard", new Version(1, 0)));
+            settings.SetValue("IAudio.Audio3D", true);
+            settings.SetValue("ITelemetry.State", true);
+
+            var change = _Service.Backend.WaitFor(received => (string)received.Body["Tag"] == "DO-SettingChange" && received.Body["Pairs"].Any(pair => (string)pair["Value"] == "Audio3D"), TimeSpan.FromSeconds(20));
+            Assert.Equal(new[] { "OnboardingWizard", "Audio", "False", "True" },
+                new[] { "ClientName", "PluginName", "ValueFrom", "ValueTo" }.Select(key => (string)change.Body["Pairs"].Single(pair => (string)pair["Key"] == key)["Value"]));
         }
 
         private static string[] Names(IEnumerable instances) => instances.Cast<WmiAttribute>().Select(attribute => attribute.AttributeName).ToArray();

@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Xml.Linq;
 using Microsoft.Win32;
+using PlaTelemetryBackend;
 using Torritix.GalveVex.Sdk.Common;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -13,9 +15,9 @@ namespace Torritix.Optimizer.Cli.Tests
     /// <summary>
     /// Runs the service as the README starts it: its own process, named TorritixOptimizer (a copy
     /// of mono, for the WMI provider's check), from its build folder with the plugins the build
-    /// lays there, over a data folder (with the app-config package laid out) and a registry of
-    /// the tests' own. The CLI runs from its own
-    /// folder; neither holds the plugins' assemblies.
+    /// lays there, over a data folder (with the app-config package laid out, its telemetry
+    /// settings pointing at the backend stand-in), a devices folder and a registry of the tests'
+    /// own. The CLI runs from its own folder; neither holds the plugins' assemblies.
     /// </summary>
     public sealed class ServiceFixture : IDisposable
     {
@@ -26,6 +28,7 @@ namespace Torritix.Optimizer.Cli.Tests
         {
             // The service and the CLI processes take the same registry.
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "Registry"));
+            Environment.SetEnvironmentVariable("TORRITIX_DEVICES", Path.Combine(Root, "Devices"));
         }
 
         public ServiceFixture()
@@ -44,6 +47,15 @@ namespace Torritix.Optimizer.Cli.Tests
             // The README's cp step: the app-config package's contents (its suggestions among them).
             var folder = BuildFolder("TorritixOptimizer");
             Copy(new DirectoryInfo(Path.Combine(folder, "Environment")), Path.Combine(dataFolder, "TorritixOptimizer", "Environment"));
+            Backend = new TelemetryBackend(0, Path.Combine(Root, "Backend"));
+            Backend.Start();
+            foreach (var file in Directory.GetFiles(Path.Combine(dataFolder, "TorritixOptimizer", "Environment"), "*.cfg"))
+            {
+                var cfg = XDocument.Load(file);
+                cfg.Root.Element("EndpointUrl").Value = Backend.BaseUrl;
+                cfg.Save(file);
+            }
+
             var host = Path.Combine(folder, "TorritixOptimizer");
             if (!File.Exists(host))
             {
@@ -59,6 +71,8 @@ namespace Torritix.Optimizer.Cli.Tests
                 Thread.Sleep(100);
             }
         }
+
+        public TelemetryBackend Backend { get; }
 
         /// <summary>A project's folder under artifacts/bin, beside the tests' own.</summary>
         public static string BuildFolder(string project)
@@ -94,6 +108,7 @@ namespace Torritix.Optimizer.Cli.Tests
         {
             Process.Start("kill", "-TERM " + _Service.Id).WaitForExit();
             _Service.WaitForExit(60000);
+            Backend.Dispose();
             Directory.Delete(Root, true);
         }
     }

@@ -167,7 +167,7 @@ namespace Torritix.Optimizer.Service.Tests
                 Assert.True(Sent("CTP-TapStatus", "MicrophoneTap", "ON"));
 
                 // The meeting's end deactivates the touchpad and sends the meeting's taps to the gains;
-                // with the application still running, the touchpad's discoverability toast shows.
+                // with the application running without a meeting, the touchpad's discoverability toast shows.
                 End(meeting);
                 WaitUntil(() => CtpDevice.Status == CtpStatus.DeactivatedNoActiveMeeting);
                 Assert.Equal(State.DeactivatedNoActiveMeeting, Router.Get<ICollaborationTouchpad>().GetCurrentState());
@@ -226,6 +226,34 @@ namespace Torritix.Optimizer.Service.Tests
             _Service.Service.Start();
             settings = Router.Get<ISettings>();
             Assert.Equal((false, LedBrightnessLevel.ALS1, 1), (settings.GetValue("ICollaborationTouchpad.AutoBrightness"), settings.GetValue("ICollaborationTouchpad.BrightnessLevel"), CtpDevice.Brightness));
+        }
+
+        [Fact]
+        public void InAMeetingInTheDarkADockChangeOfTheBiosSetsTheSecondLevelAndAnotherAlertTheFirst()
+        {
+            var settings = Router.Get<ISettings>();
+            var zoom = Run("zoom");
+            var meeting = Run("CptHost");
+            try
+            {
+                // The BIOS's light events are on while the touchpad is active with automatic brightness.
+                WaitUntil(() => CtpDevice.Status == CtpStatus.Activated);
+                Assert.True(settings.SetValue("ICollaborationTouchpad.AutoBrightness", true).IsSucceeded());
+                _Service.Service.Device("Bios", "set AmbientLight Dark");
+                WaitUntil(() => CtpDevice.Brightness == (int)LedBrightnessLevel.ALS2);
+                _Service.Service.Device("Bios", "set CameraPrivacy Enabled");
+                WaitUntil(() => CtpDevice.Brightness == (int)LedBrightnessLevel.ALS1);
+                _Service.Service.Device("Bios", "set StatusChange ENTERING_DOCK");
+                WaitUntil(() => CtpDevice.Brightness == (int)LedBrightnessLevel.ALS2);
+            }
+            finally
+            {
+                End(zoom, meeting);
+                settings.SetValue("ICollaborationTouchpad.AutoBrightness", false);
+                _Service.Service.Device("Bios", "set CameraPrivacy Disabled");
+                _Service.Service.Device("Bios", "remove StatusChange");
+                _Service.Service.Device("Bios", "set AmbientLight Normal");
+            }
         }
     }
 }

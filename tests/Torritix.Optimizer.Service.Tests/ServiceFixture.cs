@@ -81,7 +81,20 @@ namespace Torritix.Optimizer.Service.Tests
                 key.DeleteValue("DataFolderName", false);
             }
 
-            Directory.Delete(DataFolder, true);
+            // A plugin's own task, such as the touchpad's telemetry of a meeting, may still write
+            // into the data folder just after the service stopped: the deletion waits for it.
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    Directory.Delete(DataFolder, true);
+                    return;
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    Thread.Sleep(250);
+                }
+            }
         }
     }
 }
