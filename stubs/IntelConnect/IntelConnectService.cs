@@ -261,10 +261,11 @@ namespace IntelConnectApi
 				{
 					_clients.Remove(client);
 				}
+				// Waits for the event in hand, if any: after this the client gets no more.
 				lock (_delivering)
 				{
-					return;
 				}
+				return;
 			}
 			lock (Sync)
 			{
