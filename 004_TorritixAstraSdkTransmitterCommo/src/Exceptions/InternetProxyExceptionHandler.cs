@@ -39,9 +39,17 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Exceptions
                     WebException webEx  ;
                     if (exception.GetBaseException().GetType() == typeof(WebException) || exception.GetBaseException().GetType() == typeof(SocketException))
                     {
-                        // Casts the outer exception, so a SocketException base throws
-                        // InvalidCastException here.
-                        webEx = (WebException)exception;
+                        // Takes the first WebException in the chain; a bare socket failure has none.
+                        Exception current = exception;
+                        while (current != null && !(current is WebException))
+                            current = current.InnerException;
+                        webEx = current as WebException;
+                        if (webEx == null)
+                        {
+                            if (!NetworkInterface.GetIsNetworkAvailable())
+                                throw new NoInternetException(NO_INTENRET_EXCEPTION_MESSAGE);
+                            return;
+                        }
                     }
                     else
                     {
