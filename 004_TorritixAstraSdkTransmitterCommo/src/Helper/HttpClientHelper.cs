@@ -88,12 +88,17 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Helper
                     UseDefaultCredentials = false,
                     Credentials = credentials
                 };
-                client = new HttpClient(new HttpClientHandler
+                var credentialedHandler = new HttpClientHandler
                 {
                     Proxy = proxy,
                     PreAuthenticate = false,
                     UseDefaultCredentials = false
-                });
+                };
+                if (isDomainValidationRequired)
+                {
+                    credentialedHandler.ServerCertificateCustomValidationCallback = ServerCertificateCustomValidation;
+                }
+                client = new HttpClient(credentialedHandler);
             }
 
             // Timeout is whole seconds; zero or a negative value makes the HttpClient Timeout
