@@ -494,8 +494,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Gains
         private List<GainsResultItem> AggregateUpdEntry(List<UpdWalkAwayLockEntry> walEntries, List<UpdOnlookerDetectedEntry> odEntries, List<UpdWalkAwayMuteEntry> wamEntries)
         {
             List<GainsResultItem> results = new List<GainsResultItem>();
-            // A summary is built only when walk-away lock or onlooker entries exist.
-            if (walEntries.Count > 0 || odEntries.Count > 0)
+            // A summary is built only when walk-away lock, onlooker or walk-away mute entries exist.
+            if (walEntries.Count > 0 || odEntries.Count > 0 || wamEntries.Count > 0)
             {
                 DateTime maxDateTimeWalDataEntry = DateTime.MinValue;
                 DateTime maxDateTimeODDataEntry = DateTime.MinValue;
@@ -510,7 +510,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Gains
 
                 var updResultItem = new UpdResultItem
                 {
-                    CreationTime = MaxOfDateTime(maxDateTimeWalDataEntry, maxDateTimeODDataEntry),
+                    CreationTime = MaxOfDateTime(MaxOfDateTime(maxDateTimeWalDataEntry, maxDateTimeODDataEntry), wamEntries.Count > 0 ? wamEntries.Select(e => e.Timestamp).Max() : DateTime.MinValue),
                     WalkAwayLockTriggerredCount = walEntries.Count,
                     OnlookerDetectedTriggerredCount = odEntries.Count,
                     WalkAwayMuteTriggerredCount = wamEntries.Count,
