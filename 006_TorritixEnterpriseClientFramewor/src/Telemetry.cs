@@ -342,7 +342,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry
             {
                 list.AddRange(_EventProviderConfig.PrivilegedEvents.Cast<SimpleEvent>().Where(simpleEvent => !string.IsNullOrEmpty(simpleEvent.Tag.Value)));
             }
-            if (_FileProviderConfig.Platinum.PrivilegedEvents?.Any() == true)
+            if (_FileProviderConfig?.Platinum?.PrivilegedEvents?.Any() == true)
             {
                 list.AddRange(_FileProviderConfig.Platinum.PrivilegedEvents.Cast<SimpleEvent>().Where(simpleEvent => !string.IsNullOrEmpty(simpleEvent.Tag.Value)));
             }
