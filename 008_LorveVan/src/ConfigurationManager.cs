@@ -605,7 +605,7 @@ namespace LorveVan
                 {
                     targetGroup.Properties = group.Properties == null ? null : new List<Property>(group.Properties);
                 } 
-                else
+                else if (group.Properties != null)
                 {
                     // merge properties
                     foreach (Property property in group.Properties)
