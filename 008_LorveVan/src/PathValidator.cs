@@ -178,7 +178,7 @@ namespace LorveVan
 
         private static bool IsValidDirectory(string directory)
         {
-            if (directory.StartsWith(_LocalFolder) || directory.StartsWith(_InstallFolder))
+            if (IsUnderFolder(directory, _LocalFolder) || IsUnderFolder(directory, _InstallFolder))
             {
                 return true;
             }
@@ -186,6 +186,12 @@ namespace LorveVan
             {
                 return false;
             }
+        }
+
+        private static bool IsUnderFolder(string directory, string folder)
+        {
+            var root = folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return directory == root || directory.StartsWith(root + Path.DirectorySeparatorChar);
         }
     }
 }

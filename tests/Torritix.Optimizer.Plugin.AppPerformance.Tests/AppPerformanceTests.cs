@@ -195,6 +195,12 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
             Assert.False(store.SaveMetadata(new ProfileMetadata()));
             Assert.True(store.SaveMetadata(metadata));
 
+            // A folder beside the data folder, whose name only begins with its name, is not in it.
+            var beside = Directory.CreateDirectory(Path.Combine(_Service.DataFolder, "TorritixOptimizerCopy")).FullName;
+            var besideStore = new ProfileMetadataStore(beside);
+            besideStore.Initialize();
+            Assert.False(besideStore.SaveMetadata(metadata));
+
             // Another store reads the file back; a profile's enabled state comes from it.
             var again = new ProfileMetadataStore(Utility.ApplicationData.PluginDataFolder);
             var scores = again.GetMetadataByGuid(metadata.ProfileGuid).SimulatedData;
