@@ -90,7 +90,7 @@ namespace LorveVan
             }
         }
 
-        [DllImport("kernel32.dll", SetLastError = true)]
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern IntPtr CreateFile(string lpFileName, EDesiredAccess dwDesiredAccess, EShareMode dwShareMode,
             IntPtr lpSecurityAttributes, ECreationDisposition dwCreationDisposition, EFlagsAndAttributes dwFlagsAndAttributes,
             IntPtr hTemplateFile);
