@@ -207,7 +207,7 @@ namespace Torritix.Optimizer.Plugin.Analytics
                 var manufactureDate = doc.CreateElement("Manufacture_Date");
                 // Dates are written as year/month/day. A missing date gives an empty element,
                 // while missing numbers give "0".
-                manufactureDate.InnerText = batteryData.ManufactureDate?.ToString("yyyy/MM/dd") ?? "";
+                manufactureDate.InnerText = batteryData.ManufactureDate?.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) ?? "";
                 var serialNumber = doc.CreateElement("Serial_Number");
                 serialNumber.InnerText = batteryData.SerialNumber?.ToString(CultureInfo.InvariantCulture) ?? "0";
                 var fullChargeCpacity = doc.CreateElement("FullChargeCapacity");
