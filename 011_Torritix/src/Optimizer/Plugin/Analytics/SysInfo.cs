@@ -113,7 +113,7 @@ namespace Torritix.Optimizer.Plugin.Analytics
             };
 
             // Indexed directly by the MemoryType code and has the same ordering rule; values past
-            // the last entry throw IndexOutOfRangeException.
+            // the last entry are left out of the text.
             string[] memoryType = new string[]
             {
                 "Unknown Type",
@@ -167,7 +167,7 @@ namespace Torritix.Optimizer.Plugin.Analytics
                     }
 
                     ushort type = (ushort)mo["MemoryType"];
-                    if (type > 1)
+                    if (type > 1 && type < memoryType.Length)
                     {
                         memory.AppendFormat(" [{0}]", memoryType[type]);
                     }
