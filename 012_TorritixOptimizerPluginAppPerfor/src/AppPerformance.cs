@@ -239,7 +239,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance
                     when bool.TryParse(e.ValueTo.ToString(), out bool isPrestosEnabled):
                     _ = Task.Run(() =>
                     {
-                        if (isPrestosEnabled)
+                        if (isPrestosEnabled && _IsEnabledAppPerformance)
                         {
                             PrestosManager.Start();
                             // Processes that are already running get the priority settings at once
@@ -259,7 +259,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance
                     when bool.TryParse(e.ValueTo.ToString(), out bool isPdEnabled):
                     _ = Task.Run(() =>
                     {
-                        if (isPdEnabled)
+                        if (isPdEnabled && _IsEnabledAppPerformance)
                         {
                             PerformanceDischargeManager.Start();
                         }
@@ -275,7 +275,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance
                     when bool.TryParse(e.ValueTo.ToString(), out bool isAdaptiveOptEnabled):
                     _ = Task.Run(() =>
                     {
-                        if (isAdaptiveOptEnabled)
+                        if (isAdaptiveOptEnabled && _IsEnabledAppPerformance)
                         {
                             PrestosThreeManager.Start();
                         }
@@ -460,7 +460,9 @@ namespace Torritix.Optimizer.Plugin.AppPerformance
                 {
                     string mlPath = Path.Combine(ApplicationData.PluginDataFolder, "DynamicLearning");
                     DirectoryInfo directoryInfo = new DirectoryInfo(mlPath);
-                    FileInfo[] files = directoryInfo.GetFiles("*.DynamicLearning.bin");
+                    FileInfo[] files = directoryInfo.Exists
+                        ? directoryInfo.GetFiles("*.DynamicLearning.bin")
+                        : Array.Empty<FileInfo>();
                     foreach (FileInfo fileInfo in files)
                     {
                         if (fileInfo.Exists)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml.Serialization;
 using Torritix.Enterprise.Client.Framework.BiosIntf;
 using Torritix.Enterprise.Client.Framework.Contract;
@@ -82,19 +83,42 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
             Assert.True(Logs(() => Settings.SetValue("IAppPerformance.State", true), "EnableAppPerformance: Failed to start monitoring"));
             Settings.SetValue("IAppPerformance.State", false);
 
-            Assert.True(Logs(() => Settings.SetValue("IAppPerformance.PrioritizeForeground", true), "Start: Prestos started"));
-            Assert.True(Logs(() => Settings.SetValue("IAppPerformance.PrioritizeForeground", false), "Stop: Prestos stopped"));
+            // While the plugin is off, a feature's setting starts nothing.
+            int start = _Service.Log.Length;
+            Settings.SetValue("IAppPerformance.PrioritizeForeground", true);
+            Thread.Sleep(2000);
+            Assert.DoesNotContain("Start: Prestos started", _Service.Log.Substring(start));
+            Settings.SetValue("IAppPerformance.PrioritizeForeground", false);
 
-            // Adaptive optimisation needs the BIOS attribute; performance discharge starts and
-            // ends at the power watcher (WMI), so it stays off and its stop does nothing.
-            Assert.True(Logs(() => Settings.SetValue("IAppPerformance.AdaptiveOpt", true), "PrestosThreeManager not support for this platform"));
-            Assert.True(Logs(() => Settings.SetValue("IAppPerformance.PerformanceDischarge", true), "Start: Performance Discharge Start"));
-            Assert.True(Settings.SetValue("IAppPerformance.PDNotification", true).IsSucceeded());
-            Assert.Equal(true, Settings.GetValue("IAppPerformance.PDNotification"));
-            Assert.False((bool)typeof(PerformanceDischarge.PerformanceDischargeManager).GetField("_IsEnabled", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
-            Settings.SetValue("IAppPerformance.PerformanceDischarge", false);
-            Settings.SetValue("IAppPerformance.AdaptiveOpt", false);
-            Settings.SetValue("IAppPerformance.PDNotification", false);
+            PluginOn(true);
+            try
+            {
+                Assert.True(Logs(() => Settings.SetValue("IAppPerformance.PrioritizeForeground", true), "Start: Prestos started"));
+                Assert.True(Logs(() => Settings.SetValue("IAppPerformance.PrioritizeForeground", false), "Stop: Prestos stopped"));
+
+                // Adaptive optimisation needs the BIOS attribute; performance discharge starts and
+                // ends at the power watcher (WMI), so it stays off and its stop does nothing.
+                Assert.True(Logs(() => Settings.SetValue("IAppPerformance.AdaptiveOpt", true), "PrestosThreeManager not support for this platform"));
+                Assert.True(Logs(() => Settings.SetValue("IAppPerformance.PerformanceDischarge", true), "Start: Performance Discharge Start"));
+                Assert.True(Settings.SetValue("IAppPerformance.PDNotification", true).IsSucceeded());
+                Assert.Equal(true, Settings.GetValue("IAppPerformance.PDNotification"));
+                Assert.False((bool)typeof(PerformanceDischarge.PerformanceDischargeManager).GetField("_IsEnabled", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+                Settings.SetValue("IAppPerformance.PerformanceDischarge", false);
+                Settings.SetValue("IAppPerformance.AdaptiveOpt", false);
+                Settings.SetValue("IAppPerformance.PDNotification", false);
+            }
+            finally
+            {
+                PluginOn(false);
+            }
+        }
+
+        /// <summary>
+        /// What the process monitoring (WMI) gives on Windows when State is on: the plugin is on.
+        /// </summary>
+        private void PluginOn(bool on)
+        {
+            typeof(AppPerformance).GetField("_IsEnabledAppPerformance", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Torritix.Enterprise.Client.Framework.Plugin<AppPerformance>.Instance, on);
         }
 
         [Fact]
@@ -103,6 +127,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
             Func<string, object> graphics = name => Settings.GetValue("IDiscreteGraphics.Settings." + name);
             using (var sleep = Process.Start("sleep", "300"))
             {
+                PluginOn(true);
                 try
                 {
                     // The setting starts Prestos in the background.
@@ -129,6 +154,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
                 finally
                 {
                     Settings.SetValue("IAppPerformance.PrioritizeForeground", false);
+                    PluginOn(false);
                     sleep.Kill();
                 }
             }
