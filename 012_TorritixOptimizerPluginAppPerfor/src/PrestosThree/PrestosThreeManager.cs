@@ -291,6 +291,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PrestosThree
 
                         _TempExcursionCount = 0;
                         _runningProcList.Clear();
+                        _LastForegroundProcessId = 0u;
                     }
 
                     // Unsubscribed outside the process lock; it has its own lock and can wait up
@@ -353,7 +354,12 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PrestosThree
                 _TokenSource = null;
 
                 // Waits for the loop to exit before the variable is reset, so a last pass of the
-                // loop cannot overwrite the 0 written afterwards.
+                // loop cannot overwrite the 0 written afterwards. The process lock is released
+                // while waiting so that a pass waiting on it can finish.
+                while (_SetOEMVarThreeTask != null && !_SetOEMVarThreeTask.IsCompleted)
+                {
+                    System.Threading.Monitor.Wait(_ProcLockObj, 100);
+                }
                 _SetOEMVarThreeTask?.GetAwaiter().GetResult();
                 _SetOEMVarThreeTask?.Dispose();
                 _SetOEMVarThreeTask = null;
@@ -361,6 +367,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PrestosThree
             catch (Exception e)
             {
                 _Logger.Debug("StopOEMVarThreeSettingMonitoring failed", e);
+                _SetOEMVarThreeTask = null;
             }
         }
 
