@@ -97,10 +97,13 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Utility
                     return false;
                 }
 
-                if (_PathValidator.ValidatePath(file, out var validPath, true))
+                if (!_PathValidator.ValidatePath(file, out var validPath, true))
                 {
-                    File.WriteAllBytes(validPath, encryptedData);
+                    _Logger.Warn("Save: File " + file + " is not valid");
+                    return false;
                 }
+
+                File.WriteAllBytes(validPath, encryptedData);
             }
             catch (Exception exc)
             {
