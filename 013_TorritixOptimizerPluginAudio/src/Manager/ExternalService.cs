@@ -289,10 +289,9 @@ namespace Torritix.Optimizer.Plugin.Audio.Manager
                     result = _WavesController.GetParameter((uint)MADevID.kLockAudioEnabled, out value);
                     if (result)
                     {
-                        // Inverted read, but SetSettingValue writes true as 1. A StateLock value
-                        // therefore does not read back as it was written. JackNotificationLock
-                        // below behaves the same way.
-                        propertyObject = value == 0 ? true : false;
+                        // A driver value of 1 reads as true, matching SetSettingValue, which writes
+                        // true as 1. JackNotificationLock below behaves the same way.
+                        propertyObject = value == 1 ? true : false;
                     }
                 }
             }
@@ -304,7 +303,7 @@ namespace Torritix.Optimizer.Plugin.Audio.Manager
                     result = _WavesController.GetParameter((uint)MADevID.kLockShowJackNotification, out value);
                     if (result)
                     {
-                        propertyObject = value == 0 ? true : false;
+                        propertyObject = value == 1 ? true : false;
                     }
                 }
             }
