@@ -73,9 +73,9 @@ namespace Torritix.Optimizer.Plugin.Audio.NoiseRider
         private void CheckDynamicVolumeEnabledState()
         {
             _Logger.Info("NoiseRiderHelper CheckDynamicVolumeEnabledState");
-            // While the cached state is uninitialized no checks or notifications happen; because
-            // the cache is only updated below, a helper created in this state stays silent.
-            if (_CurrentDynamicVolumeEnabledState.Equals(DynamicVolumeEnabledState.DynamicVolumeUnInitialized))
+            // While the service is missing or not initialized no checks or notifications happen;
+            // once it is ready, any difference from the cached state is reported and cached below.
+            if (true != _ExternalService?.IsInitialized)
             {
                 return;
             }
