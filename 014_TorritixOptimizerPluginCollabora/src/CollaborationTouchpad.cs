@@ -790,13 +790,13 @@ namespace Torritix.Optimizer.Plugin.CollaborationTouchpadPlugin
             {
                 PersistentSettings.AutoBrightness = automatic;
                 EnableDKLEvents(automatic);
-                bool ret = false;
+                bool ret = automatic;
                 if (!automatic)
                 {
                     ret = SetCTPBrightnessLevel(PersistentSettings.BrightnessLLevel);
                 }
                 // Without a device this still reports success, because the preference has been
-                // stored. That also holds with auto brightness on, where no level is set.
+                // stored.
                 return ret || !IsCTPPresent();
             }
         }

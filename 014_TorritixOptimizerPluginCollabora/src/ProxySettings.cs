@@ -28,13 +28,7 @@ namespace Torritix.Optimizer.Plugin.CollaborationTouchpadPlugin
                     new SettingsMetadata("Collaboration Touchpad is present", new string[] { "True", "False" }, true)),
                 new ProxySettingsItem(
                     new SettingsName("AutoBrightness"),
-                    (value) =>
-                    {
-                        // The preference is stored whatever the touchpad took: the method's result
-                        // tells only whether a level was set on the touchpad.
-                        Plugin<CollaborationTouchpad>.Instance.SetCTPAutoBrightness(Convert.ToBoolean(value));
-                        return SettingsChangeResult.Success(ValueSetState.Applied);
-                    },
+                    (value) => ToResult(Plugin<CollaborationTouchpad>.Instance.SetCTPAutoBrightness(Convert.ToBoolean(value))),
                     () => Plugin<CollaborationTouchpad>.Instance.GetCTPAutoBrightness(),
                     new SettingsMetadata("LED brightness follows the ambient light", new string[] { "True", "False" })),
                 new ProxySettingsItem(
