@@ -141,10 +141,16 @@ namespace Torritix.Optimizer.Plugin.LorveVan
 
                     if (tempPath != null)
                     {
-                        // If deleting the backup throws, the copy has already finished but the
-                        // method still falls through to the cleanup, deleting the new files and
-                        // restoring the backup.
-                        Directory.Delete(tempPath, true);
+                        // The copy has already finished, so a failure to delete the backup is
+                        // only logged and the new files are kept.
+                        try
+                        {
+                            Directory.Delete(tempPath, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            _Logger.Error("Failed to delete DPeM SDK backup [" + tempPath + "].", ex);
+                        }
                     }
 
                     return true;
