@@ -506,33 +506,36 @@ namespace Torritix.Optimizer.Plugin.LorveVan
             // "suggestions.x.disable".
             var key = (type + "." + id + (enabled ? "" : ".disable")).ToLower();
 
-            // Ids are cached by key, so later calls return the first id chosen even if the hash
-            // search would now pick differently.
-            if (_DisplayableElementEvenIdMap.ContainsKey(key))
+            lock (_DisplayableElementEvenIdMap)
             {
-                return _DisplayableElementEvenIdMap[key];
-            }
+                // Ids are cached by key, so later calls return the first id chosen even if the hash
+                // search would now pick differently.
+                if (_DisplayableElementEvenIdMap.ContainsKey(key))
+                {
+                    return _DisplayableElementEvenIdMap[key];
+                }
 
-            // Math.Abs throws OverflowException for Int32.MinValue, so that one hash maps to
-            // Int32.MaxValue and every id stays non-negative. For example, a hash of -5 becomes 5.
-            var eventId = key.GetHashCode();
-            eventId = eventId == Int32.MinValue ? Int32.MaxValue : Math.Abs(eventId);
-
-            var k = key;
-            // Appending "_" and rehashing repeats until the id is unused by any other element and
-            // is not a predefined EventId value. This keeps element timers from ever being
-            // dispatched as predefined events in EventExpired.
-            while (_DisplayableElementEvenIdMap.ContainsValue(eventId) || Enum.IsDefined(typeof(EventId), eventId))
-            {
-                k += "_";
-
-                eventId = k.GetHashCode();
+                // Math.Abs throws OverflowException for Int32.MinValue, so that one hash maps to
+                // Int32.MaxValue and every id stays non-negative. For example, a hash of -5 becomes 5.
+                var eventId = key.GetHashCode();
                 eventId = eventId == Int32.MinValue ? Int32.MaxValue : Math.Abs(eventId);
+
+                var k = key;
+                // Appending "_" and rehashing repeats until the id is unused by any other element and
+                // is not a predefined EventId value. This keeps element timers from ever being
+                // dispatched as predefined events in EventExpired.
+                while (_DisplayableElementEvenIdMap.ContainsValue(eventId) || Enum.IsDefined(typeof(EventId), eventId))
+                {
+                    k += "_";
+
+                    eventId = k.GetHashCode();
+                    eventId = eventId == Int32.MinValue ? Int32.MaxValue : Math.Abs(eventId);
+                }
+
+                _DisplayableElementEvenIdMap[key] = eventId;
+
+                return eventId;
             }
-
-            _DisplayableElementEvenIdMap[key] = eventId;
-
-            return eventId;
         }
 
         public void StartSSBTimer(string type, string id, int duration, bool overwrite = false)
@@ -879,9 +882,9 @@ namespace Torritix.Optimizer.Plugin.LorveVan
                         _Logger.Info("Try to send BMU data");
                         // The first one-time run is replaced by a periodic one at the battery scan
                         // interval, added only if missing.
-                        UnRegisterEventIfExisted(EventId.SendTelemetryBmuData);
+                        var bmuUnregister = UnRegisterEventIfExisted(EventId.SendTelemetryBmuData);
                         SendBmuTelemetry();
-                        RegisterEveryNumberOfDaysEventIfNotExists(EventId.SendTelemetryBmuData, BatteryConfig.PeriodicScanDayInterval);
+                        bmuUnregister.ContinueWith(s => RegisterEveryNumberOfDaysEventIfNotExists(EventId.SendTelemetryBmuData, BatteryConfig.PeriodicScanDayInterval));
 
                         break;
 
@@ -889,9 +892,9 @@ namespace Torritix.Optimizer.Plugin.LorveVan
                         _Logger.Info("Try to send PowerCfg data");
                         // The power report likewise switches from one-time to periodic at the
                         // configured interval.
-                        UnRegisterEventIfExisted(EventId.SendPowerCfgData);
+                        var powerUnregister = UnRegisterEventIfExisted(EventId.SendPowerCfgData);
                         SendPowerCfgData();
-                        RegisterEveryNumberOfDaysEventIfNotExists(EventId.SendPowerCfgData, PowerConfig.PowerConfigInterval);
+                        powerUnregister.ContinueWith(s => RegisterEveryNumberOfDaysEventIfNotExists(EventId.SendPowerCfgData, PowerConfig.PowerConfigInterval));
 
                         break;
                     case EventId.CheckDPMIsInstalled:
