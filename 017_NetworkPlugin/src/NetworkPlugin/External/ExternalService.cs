@@ -2577,6 +2577,7 @@ namespace NetworkPlugin.External
                                     ret[retix++] = arrofarr[0];
                                 }
                             }
+                            Array.Resize(ref ret, retix);
                             return ret;
                         }
                     }
