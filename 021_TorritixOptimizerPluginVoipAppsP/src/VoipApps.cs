@@ -356,8 +356,8 @@ namespace Torritix.Optimizer.Plugin.VoipAppsPlugin
 
                     #region Some VoipApps meeting state are Multiple
                     // The check against the current state makes the Multiple transition happen
-                    // once: while already in Multiple, further Multiple reports fall through to
-                    // the counting below instead of popping the warning again.
+                    // once: while already in Multiple, further Multiple reports keep that state
+                    // without popping the warning again.
                     if (_MeetingState != MeetingState.Multiple && _VoipApplications.Any(v => v.MeetingState == MeetingState.Multiple))
                     {
                         _MeetingState = MeetingState.Multiple;
@@ -368,6 +368,8 @@ namespace Torritix.Optimizer.Plugin.VoipAppsPlugin
 
                         return;
                     }
+
+                    if (_VoipApplications.Any(v => v.MeetingState == MeetingState.Multiple)) return;
                     #endregion // Some VoipApps meeting state are Multiple
 
                     #region Some VoipApps meeting state are Start
