@@ -82,6 +82,7 @@ public class ProcessorAffinity : IProcessorAffinity
   private static List<IProcessorAffinity> _GetAllProcessorAffinities(IDtpLog? log)
   {
     List<IProcessorAffinity>? result = null;
+    Exception? exception = null;
 
     ushort processorGroupNum = Kernel32.GetActiveProcessorGroupCount();
 
@@ -113,7 +114,8 @@ public class ProcessorAffinity : IProcessorAffinity
           // << 6.
           pa._group = (ushort)(i >> 6);
           pa._mask = 1UL << (i & 0x003f);
-          // Every entry gets the values from the single CPUID read above.
+          // Each entry gets the values from a CPUID read on the processor it pins to.
+          pa.Run(() => cpuid = CpuId.ReadProcessorInfo());
           pa.SocketId = cpuid.SocketId;
           pa.ThreadId = cpuid.ThreadId;
 
@@ -132,7 +134,17 @@ public class ProcessorAffinity : IProcessorAffinity
 
       log?.Error($"ProcessorGroupCount = {processorGroupNum}");
 
-      List<(uint socketId, string coreType, ProcessorAffinity instance)> packages = __GetProcessorInfo();
+      List<(uint socketId, string coreType, ProcessorAffinity instance)> packages;
+
+      try
+      {
+        packages = __GetProcessorInfo();
+      }
+      catch (Exception ex)
+      {
+        exception = ex;
+        return;
+      }
 
       // Incremented once per socket group, so all processors in a socket share one CoreId suffix.
       int coreId = 0;
@@ -154,6 +166,11 @@ public class ProcessorAffinity : IProcessorAffinity
 
     t.Start();
     t.Join();
+
+    if (exception != null)
+    {
+      throw exception;
+    }
 
     // result stays null only if the thread body never assigned it. An empty list is then returned.
     result?.ForEach(i =>
