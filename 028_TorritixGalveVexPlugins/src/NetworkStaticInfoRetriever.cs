@@ -89,8 +89,8 @@ namespace Torritix.GalveVex.Plugins
                     if (g.First().Data.AdapterName.StartsWith("Cellular", StringComparison.OrdinalIgnoreCase))
                     {
                         // For cellular groups the first name in sort order that has a hardware
-                        // address is kept; First throws if none has one.
-                        networks.Add(g.OrderBy(cellular => cellular.Data.AdapterName).First(cellular => !string.IsNullOrWhiteSpace(cellular.Data.MACAddress)));
+                        // address is kept; if none has one, the first name in sort order is kept.
+                        networks.Add(g.OrderBy(cellular => cellular.Data.AdapterName).FirstOrDefault(cellular => !string.IsNullOrWhiteSpace(cellular.Data.MACAddress)) ?? g.OrderBy(cellular => cellular.Data.AdapterName).First());
                         continue;
                     }
 
