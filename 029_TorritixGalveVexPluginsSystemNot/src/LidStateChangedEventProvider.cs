@@ -94,7 +94,8 @@ namespace Torritix.GalveVex.Plugins.SystemNotification.Providers
 
         private void BaseMessageProcessor(object sender, Win32MessageArgument msg)
         {
-            if (msg.Message != User32.Constants.WM_POWERBROADCAST)
+            if (msg.Message != User32.Constants.WM_POWERBROADCAST
+                || unchecked((uint)msg.WParam) != User32.Constants.POWER_SETTING_CHANGE)
             {
                 return;
             }
