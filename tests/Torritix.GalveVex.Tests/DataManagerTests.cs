@@ -80,14 +80,22 @@ namespace Torritix.GalveVex.Tests
             var first = new Item();
             var second = new Item();
 
-            using (await _manager.SubscribeToDatatypeAsync(client, datatype, ItemId.All, observer, _ct))
+            var other = new Observer();
+            using (await _manager.SubscribeToDatatypeAsync(new ClientAppId("{8a3c6e14-2f97-4b5d-b0c8-6e1d9f4a7b25}"), datatype, ItemId.All, other, _ct))
             {
-                await _manager.Stream(datatype, new[] { (new ItemId("first"), (IEnumerable<IDatatypeItem>)new[] { first }), (new ItemId("second"), new[] { second }) });
+                using (await _manager.SubscribeToDatatypeAsync(client, datatype, ItemId.All, observer, _ct))
+                {
+                    await _manager.Stream(datatype, new[] { (new ItemId("first"), (IEnumerable<IDatatypeItem>)new[] { first }), (new ItemId("second"), new[] { second }) });
+                }
+
+                // One client's leaving keeps the other's subscription.
+                await _manager.Stream(datatype, new[] { (new ItemId("first"), (IEnumerable<IDatatypeItem>)new[] { first }) });
             }
 
             DatatypeStreamingArg arg = Assert.Single(observer.Received);
             Assert.True(arg.ItemId.IsAll);
             Assert.Equal(new IDatatypeItem[] { first, second }, arg.Items);
+            Assert.Equal(2, other.Received.Count);
         }
 
         private sealed class TestDataManager : BaseDataManager

@@ -647,11 +647,12 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
                 using var _ = SubscriptionsAccess.Spin(TimeSpan.FromSeconds(30), cancellationToken);
 
                 var subscriptionsKey = new SubscriptionsKey(datatypeId, itemId);
-                // The whole key is removed, so disposing one client's subscription also drops
-                // every other client subscribed to the same datatype and item. A second disposal,
-                // or disposal after another client's disposal, throws NotSubscribedException.
-                if (!Subscriptions.ContainsKey(subscriptionsKey) || !Subscriptions.Remove(subscriptionsKey))
+                // Only this client's subscription is removed. The key is removed once no client
+                // remains. A second disposal throws NotSubscribedException.
+                if (!Subscriptions.TryGetValue(subscriptionsKey, out var clients) || !clients.Remove(clientAppId))
                     throw new NotSubscribedException(subscriptionsKey.ToString());
+                if (clients.Count == 0)
+                    Subscriptions.Remove(subscriptionsKey);
             });
         }
 
@@ -677,10 +678,15 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
         private async Task StreamToOneDataTypeAsync(DatatypeId datatypeId, ItemId itemId,
             IEnumerable<IDatatypeItem> items, CancellationToken ct)
         {
-            // Subscriptions is read here without SubscriptionsAccess, unlike subscribe and
-            // unsubscribe.
-            if (!Subscriptions.TryGetValue(new SubscriptionsKey(datatypeId, itemId), out var subscriptionIdsAndObserversCollection))
-                return;
+            // Subscriptions is read under SubscriptionsAccess, like subscribe and unsubscribe,
+            // and the observers are copied so they are called outside the lock.
+            List<KeyValuePair<ClientAppId, IObserver<DatatypeStreamingArg>>> subscriptionIdsAndObserversCollection;
+            using (await SubscriptionsAccess.SpinAsync(TimeSpan.FromSeconds(30), ct))
+            {
+                if (!Subscriptions.TryGetValue(new SubscriptionsKey(datatypeId, itemId), out var observers))
+                    return;
+                subscriptionIdsAndObserversCollection = observers.ToList();
+            }
 
             // DataStream with the same streamingArg
             var dataStreamTasks = new List<Task>();
