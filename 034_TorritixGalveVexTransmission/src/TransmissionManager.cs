@@ -781,7 +781,9 @@ public partial class TransmissionManager : DebugExProperty, ITransmissionManager
                 continue;
             }
             // Next hour is going to be ex. 0 -> 19 - or 19 -> 21
+            currentIdx = availableHoursToday.FindIndex(d => d.Hour == current.Hour);
             var hourDiff = availableHoursToday.ElementAt((currentIdx + 1) % hoursCount).Hour - availableHoursToday.ElementAt(currentIdx).Hour;
+            if (hourDiff <= 0) hourDiff += 24;
             current = current.AddHours(hourDiff);
         }
     }
@@ -867,6 +869,7 @@ public partial class TransmissionManager : DebugExProperty, ITransmissionManager
                 if (_dataQueue.TryPopWhere(p => p.Configuration.Priority != Priority.High, out var result))
                 {
                     _log.Info($"Dropping low priority TDU {result.Item2.Id}");
+                    await DropQueueItemAsync(result.Item2);
                     continue;
                 }
 
@@ -874,6 +877,7 @@ public partial class TransmissionManager : DebugExProperty, ITransmissionManager
                         out var result2))
                 {
                     _log.Info($"Dropping high priority TDU {result2.Item2.Id}");
+                    await DropQueueItemAsync(result2.Item2);
                     continue;
                 }
 
@@ -884,6 +888,14 @@ public partial class TransmissionManager : DebugExProperty, ITransmissionManager
                 _log.Warning($"Failed while offloading data at iteration {i}: {ex}");
             }
         }
+    }
+
+    private async Task DropQueueItemAsync(TransmissionDataUnit item)
+    {
+        await _dataManager.RemoveQueueItemAsync(item.Id, _cts.Token);
+        NotifyClient(item,
+            _configuration.TransmitterRoutingConfiguration.TryGetValue(item.ClientInfo.ClientAppId, out var transmitter) ? transmitter : Transmitter.Astra,
+            TransmissionState.DroppedOrIgnored);
     }
 
     private int GetDataQueueCount()
