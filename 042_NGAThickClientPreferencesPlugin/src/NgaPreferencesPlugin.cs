@@ -234,7 +234,7 @@ namespace NGA.ThickClient.PreferencesPlugin
         {
             // OnActivated can run before OnShown has configured the container. The cached instance
             // is reused once one has been resolved.
-            _preferencesViewModel = _preferencesViewModel ?? PreferencesPluginIoc.GetService<IPreferencesViewModel>();
+            _preferencesViewModel = _preferencesViewModel ?? (_isConfigured ? PreferencesPluginIoc.GetService<IPreferencesViewModel>() : null);
 
             // With no view model there is nothing to refresh. The user selection is read on a
             // later activation.
