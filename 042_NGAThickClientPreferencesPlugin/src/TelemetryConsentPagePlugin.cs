@@ -113,8 +113,9 @@ namespace NGA.ThickClient.PreferencesPlugin
         /// </remarks>
         public void OnActivated()
         {
-            // This may run on a worker thread and before OnShown has configured the container.
+            // This may run on a worker thread and before OnShown, so the container is configured here.
             // Without a view model, nothing is loaded.
+            ConfigureServices();
             ITelemetryConsentViewModel? telemetryConsentViewModel = TelemetryConsentPagePluginIoc.GetService<ITelemetryConsentViewModel>();
             if(telemetryConsentViewModel == null)
             {
