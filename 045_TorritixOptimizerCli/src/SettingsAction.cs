@@ -360,6 +360,10 @@ namespace Torritix.Optimizer.Cli
         public static Result ImportItem(string name, object value, bool isLocked)
         {
             var setting_db = GetItem(AdjustSettingName(name));
+            if (setting_db == null)
+            {
+                return SettingsChangeResult.Fail(FailCode.UnsupportedSetting, "The setting name may be invalid or not present at this time because the parent feature has been disabled.");
+            }
             // The value is compared as a string against the stored localized value, so an
             // unchanged value only updates the lock flag, and a matching value and lock state
             // performs no call at all.
