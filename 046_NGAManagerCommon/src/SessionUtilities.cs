@@ -32,7 +32,7 @@ namespace NGA.Manager.Common
                 throw new InvalidOperationException("Wrong number of bytes in buffer");
             }
             var connectState = Marshal.ReadInt32(buffer);
-            Marshal.FreeHGlobal(buffer);
+            WTSFreeMemory(buffer);
 
             // WtsActive takes the implicit value 0, matching the first Windows connect state.
             return connectState == (int)WtsConnectStateClass.WtsActive;
