@@ -93,16 +93,29 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 			{
 				if (!_CreateTaskCompletion.Task.IsCompleted)
 				{
-					_Storage = pluginStorage;
-					// Bootstrap plugins are added before loaded ones, so they win the first
-					// SettingsRootName mapping.
-					AddBootstrapPlugins();
-					LoadPlugins();
-					_UpdatePluginStateTimer.Change(UPDATE_PLUGIN_STATE_INTERVAL, UPDATE_PLUGIN_STATE_INTERVAL);
-					_CreateTaskCompletion.TrySetResult(true);
-					// If loading throws, the flag stays set and the task never completes, so later
-					// Create calls do nothing.
-					_IsCreateRunning = 0;
+					try
+					{
+						_Storage = pluginStorage;
+						// Bootstrap plugins are added before loaded ones, so they win the first
+						// SettingsRootName mapping.
+						AddBootstrapPlugins();
+						LoadPlugins();
+						_UpdatePluginStateTimer.Change(UPDATE_PLUGIN_STATE_INTERVAL, UPDATE_PLUGIN_STATE_INTERVAL);
+						_CreateTaskCompletion.TrySetResult(true);
+					}
+					catch
+					{
+						// If loading throws, the partial maps are cleared so a later Create can
+						// run the sequence again.
+						_ContractTypePluginInfoMap.Clear();
+						_BootstrapPluginList.Clear();
+						_SettingsRootNameToContractTypeMap.Clear();
+						throw;
+					}
+					finally
+					{
+						_IsCreateRunning = 0;
+					}
 				}
 			}
 		}
@@ -417,6 +430,11 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 						_Logger.Info(string.Format("{0}: {1} State: {2}. Reason: {3}.", "LoadPlugins", contractName, managedPlugin.PluginStateInfo.State, managedPlugin.PluginStateInfo.Reason));
 					}
 					Type contractType = ContractManager.GetContract(contractName);
+					if (contractType == null)
+					{
+						_Logger.Warn("LoadPlugins: no contract type found for " + contractName);
+						continue;
+					}
 					_ContractTypePluginInfoMap.Add(contractType, new PluginManager.PluginInfo()
 					{
 						ContractName = contractName,
