@@ -130,7 +130,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
                                     // format has to match it.
                                     result = DateTime.Parse((string)result);
                                 }
-                                else if (typeof(IEnumerable).IsAssignableFrom(propertyType))
+                                else if (typeof(string) != propertyType && typeof(IEnumerable).IsAssignableFrom(propertyType))
                                 {
                                     // Relies on the runtime type of result having a public
                                     // parameterless generic ToObject method, which is closed over
