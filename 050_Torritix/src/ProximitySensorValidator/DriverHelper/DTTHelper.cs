@@ -27,9 +27,13 @@ namespace ProximitySensorValidator.DriverHelper
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPSignedDriver");
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
-                    // A missing DeviceID throws here and ends the whole scan through the outer
-                    // catch.
-                    string deviceID = queryObj["DeviceID"].ToString();
+                    // An entry without a DeviceID is skipped and the scan continues.
+                    object deviceIdValue = queryObj["DeviceID"];
+                    if (deviceIdValue == null)
+                    {
+                        continue;
+                    }
+                    string deviceID = deviceIdValue.ToString();
                     string providerName;
                     try
                     {
