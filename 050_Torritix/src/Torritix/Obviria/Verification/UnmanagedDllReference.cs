@@ -30,7 +30,8 @@ namespace Torritix.Obviria.Verification
 
             // Checks every minute, starting at once, whether the file is held by more than one
             // handle.
-            _HandlePollingTimer = new Timer(new TimerCallback(CheckHandles), new FileInfo(path), START_NOW, ONE_MINUTE);
+            _HandlePollingTimer = new Timer(new TimerCallback(CheckHandles), new FileInfo(path), Timeout.Infinite, Timeout.Infinite);
+            _HandlePollingTimer.Change(START_NOW, ONE_MINUTE);
         }
 
         private void CheckHandles(Object stateInfo)
@@ -41,7 +42,7 @@ namespace Torritix.Obviria.Verification
             {
                 int processesUsingFile = fileHandle.FindHandleCount();
 
-                if (fileHandle.FileInfo != null && fileHandle.FileInfo.Name == fileInfo.Name)
+                if (fileHandle.FileInfo != null && String.Equals(fileHandle.FileInfo.FullName, fileInfo.FullName, StringComparison.OrdinalIgnoreCase))
                 {
                     if (processesUsingFile > 1)
                     {
