@@ -19,13 +19,12 @@ namespace Torritix.GalveVex.Plugins.SystemNotification.Providers
 
         private void OnMessageReceived(object sender, Win32MessageArgument msg)
         {
-            if (msg.Message != User32.Constants.WM_POWERBROADCAST)
+            if (msg.Message != User32.Constants.WM_POWERBROADCAST
+                || unchecked((uint)msg.WParam) != User32.Constants.POWER_SETTING_CHANGE)
             {
                 return;
             }
 
-            // Every power broadcast is parsed before the GUID is checked, so messages without a
-            // setting payload also go through extraction.
             Win32EventCore.ExtractPowerSettingData(
                 psPtr: (nint)(ulong)msg.LParam,
                 out User32.POWERBROADCAST_SETTING ps,
