@@ -14,9 +14,9 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Entities
         private int _timeout;
         private string _serverURL;
 
-        //GTOD-11832 SDK Type
+        //SDK Type
         public const string SDKType = "Astra.Transmission";
-        //GTOD-12200 - Timeout default value  90
+        //Timeout default value  90
         public const int TimeOut_Default = 90;
 
         /// <summary>

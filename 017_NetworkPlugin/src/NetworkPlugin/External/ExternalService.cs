@@ -1035,7 +1035,7 @@ namespace NetworkPlugin.External
 
             if (DBWMEnableValue)
             {
-                // PC10-526[MALAB-788][Arch Issue] RTAudioDetectValue & "Optimize Traffic" Conflict
+                // RTAudioDetectValue & "Optimize Traffic" Conflict
                 this._Logger?.Info($@"{nameof(NetworkState_SetTrue_Helper)}: RTAudioDetectValue = false [due to DBWMEnableValue = true]");
                 this.RTAudioDetectValue = false;
             }
@@ -4299,7 +4299,6 @@ namespace NetworkPlugin.External
                         // direct change is refused.
                         this.CheckNetworkStateAndThrow(propertyName);
 
-                        // [PC10-527]
                         if (this.OptimizeTrafficValue)
                         {
                             string errstr = @"Cannot change network setting when Network OptimizeTraffic is true";
@@ -4527,7 +4526,7 @@ namespace NetworkPlugin.External
                             // OptimizeTraffic is on.
                             if (FlushToTorritix && (Network._Gains != null))
                             {
-                                // PC10-526[MALAB-788][Arch Issue] RTAudioDetectValue & "Optimize Traffic" Conflict
+                                // RTAudioDetectValue & "Optimize Traffic" Conflict
                                 if (this.ConferenceBandwidthPerformanceValue || this.OptimizeTrafficValue)
                                 {
                                     try
