@@ -59,7 +59,7 @@ namespace Torritix.Optimizer.Plugin.LorveVan
         internal static List<DisplayableElement> Urls { get; set; }
 
         // Dictionary Id map for Displayable Element to EventId
-        private static readonly Dictionary<string, int> _DisplayableElementEvenIdMap = new Dictionary<string, int>();
+        private static readonly Dictionary<string, int> _DisplayableElementEventIdMap = new Dictionary<string, int>();
 
         private static readonly object _EventLocker = new object();
 
@@ -506,13 +506,13 @@ namespace Torritix.Optimizer.Plugin.LorveVan
             // "suggestions.x.disable".
             var key = (type + "." + id + (enabled ? "" : ".disable")).ToLower();
 
-            lock (_DisplayableElementEvenIdMap)
+            lock (_DisplayableElementEventIdMap)
             {
                 // Ids are cached by key, so later calls return the first id chosen even if the hash
                 // search would now pick differently.
-                if (_DisplayableElementEvenIdMap.ContainsKey(key))
+                if (_DisplayableElementEventIdMap.ContainsKey(key))
                 {
-                    return _DisplayableElementEvenIdMap[key];
+                    return _DisplayableElementEventIdMap[key];
                 }
 
                 // Math.Abs throws OverflowException for Int32.MinValue, so that one hash maps to
@@ -524,7 +524,7 @@ namespace Torritix.Optimizer.Plugin.LorveVan
                 // Appending "_" and rehashing repeats until the id is unused by any other element and
                 // is not a predefined EventId value. This keeps element timers from ever being
                 // dispatched as predefined events in EventExpired.
-                while (_DisplayableElementEvenIdMap.ContainsValue(eventId) || Enum.IsDefined(typeof(EventId), eventId))
+                while (_DisplayableElementEventIdMap.ContainsValue(eventId) || Enum.IsDefined(typeof(EventId), eventId))
                 {
                     k += "_";
 
@@ -532,7 +532,7 @@ namespace Torritix.Optimizer.Plugin.LorveVan
                     eventId = eventId == Int32.MinValue ? Int32.MaxValue : Math.Abs(eventId);
                 }
 
-                _DisplayableElementEvenIdMap[key] = eventId;
+                _DisplayableElementEventIdMap[key] = eventId;
 
                 return eventId;
             }

@@ -330,10 +330,9 @@ namespace Torritix.Optimizer.Plugin.Update
             switch (e.Name.LastPart)
             {
                 case "TimeInterval":
-                    int tmp;
                     // The scheduler is reset only when the new value parses as an integer; the
                     // interval itself comes from UpdateConfig, not from this value.
-                    if (e.ValueTo != null && Int32.TryParse(e.ValueTo.ToString(), out tmp))
+                    if (e.ValueTo != null && Int32.TryParse(e.ValueTo.ToString(), out _))
                     {
                         InitializeScheduler();
                     }

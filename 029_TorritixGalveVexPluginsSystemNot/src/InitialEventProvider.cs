@@ -37,7 +37,7 @@ namespace Torritix.GalveVex.Plugins.SystemNotification.Providers
         {
             // Recipients are collected inside the lock and delivered to outside it, so slow
             // handlers do not block registration or activation.
-            var tmp = new List<Guid>();
+            var recipients = new List<Guid>();
 
             lock (_userMap)
             {
@@ -48,13 +48,13 @@ namespace Torritix.GalveVex.Plugins.SystemNotification.Providers
                 {
                     if (data.IsActivated)
                     {
-                        tmp.Add(id);
+                        recipients.Add(id);
                         data.IsAnyEventReceived = true;
                     }
                 }
             }
 
-            tmp.ForEach(id => DeliverEvent(e, id));
+            recipients.ForEach(id => DeliverEvent(e, id));
         }
 
         protected void OnUserAdded(Guid userId, bool isInitialStateEventRequested)
