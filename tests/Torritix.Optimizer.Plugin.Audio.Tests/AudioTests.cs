@@ -243,9 +243,12 @@ namespace Torritix.Optimizer.Service.Tests
             Assert.Equal(("AudioDynamicVolume", false), (shown().Single().FriendlyName, shown().Single().IsOverlayDialog));
             toast.RemoveByContractName("IAudio");
 
-            // The noise rider tells the clients when dynamic volume becomes only partly available.
-            MaxxAudioDevice.SetParameter(MADevID.kIsDynamicLoudnessCanBeEnabled, (double)DynamicVolumeEnabledState.DynamicVolumePartiallyEnabled);
-            MaxxAudioDevice.SetParameter(MADevID.kIsDynamicLoudnessCanBeEnabled, (double)DynamicVolumeEnabledState.DynamicVolumeFullyEnabled);
+            // The noise rider tells the clients when dynamic volume becomes only partly available,
+            // also after the driver has reported it uninitialized.
+            foreach (var state in new[] { DynamicVolumeEnabledState.DynamicVolumePartiallyEnabled, DynamicVolumeEnabledState.DynamicVolumeFullyEnabled, DynamicVolumeEnabledState.DynamicVolumeUnInitialized, DynamicVolumeEnabledState.DynamicVolumeFullyEnabled })
+            {
+                MaxxAudioDevice.SetParameter(MADevID.kIsDynamicLoudnessCanBeEnabled, (double)state);
+            }
             var changes = Changes(connection).Select(change => ((string)change.Name, change.OldValue, change.NewValue));
             Assert.Equal(new (string, object, object)[]
             {
@@ -253,6 +256,8 @@ namespace Torritix.Optimizer.Service.Tests
                 ("IAudio.VoiceIsolation", false, false),
                 ("IAudio.IsDynamicVolumeCanBeEnabled", DynamicVolumeEnabledState.DynamicVolumeFullyEnabled, DynamicVolumeEnabledState.DynamicVolumePartiallyEnabled),
                 ("IAudio.IsDynamicVolumeCanBeEnabled", DynamicVolumeEnabledState.DynamicVolumePartiallyEnabled, DynamicVolumeEnabledState.DynamicVolumeFullyEnabled),
+                ("IAudio.IsDynamicVolumeCanBeEnabled", DynamicVolumeEnabledState.DynamicVolumeFullyEnabled, DynamicVolumeEnabledState.DynamicVolumeUnInitialized),
+                ("IAudio.IsDynamicVolumeCanBeEnabled", DynamicVolumeEnabledState.DynamicVolumeUnInitialized, DynamicVolumeEnabledState.DynamicVolumeFullyEnabled),
             }, changes);
         }
 
