@@ -36,7 +36,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // BeforeMethod reports the call to the framework before the callee runs. The token it
             // returns must reach the matching AfterMethod, which is why it is kept outside the try
             // block.
-            var token = BeforeMethod(_GetDataProviderStatus24172319);
+            var scope = BeforeMethod(_GetDataProviderStatus24172319);
             try
             {
                 // The callee's result is computed here, but the finally block runs AfterMethod
@@ -48,7 +48,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 // AfterMethod sits in finally so the before and after reports always stay paired,
                 // whether the callee returns normally or throws.
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetDataProviderStatus()
@@ -68,7 +68,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _StartWorkloadAnalysis34419054 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "StartWorkloadAnalysis", typeof(System.UInt32));
             }
 
-            var token = BeforeMethod(_StartWorkloadAnalysis34419054);
+            var scope = BeforeMethod(_StartWorkloadAnalysis34419054);
             try
             {
                 // The duration is forwarded unchanged. This proxy applies no range check, so zero
@@ -77,7 +77,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion StartWorkloadAnalysis(System.UInt32)
@@ -96,14 +96,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _StopWorkloadAnalysis16626286 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "StopWorkloadAnalysis");
             }
 
-            var token = BeforeMethod(_StopWorkloadAnalysis16626286);
+            var scope = BeforeMethod(_StopWorkloadAnalysis16626286);
             try
             {
                 CalleeContract.StopWorkloadAnalysis();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion StopWorkloadAnalysis()
@@ -122,14 +122,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _IsWorkloadAnalysisRunning16203617 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "IsWorkloadAnalysisRunning");
             }
 
-            var token = BeforeMethod(_IsWorkloadAnalysisRunning16203617);
+            var scope = BeforeMethod(_IsWorkloadAnalysisRunning16203617);
             try
             {
                 return CalleeContract.IsWorkloadAnalysisRunning();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion IsWorkloadAnalysisRunning()
@@ -149,7 +149,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _StartSystemAnalysis28427654 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "StartSystemAnalysis", typeof(System.UInt32), typeof(System.UInt32));
             }
 
-            var token = BeforeMethod(_StartSystemAnalysis28427654);
+            var scope = BeforeMethod(_StartSystemAnalysis28427654);
             try
             {
                 // The arguments are passed in declaration order. The proxy does not check or
@@ -158,7 +158,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion StartSystemAnalysis(System.UInt32, System.UInt32)
@@ -175,14 +175,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _StopSystemAnalysis23411229 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "StopSystemAnalysis");
             }
 
-            var token = BeforeMethod(_StopSystemAnalysis23411229);
+            var scope = BeforeMethod(_StopSystemAnalysis23411229);
             try
             {
                 CalleeContract.StopSystemAnalysis();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion StopSystemAnalysis()
@@ -199,14 +199,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _IsSystemAnalysisRunning57055846 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "IsSystemAnalysisRunning");
             }
 
-            var token = BeforeMethod(_IsSystemAnalysisRunning57055846);
+            var scope = BeforeMethod(_IsSystemAnalysisRunning57055846);
             try
             {
                 return CalleeContract.IsSystemAnalysisRunning();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion IsSystemAnalysisRunning()
@@ -225,14 +225,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetAllProcessorInformation65334176 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetAllProcessorInformation");
             }
 
-            var token = BeforeMethod(_GetAllProcessorInformation65334176);
+            var scope = BeforeMethod(_GetAllProcessorInformation65334176);
             try
             {
                 return CalleeContract.GetAllProcessorInformation();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetAllProcessorInformation()
@@ -249,14 +249,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetSystemInformation12991245 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetSystemInformation");
             }
 
-            var token = BeforeMethod(_GetSystemInformation12991245);
+            var scope = BeforeMethod(_GetSystemInformation12991245);
             try
             {
                 return CalleeContract.GetSystemInformation();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetSystemInformation()
@@ -273,14 +273,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetWorkloadReport61119980 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetWorkloadReport");
             }
 
-            var token = BeforeMethod(_GetWorkloadReport61119980);
+            var scope = BeforeMethod(_GetWorkloadReport61119980);
             try
             {
                 return CalleeContract.GetWorkloadReport();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetWorkloadReport()
@@ -300,7 +300,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetSystemReports15413629 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetSystemReports");
             }
 
-            var token = BeforeMethod(_GetSystemReports15413629);
+            var scope = BeforeMethod(_GetSystemReports15413629);
             try
             {
                 // Whatever the callee returns is passed back as is, whether that is an empty list
@@ -309,7 +309,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetSystemReports()
@@ -326,7 +326,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetWorkloadAnalysisInfo1252096 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetWorkloadAnalysisInfo");
             }
 
-            var token = BeforeMethod(_GetWorkloadAnalysisInfo1252096);
+            var scope = BeforeMethod(_GetWorkloadAnalysisInfo1252096);
             try
             {
                 // The return happens inside try, so the value is evaluated before AfterMethod runs
@@ -335,7 +335,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetWorkloadAnalysisInfo()
@@ -352,14 +352,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetSystemAnalysisInfo16811957 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetSystemAnalysisInfo");
             }
 
-            var token = BeforeMethod(_GetSystemAnalysisInfo16811957);
+            var scope = BeforeMethod(_GetSystemAnalysisInfo16811957);
             try
             {
                 return CalleeContract.GetSystemAnalysisInfo();
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetSystemAnalysisInfo()
@@ -380,7 +380,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 
             // User notification actions are reported through BeforeMethod and AfterMethod just
             // like analytics calls, so the framework sees them in the same way.
-            var token = BeforeMethod(_OnUserAction50857892);
+            var scope = BeforeMethod(_OnUserAction50857892);
             try
             {
             ((Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).OnUserAction(actionInfo);
@@ -389,7 +389,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 // This runs even if the callee throws while handling the action, so the report
                 // pair is never left open.
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion OnUserAction(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)
@@ -408,7 +408,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetPluginState62084661 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Analytics.IAnalytics), "GetPluginState");
             }
 
-            var token = BeforeMethod(_GetPluginState62084661);
+            var scope = BeforeMethod(_GetPluginState62084661);
             try
             {
             // The plugin state comes from the callee through the IContract interface. The finally
@@ -417,7 +417,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(token);
+                AfterMethod(scope);
             }
         }
     #endregion GetPluginState()

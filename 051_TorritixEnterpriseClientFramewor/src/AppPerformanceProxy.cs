@@ -34,7 +34,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 				_RestoreToDefault29846772 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.IAppPerformance), nameof(CalleeContract.RestoreToDefault));
 			
 			// The value returned by BeforeMethod must go back to AfterMethod for this same call.
-			var count = BeforeMethod(_RestoreToDefault29846772);
+			var scope = BeforeMethod(_RestoreToDefault29846772);
 			try
 			{
 				return CalleeContract.RestoreToDefault();
@@ -42,7 +42,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			finally
 			{
 				// Runs even when the callee throws, so every before-hook gets its after-hook.
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -62,7 +62,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _SetForegroundProcessChanged39121107 == null )
 				_SetForegroundProcessChanged39121107 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.IAppPerformance), nameof(CalleeContract.SetForegroundProcessChanged), new Type[] { typeof (System.Int32) });
 			
-			var count = BeforeMethod(_SetForegroundProcessChanged39121107);
+			var scope = BeforeMethod(_SetForegroundProcessChanged39121107);
 			try
 			{
 				// processId is forwarded without validation. Zero or negative values reach the
@@ -71,7 +71,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -90,14 +90,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _IsPrestos3Supported53522229 == null )
 				_IsPrestos3Supported53522229 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.IAppPerformance), nameof(CalleeContract.IsPrestos3Supported));
 			
-			var count = BeforeMethod(_IsPrestos3Supported53522229);
+			var scope = BeforeMethod(_IsPrestos3Supported53522229);
 			try
 			{
 				return CalleeContract.IsPrestos3Supported();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -118,14 +118,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _OnUserAction50857892 == null )
 				_OnUserAction50857892 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.IAppPerformance), "OnUserAction", new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
 			
-			var count = BeforeMethod(_OnUserAction50857892);
+			var scope = BeforeMethod(_OnUserAction50857892);
 			try
 			{
 				((IContract)CalleeContract).OnUserAction(((global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)(actionInfo)));
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -145,14 +145,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetPluginState62084661 == null )
 				_GetPluginState62084661 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.IAppPerformance), "GetPluginState");
 			
-			var count = BeforeMethod(_GetPluginState62084661);
+			var scope = BeforeMethod(_GetPluginState62084661);
 			try
 			{
 				return ((IContract)CalleeContract).GetPluginState();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -173,7 +173,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _ReceiveSubscriptionData6321271 == null )
 				_ReceiveSubscriptionData6321271 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.AppPerformance.IAppPerformance), "ReceiveSubscriptionData", new Type[] { typeof (System.Collections.Generic.List<global::Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.StampedDatatypeItem>) });
 			
-			var count = BeforeMethod(_ReceiveSubscriptionData6321271);
+			var scope = BeforeMethod(_ReceiveSubscriptionData6321271);
 			try
 			{
 				((global::Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.IDtpCallback)CalleeContract).ReceiveSubscriptionData(((System.Collections.Generic.List<global::Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.StampedDatatypeItem>)(items)));
@@ -182,7 +182,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			{
 				// Always pairs with the BeforeMethod above, whether the callee returned, threw, or
 				// the cast failed.
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion

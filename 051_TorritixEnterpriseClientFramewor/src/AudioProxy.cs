@@ -35,7 +35,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			
 			// The value returned here is the only link between this call's before-hook and
 			// after-hook. It must reach AfterMethod unchanged.
-			var count = BeforeMethod(_GetAudioSupportedFeaturesList11643536);
+			var scope = BeforeMethod(_GetAudioSupportedFeaturesList11643536);
 			try
 			{
 				return CalleeContract.GetAudioSupportedFeaturesList();
@@ -43,7 +43,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			finally
 			{
 				// Runs even when the callee throws, so the hooks stay balanced for every call.
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -62,14 +62,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _IsAudioDriverCurrent45422998 == null )
 				_IsAudioDriverCurrent45422998 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.IsAudioDriverCurrent));
 			
-			var count = BeforeMethod(_IsAudioDriverCurrent45422998);
+			var scope = BeforeMethod(_IsAudioDriverCurrent45422998);
 			try
 			{
 				return CalleeContract.IsAudioDriverCurrent();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -92,7 +92,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _SyncServerData44911183 == null )
 				_SyncServerData44911183 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.SyncServerData), new Type[] { typeof (System.String) });
 			
-			var count = BeforeMethod(_SyncServerData44911183);
+			var scope = BeforeMethod(_SyncServerData44911183);
 			try
 			{
 				// syncType is forwarded unchecked. Per the summary, the callee expects "Force" or
@@ -101,7 +101,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -120,7 +120,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetMAVersion57737722 == null )
 				_GetMAVersion57737722 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.GetMAVersion));
 			
-			var count = BeforeMethod(_GetMAVersion57737722);
+			var scope = BeforeMethod(_GetMAVersion57737722);
 			try
 			{
 				// The Version returned by the callee is passed back as it is, null included.
@@ -128,7 +128,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -147,7 +147,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _EnrolledDeviceInfoList27659735 == null )
 				_EnrolledDeviceInfoList27659735 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.EnrolledDeviceInfoList));
 			
-			var count = BeforeMethod(_EnrolledDeviceInfoList27659735);
+			var scope = BeforeMethod(_EnrolledDeviceInfoList27659735);
 			try
 			{
 				// The list object comes straight from the callee. Changes the caller makes to it
@@ -156,7 +156,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -175,14 +175,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _UnEnrolledDeviceInfoList12469030 == null )
 				_UnEnrolledDeviceInfoList12469030 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.UnEnrolledDeviceInfoList));
 			
-			var count = BeforeMethod(_UnEnrolledDeviceInfoList12469030);
+			var scope = BeforeMethod(_UnEnrolledDeviceInfoList12469030);
 			try
 			{
 				return CalleeContract.UnEnrolledDeviceInfoList();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -204,7 +204,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _DeleteEnrollmentDeviceInfo18120486 == null )
 				_DeleteEnrollmentDeviceInfo18120486 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.DeleteEnrollmentDeviceInfo), new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Audio.VoiceSignatureInfoData) });
 			
-			var count = BeforeMethod(_DeleteEnrollmentDeviceInfo18120486);
+			var scope = BeforeMethod(_DeleteEnrollmentDeviceInfo18120486);
 			try
 			{
 				// The cast is to the parameter's own type. data, null included, is forwarded
@@ -213,7 +213,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -232,14 +232,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetEnrollmentFinalResult53061401 == null )
 				_GetEnrollmentFinalResult53061401 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.GetEnrollmentFinalResult));
 			
-			var count = BeforeMethod(_GetEnrollmentFinalResult53061401);
+			var scope = BeforeMethod(_GetEnrollmentFinalResult53061401);
 			try
 			{
 				return CalleeContract.GetEnrollmentFinalResult();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -261,14 +261,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _SetEnrollmentDeviceInfo108606 == null )
 				_SetEnrollmentDeviceInfo108606 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.SetEnrollmentDeviceInfo), new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Audio.VoiceSignatureInfoData) });
 			
-			var count = BeforeMethod(_SetEnrollmentDeviceInfo108606);
+			var scope = BeforeMethod(_SetEnrollmentDeviceInfo108606);
 			try
 			{
 				return CalleeContract.SetEnrollmentDeviceInfo(((global::Torritix.Enterprise.Client.Framework.Contract.Audio.VoiceSignatureInfoData)(data)));
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -291,7 +291,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _StartSoloModeRecording44070869 == null )
 				_StartSoloModeRecording44070869 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.StartSoloModeRecording), new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Audio.EnrollmentStep), typeof (System.TimeSpan) });
 			
-			var count = BeforeMethod(_StartSoloModeRecording44070869);
+			var scope = BeforeMethod(_StartSoloModeRecording44070869);
 			try
 			{
 				// The duration is forwarded without any range check. A zero or negative TimeSpan
@@ -300,7 +300,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -320,7 +320,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _StopSoloModeRecording44503838 == null )
 				_StopSoloModeRecording44503838 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.StopSoloModeRecording), new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Audio.EnrollmentStep) });
 			
-			var count = BeforeMethod(_StopSoloModeRecording44503838);
+			var scope = BeforeMethod(_StopSoloModeRecording44503838);
 			try
 			{
 				// The step is forwarded unchanged. Nothing here checks that it matches an earlier
@@ -329,7 +329,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -349,14 +349,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _IsSoloModeRecording1081176 == null )
 				_IsSoloModeRecording1081176 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.IsSoloModeRecording));
 			
-			var count = BeforeMethod(_IsSoloModeRecording1081176);
+			var scope = BeforeMethod(_IsSoloModeRecording1081176);
 			try
 			{
 				return CalleeContract.IsSoloModeRecording();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -375,14 +375,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetSoloModeRecordingResult969157 == null )
 				_GetSoloModeRecordingResult969157 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), nameof(CalleeContract.GetSoloModeRecordingResult));
 			
-			var count = BeforeMethod(_GetSoloModeRecordingResult969157);
+			var scope = BeforeMethod(_GetSoloModeRecordingResult969157);
 			try
 			{
 				return CalleeContract.GetSoloModeRecordingResult();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -403,14 +403,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _OnUserAction50857892 == null )
 				_OnUserAction50857892 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), "OnUserAction", new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
 			
-			var count = BeforeMethod(_OnUserAction50857892);
+			var scope = BeforeMethod(_OnUserAction50857892);
 			try
 			{
 				((IContract)CalleeContract).OnUserAction(((global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)(actionInfo)));
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -430,7 +430,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetPluginState62084661 == null )
 				_GetPluginState62084661 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.Audio.IAudio), "GetPluginState");
 			
-			var count = BeforeMethod(_GetPluginState62084661);
+			var scope = BeforeMethod(_GetPluginState62084661);
 			try
 			{
 				// Called through IContract. The callee must implement it, or the cast throws
@@ -439,7 +439,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion

@@ -33,7 +33,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			
 			// Must run before the try. If BeforeMethod throws, the callee is not invoked and
 			// AfterMethod is not called.
-			var count = BeforeMethod(_Initialize43288724);
+			var scope = BeforeMethod(_Initialize43288724);
 			try
 			{
 				CalleeContract.Initialize();
@@ -42,7 +42,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			{
 				// Runs whether Initialize returns or throws, so the count taken above is always
 				// handed back.
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -64,7 +64,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _SampleMethod25089399 == null )
 				_SampleMethod25089399 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.BasicSample.IBasicSample), nameof(CalleeContract.SampleMethod), new Type[] { typeof (System.Boolean) });
 			
-			var count = BeforeMethod(_SampleMethod25089399);
+			var scope = BeforeMethod(_SampleMethod25089399);
 			try
 			{
 				// The flag is passed through untouched, and the callee's result is returned as is.
@@ -72,7 +72,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -93,14 +93,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _OnUserAction55987251 == null )
 				_OnUserAction55987251 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.BasicSample.IBasicSample), "OnUserAction", new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
 			
-			var count = BeforeMethod(_OnUserAction55987251);
+			var scope = BeforeMethod(_OnUserAction55987251);
 			try
 			{
 				((IContract)CalleeContract).OnUserAction(((global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)(actionInfo)));
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -120,14 +120,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetPluginState9129730 == null )
 				_GetPluginState9129730 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.BasicSample.IBasicSample), "GetPluginState");
 			
-			var count = BeforeMethod(_GetPluginState9129730);
+			var scope = BeforeMethod(_GetPluginState9129730);
 			try
 			{
 				return ((IContract)CalleeContract).GetPluginState();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion

@@ -35,7 +35,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			
 			// The value returned by BeforeMethod is handed back to AfterMethod unchanged, so the
 			// two hooks of one call stay paired.
-			var count = BeforeMethod(_OverridePersona61398092);
+			var scope = BeforeMethod(_OverridePersona61398092);
 			try
 			{
 				return CalleeContract.OverridePersona(persona);
@@ -44,7 +44,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			{
 				// This sits in finally, so the after-hook also runs when the callee throws, and
 				// the exception still reaches the caller.
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -65,14 +65,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _OnUserAction55987251 == null )
 				_OnUserAction55987251 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.BatteryExtender.IBatteryExtender), "OnUserAction", new Type[] { typeof (global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
 			
-			var count = BeforeMethod(_OnUserAction55987251);
+			var scope = BeforeMethod(_OnUserAction55987251);
 			try
 			{
 				((IContract)CalleeContract).OnUserAction(((global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)(actionInfo)));
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion
@@ -92,14 +92,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			if( _GetPluginState9129730 == null )
 				_GetPluginState9129730 = GetMethodInfo(typeof(global::Torritix.Enterprise.Client.Framework.Contract.BatteryExtender.IBatteryExtender), "GetPluginState");
 			
-			var count = BeforeMethod(_GetPluginState9129730);
+			var scope = BeforeMethod(_GetPluginState9129730);
 			try
 			{
 				return ((IContract)CalleeContract).GetPluginState();
 			}
 			finally
 			{
-				AfterMethod(count);
+				AfterMethod(scope);
 			}
 		}
 		#endregion

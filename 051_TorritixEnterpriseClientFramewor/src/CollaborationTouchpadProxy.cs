@@ -33,29 +33,29 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             if (_GetCurrentState24763832 == null) { _GetCurrentState24763832 = GetMethodInfo(typeof(ICollaborationTouchpad), "GetCurrentState"); }
             // The value BeforeMethod returns has to be handed back to AfterMethod so that each
             // call's before and after hooks stay paired.
-            var telemetryInfo = BeforeMethod(_GetCurrentState24763832);
+            var scope = BeforeMethod(_GetCurrentState24763832);
             // The finally makes AfterMethod run even when the callee throws, and the exception
             // still reaches the caller unchanged.
             try { return CalleeContract.GetCurrentState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _IsSupportBiDirectionSwipe25356585;
         public bool IsSupportBiDirectionSwipe()
         {
             if (_IsSupportBiDirectionSwipe25356585 == null) { _IsSupportBiDirectionSwipe25356585 = GetMethodInfo(typeof(ICollaborationTouchpad), "IsSupportBiDirectionSwipe"); }
-            var telemetryInfo = BeforeMethod(_IsSupportBiDirectionSwipe25356585);
+            var scope = BeforeMethod(_IsSupportBiDirectionSwipe25356585);
             try { return CalleeContract.IsSupportBiDirectionSwipe(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _IsCTPPresent34041019;
         public bool IsCTPPresent()
         {
             if (_IsCTPPresent34041019 == null) { _IsCTPPresent34041019 = GetMethodInfo(typeof(ICollaborationTouchpad), "IsCTPPresent"); }
-            var telemetryInfo = BeforeMethod(_IsCTPPresent34041019);
+            var scope = BeforeMethod(_IsCTPPresent34041019);
             try { return CalleeContract.IsCTPPresent(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _OnUserAction11436975;
@@ -64,18 +64,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // The parameter type is passed so that GetMethodInfo picks this overload; keep it
             // matched to the signature if the parameters change.
             if (_OnUserAction11436975 == null) { _OnUserAction11436975 = GetMethodInfo(typeof(ICollaborationTouchpad), "OnUserAction", typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)); }
-            var telemetryInfo = BeforeMethod(_OnUserAction11436975);
+            var scope = BeforeMethod(_OnUserAction11436975);
             try { CalleeContract.OnUserAction(actionInfo); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetPluginState33952070;
         public Torritix.Enterprise.Client.Framework.Contract.Common.PluginStateInfo GetPluginState()
         {
             if (_GetPluginState33952070 == null) { _GetPluginState33952070 = GetMethodInfo(typeof(ICollaborationTouchpad), "GetPluginState"); }
-            var telemetryInfo = BeforeMethod(_GetPluginState33952070);
+            var scope = BeforeMethod(_GetPluginState33952070);
             try { return CalleeContract.GetPluginState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
     }
 }

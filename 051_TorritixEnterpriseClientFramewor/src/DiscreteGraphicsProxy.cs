@@ -37,7 +37,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction25889493 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.DiscreteGraphics.IDiscreteGraphics), "OnUserAction", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
-            object httpRequest = BeforeMethod(_OnUserAction25889493);
+            object scope = BeforeMethod(_OnUserAction25889493);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
@@ -45,7 +45,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             finally
             {
                 // Pairs with the before-hook above even when the callee throws.
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -59,14 +59,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState43698650 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.DiscreteGraphics.IDiscreteGraphics), "GetPluginState");
             }
-            object httpRequest = BeforeMethod(_GetPluginState43698650);
+            object scope = BeforeMethod(_GetPluginState43698650);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

@@ -46,7 +46,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 
 			// Taken before the try, so a throwing BeforeMethod skips both the callee and
 			// AfterMethod.
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				DtpAudioProxyProxy._OnUserAction55987251);
 			try
 			{
@@ -55,7 +55,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public PluginStateInfo GetPluginState()
@@ -69,7 +69,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				DtpAudioProxyProxy._GetPluginState9129730);
 			try
 			{
@@ -79,7 +79,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 	}

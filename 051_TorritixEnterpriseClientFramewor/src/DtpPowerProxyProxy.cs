@@ -48,7 +48,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 
 			// The token pairs with the AfterMethod in finally. AfterMethod runs even when the
 			// callee throws.
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				DtpPowerProxyProxy._OnUserAction55987251);
 			try
 			{
@@ -57,7 +57,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public PluginStateInfo GetPluginState()
@@ -71,7 +71,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				DtpPowerProxyProxy._GetPluginState9129730);
 			try
 			{
@@ -80,7 +80,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 	}

@@ -38,7 +38,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction25889493 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.DynamicCharge.IDynamicCharge), "OnUserAction", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
-            object httpRequest = BeforeMethod(_OnUserAction25889493);
+            object scope = BeforeMethod(_OnUserAction25889493);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
@@ -46,7 +46,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             finally
             {
                 // Runs whether OnUserAction returns or throws, once BeforeMethod has succeeded.
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -60,14 +60,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState43698650 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.DynamicCharge.IDynamicCharge), "GetPluginState");
             }
-            object httpRequest = BeforeMethod(_GetPluginState43698650);
+            object scope = BeforeMethod(_GetPluginState43698650);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

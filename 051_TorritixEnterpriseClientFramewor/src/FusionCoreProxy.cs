@@ -38,7 +38,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // IFusionCore.
                 _GetServiceVersion12704051 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.FusionCore.IFusionCore), "GetServiceVersion");
             }
-            object httpRequest = BeforeMethod(_GetServiceVersion12704051);
+            object scope = BeforeMethod(_GetServiceVersion12704051);
             try
             {
                 // The Version object comes from the callee as is; the proxy neither copies nor
@@ -47,7 +47,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -64,14 +64,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction25889493 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.FusionCore.IFusionCore), "OnUserAction", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
-            object httpRequest = BeforeMethod(_OnUserAction25889493);
+            object scope = BeforeMethod(_OnUserAction25889493);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -85,14 +85,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState43698650 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.FusionCore.IFusionCore), "GetPluginState");
             }
-            object httpRequest = BeforeMethod(_GetPluginState43698650);
+            object scope = BeforeMethod(_GetPluginState43698650);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

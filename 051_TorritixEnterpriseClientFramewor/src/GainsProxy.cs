@@ -54,7 +54,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 
 			// The hook token is taken outside the try. If BeforeMethod throws, AfterMethod is not
 			// called.
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._SendGainsData35293911);
 			try
 			{
@@ -63,7 +63,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -84,7 +84,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] { typeof(ExpressionNode) });
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._Select16782060);
 			try
 			{
@@ -93,7 +93,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -111,7 +111,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] { typeof(ExpressionNode) });
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._SelectGainsDataEntry9998194);
 			try
 			{
@@ -120,7 +120,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public List<GainsResultItem> GetCumulativeGains()
@@ -134,7 +134,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._GetCumulativeGains57589163);
 			try
 			{
@@ -142,7 +142,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -159,7 +159,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._GetInstallationDate62874326);
 			try
 			{
@@ -167,7 +167,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -186,7 +186,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] { typeof(ActionInfo) });
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._OnUserAction55987251);
 			try
 			{
@@ -195,7 +195,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public PluginStateInfo GetPluginState()
@@ -211,7 +211,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				GainsProxy._GetPluginState9129730);
 			try
 			{
@@ -219,7 +219,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 	}

@@ -45,7 +45,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                             typeof(bool)});
             }
             // The before-hook sees which method is called but never the enable value.
-            object httpRequest = BeforeMethod(_EnableHapticFeedback58169521);
+            object scope = BeforeMethod(_EnableHapticFeedback58169521);
             try
             {
                 // A false result from the callee reaches the caller unchanged; the proxy treats
@@ -54,7 +54,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -71,14 +71,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _IsHapticFeedbackEnabled14056266 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.HapticTouchpad.IHapticTouchpad), "IsHapticFeedbackEnabled");
             }
-            object httpRequest = BeforeMethod(_IsHapticFeedbackEnabled14056266);
+            object scope = BeforeMethod(_IsHapticFeedbackEnabled14056266);
             try
             {
                 return CalleeContract.IsHapticFeedbackEnabled();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -99,7 +99,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _SetHapticFeedbackIntensity4960469 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.HapticTouchpad.IHapticTouchpad), "SetHapticFeedbackIntensity", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.HapticTouchpad.IntensityLevel)});
             }
-            object httpRequest = BeforeMethod(_SetHapticFeedbackIntensity4960469);
+            object scope = BeforeMethod(_SetHapticFeedbackIntensity4960469);
             try
             {
                 // The level is forwarded unchecked, so any range checking is left to the callee.
@@ -107,7 +107,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -126,14 +126,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // The unknown level returned on failure passes through unchanged; only a thrown
             // exception skips the return, and AfterMethod still runs.
-            object httpRequest = BeforeMethod(_GetHapticFeedbackIntensity56657554);
+            object scope = BeforeMethod(_GetHapticFeedbackIntensity56657554);
             try
             {
                 return CalleeContract.GetHapticFeedbackIntensity();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -151,14 +151,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction21036991 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.HapticTouchpad.IHapticTouchpad), "OnUserAction", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
-            object httpRequest = BeforeMethod(_OnUserAction21036991);
+            object scope = BeforeMethod(_OnUserAction21036991);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -172,14 +172,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState33572147 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.HapticTouchpad.IHapticTouchpad), "GetPluginState");
             }
-            object httpRequest = BeforeMethod(_GetPluginState33572147);
+            object scope = BeforeMethod(_GetPluginState33572147);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

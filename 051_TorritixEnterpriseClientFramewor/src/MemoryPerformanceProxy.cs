@@ -37,14 +37,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction21036991 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.MemoryPerformance.IMemoryPerformance), "OnUserAction", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
-            object httpRequest = BeforeMethod(_OnUserAction21036991);
+            object scope = BeforeMethod(_OnUserAction21036991);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -59,14 +59,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetPluginState33572147 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.MemoryPerformance.IMemoryPerformance), "GetPluginState");
             }
             // The hook result is held only for the matching AfterMethod call below.
-            object httpRequest = BeforeMethod(_GetPluginState33572147);
+            object scope = BeforeMethod(_GetPluginState33572147);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

@@ -39,14 +39,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
             // If this throws, the try is never entered and AfterMethod is not called.
-            object httpRequest = BeforeMethod(_OnUserAction21036991);
+            object scope = BeforeMethod(_OnUserAction21036991);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -61,14 +61,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState33572147 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Monitor.IMonitor), "GetPluginState");
             }
-            object httpRequest = BeforeMethod(_GetPluginState33572147);
+            object scope = BeforeMethod(_GetPluginState33572147);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

@@ -60,7 +60,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // BeforeMethod runs before the try block, so if it throws, the callee is not called
             // and AfterMethod is not run for this call.
-            object httpRequest = BeforeMethod(_GetNetworkSSIDWithinRangeList13074520);
+            object scope = BeforeMethod(_GetNetworkSSIDWithinRangeList13074520);
             try
             {
                 // The return value is read inside try, and the finally block still runs before the
@@ -71,7 +71,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 // The object returned by BeforeMethod is handed back unchanged so the after-hook
                 // can pair up with its own before-hook, even when the callee throws.
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -86,14 +86,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetNetworkSSIDOutOfRangeList47599424 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetNetworkSSIDOutOfRangeList");
             }
-            object httpRequest = BeforeMethod(_GetNetworkSSIDOutOfRangeList47599424);
+            object scope = BeforeMethod(_GetNetworkSSIDOutOfRangeList47599424);
             try
             {
                 return CalleeContract.GetNetworkSSIDOutOfRangeList();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -110,14 +110,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _SetNetworkSSIDPreferredList49823610 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "SetNetworkSSIDPreferredList", new System.Type[] {
                             typeof(System.Collections.Generic.List<string>)});
             }
-            object httpRequest = BeforeMethod(_SetNetworkSSIDPreferredList49823610);
+            object scope = BeforeMethod(_SetNetworkSSIDPreferredList49823610);
             try
             {
                 return CalleeContract.SetNetworkSSIDPreferredList(preferredSSIDList);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -131,14 +131,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetNetworkSSIDPreferredList22067782 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetNetworkSSIDPreferredList");
             }
-            object httpRequest = BeforeMethod(_GetNetworkSSIDPreferredList22067782);
+            object scope = BeforeMethod(_GetNetworkSSIDPreferredList22067782);
             try
             {
                 return CalleeContract.GetNetworkSSIDPreferredList();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -152,14 +152,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetNetworkTrafficPriority48541923 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetNetworkTrafficPriority");
             }
-            object httpRequest = BeforeMethod(_GetNetworkTrafficPriority48541923);
+            object scope = BeforeMethod(_GetNetworkTrafficPriority48541923);
             try
             {
                 return CalleeContract.GetNetworkTrafficPriority();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -176,7 +176,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _SetNetworkTrafficPriority27761811 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "SetNetworkTrafficPriority", new System.Type[] {
                             typeof(System.Collections.Generic.List<Torritix.Enterprise.Client.Framework.Contract.Network.TrafficType>)});
             }
-            object httpRequest = BeforeMethod(_SetNetworkTrafficPriority27761811);
+            object scope = BeforeMethod(_SetNetworkTrafficPriority27761811);
             try
             {
                 // The call returns void, so the after-hook runs only after the callee has finished
@@ -185,7 +185,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -200,14 +200,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetNetworkWiFiDiags61374101 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetNetworkWiFiDiags");
             }
-            object httpRequest = BeforeMethod(_GetNetworkWiFiDiags61374101);
+            object scope = BeforeMethod(_GetNetworkWiFiDiags61374101);
             try
             {
                 return CalleeContract.GetNetworkWiFiDiags();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -221,14 +221,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetAPSwitchGainInfo22994985 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetAPSwitchGainInfo");
             }
-            object httpRequest = BeforeMethod(_GetAPSwitchGainInfo22994985);
+            object scope = BeforeMethod(_GetAPSwitchGainInfo22994985);
             try
             {
                 return CalleeContract.GetAPSwitchGainInfo();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -242,14 +242,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetConnectedNetworkSSID51892879 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetConnectedNetworkSSID");
             }
-            object httpRequest = BeforeMethod(_GetConnectedNetworkSSID51892879);
+            object scope = BeforeMethod(_GetConnectedNetworkSSID51892879);
             try
             {
                 return CalleeContract.GetConnectedNetworkSSID();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -263,14 +263,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _IsDBSCapable25358087 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "IsDBSCapable");
             }
-            object httpRequest = BeforeMethod(_IsDBSCapable25358087);
+            object scope = BeforeMethod(_IsDBSCapable25358087);
             try
             {
                 return CalleeContract.IsDBSCapable();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -284,14 +284,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetConnectedNetworks23025360 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetConnectedNetworks");
             }
-            object httpRequest = BeforeMethod(_GetConnectedNetworks23025360);
+            object scope = BeforeMethod(_GetConnectedNetworks23025360);
             try
             {
                 return CalleeContract.GetConnectedNetworks();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -309,7 +309,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetNetworkContextHistory38318892 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetNetworkContextHistory");
             }
-            object httpRequest = BeforeMethod(_GetNetworkContextHistory38318892);
+            object scope = BeforeMethod(_GetNetworkContextHistory38318892);
             try
             {
                 // Passes through whatever the callee returns; per the contract an empty list, not
@@ -318,7 +318,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -336,14 +336,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _ClearNetworkContextHistory10761562 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "ClearNetworkContextHistory");
             }
-            object httpRequest = BeforeMethod(_ClearNetworkContextHistory10761562);
+            object scope = BeforeMethod(_ClearNetworkContextHistory10761562);
             try
             {
                 CalleeContract.ClearNetworkContextHistory();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -363,14 +363,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _RemoveNetworkContext44930714 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "RemoveNetworkContext", new System.Type[] {
                             typeof(string)});
             }
-            object httpRequest = BeforeMethod(_RemoveNetworkContext44930714);
+            object scope = BeforeMethod(_RemoveNetworkContext44930714);
             try
             {
                 return CalleeContract.RemoveNetworkContext(NetworkID);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -388,14 +388,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction21036991 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "OnUserAction", new System.Type[] {
                             typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)});
             }
-            object httpRequest = BeforeMethod(_OnUserAction21036991);
+            object scope = BeforeMethod(_OnUserAction21036991);
             try
             {
                 ((IContract)(CalleeContract)).OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
 
@@ -412,14 +412,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // this lookup without any compile error.
                 _GetPluginState33572147 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Network.INetwork), "GetPluginState");
             }
-            object httpRequest = BeforeMethod(_GetPluginState33572147);
+            object scope = BeforeMethod(_GetPluginState33572147);
             try
             {
                 return ((IContract)(CalleeContract)).GetPluginState();
             }
             finally
             {
-                AfterMethod(httpRequest);
+                AfterMethod(scope);
             }
         }
     }

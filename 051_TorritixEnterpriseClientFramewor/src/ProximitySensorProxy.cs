@@ -69,7 +69,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 
 			// The token returned here must be handed back to AfterMethod unchanged. The hook runs
 			// before the try, so if it throws, neither the callee nor AfterMethod runs.
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._SetOnboardingCompletionStatus46529834);
 			try
 			{
@@ -82,7 +82,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			{
 				// Runs whether the callee returns or throws, so every BeforeMethod that returned
 				// is paired with exactly one AfterMethod.
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public SensorType GetSensorType()
@@ -96,7 +96,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetSensorType7352699);
 			try
 			{
@@ -104,7 +104,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public PlatformType GetPlatform()
@@ -118,7 +118,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetPlatform12481470);
 			try
 			{
@@ -126,7 +126,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public ServiceType GetService()
@@ -140,7 +140,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetService49279283);
 			try
 			{
@@ -148,7 +148,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public SensorCategory GetSensorCategory()
@@ -162,7 +162,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetSensorCategory51109657);
 			try
 			{
@@ -170,7 +170,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Boolean IsDPeMInstalled()
@@ -184,7 +184,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._IsDPeMInstalled25066162);
 			try
 			{
@@ -192,7 +192,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public String GetDPeMPath()
@@ -206,7 +206,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetDPeMPath64358717);
 			try
 			{
@@ -214,7 +214,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Boolean IsODSnoozeEnabled()
@@ -228,7 +228,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._IsODSnoozeEnabled44029946);
 			try
 			{
@@ -236,7 +236,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -254,7 +254,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._StopODSnooze6634537);
 			try
 			{
@@ -264,7 +264,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Boolean StartODSnooze()
@@ -278,7 +278,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._StartODSnooze29922057);
 			try
 			{
@@ -286,7 +286,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Boolean IsOnlookerPaused()
@@ -300,7 +300,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._IsOnlookerPaused46285276);
 			try
 			{
@@ -308,7 +308,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Boolean IsAdaptiveDimmingPaused()
@@ -322,7 +322,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._IsAdaptiveDimmingPaused16627169);
 			try
 			{
@@ -330,7 +330,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -348,7 +348,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetOnlookerNBCPActiveSettings55993432);
 			try
 			{
@@ -356,7 +356,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Dictionary<String, Boolean> GetAdaptiveDimmingNBCPActiveSettings()
@@ -370,7 +370,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetAdaptiveDimmingNBCPActiveSettings41208449);
 			try
 			{
@@ -378,7 +378,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -397,7 +397,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] { typeof(String), typeof(Boolean) });
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._UpdateOnlookerNBCPActiveSetting42691995);
 			try
 			{
@@ -407,7 +407,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public Boolean UpdateAdaptiveDimmingNBCPActiveSetting(
@@ -423,7 +423,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] { typeof(String), typeof(Boolean) });
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._UpdateAdaptiveDimmingNBCPActiveSetting36952808);
 			try
 			{
@@ -433,7 +433,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		public SystemInfo GetSystemInfo()
@@ -447,7 +447,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetSystemInfo40609703);
 			try
 			{
@@ -455,7 +455,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -477,7 +477,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] { typeof(ActionInfo) });
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._OnUserAction11436975);
 			try
 			{
@@ -486,7 +486,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 		/// <summary>
@@ -503,7 +503,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 					new Type[] {});
 			}
 
-			object _p = base.BeforeMethod(
+			object scope = base.BeforeMethod(
 				ProximitySensorProxy._GetPluginState33952070);
 			try
 			{
@@ -511,7 +511,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 			}
 			finally
 			{
-				base.AfterMethod(_p);
+				base.AfterMethod(scope);
 			}
 		}
 	}

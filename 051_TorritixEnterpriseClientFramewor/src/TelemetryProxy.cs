@@ -40,7 +40,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _Send23523062 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Telemetry.ITelemetry), "Send", typeof(Torritix.Enterprise.Client.Framework.Contract.Telemetry.Event));
             }
 
-            object tracker = BeforeMethod(_Send23523062);
+            object scope = BeforeMethod(_Send23523062);
 
             try
             {
@@ -50,7 +50,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _SendOneTimePingEvent60263784 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Telemetry.ITelemetry), "SendOneTimePingEvent");
             }
 
-            object tracker = BeforeMethod(_SendOneTimePingEvent60263784);
+            object scope = BeforeMethod(_SendOneTimePingEvent60263784);
 
             try
             {
@@ -69,7 +69,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -80,7 +80,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _SendHeartbeatEvent2045247 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Telemetry.ITelemetry), "SendHeartbeatEvent");
             }
 
-            object tracker = BeforeMethod(_SendHeartbeatEvent2045247);
+            object scope = BeforeMethod(_SendHeartbeatEvent2045247);
 
             try
             {
@@ -88,7 +88,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction51093783 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Telemetry.ITelemetry), "OnUserAction", typeof(ActionInfo));
             }
 
-            object tracker = BeforeMethod(_OnUserAction51093783);
+            object scope = BeforeMethod(_OnUserAction51093783);
 
             try
             {
@@ -109,7 +109,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetPluginState21222768 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Telemetry.ITelemetry), "GetPluginState");
             }
 
-            object tracker = BeforeMethod(_GetPluginState21222768);
+            object scope = BeforeMethod(_GetPluginState21222768);
 
             try
             {
@@ -130,7 +130,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
     }

@@ -55,7 +55,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
 
             // BeforeMethod runs before the callee is reached, so its hooks see every attempt,
             // including calls that later throw. The tracker it returns belongs to this call alone.
-            object tracker = BeforeMethod(_TakeArguments52577437);
+            object scope = BeforeMethod(_TakeArguments52577437);
 
             // The try starts only after BeforeMethod returns. If BeforeMethod throws, the callee
             // is not called and AfterMethod does not run.
@@ -67,7 +67,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 // Runs on both return and exception, so every tracker from BeforeMethod is closed.
                 // Any exception from the callee still reaches the caller after this.
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -80,7 +80,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _TakeArgumentsWithResult18908226 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "TakeArgumentsWithResult", typeof(double));
             }
 
-            object tracker = BeforeMethod(_TakeArgumentsWithResult18908226);
+            object scope = BeforeMethod(_TakeArgumentsWithResult18908226);
 
             try
             {
@@ -90,7 +90,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -103,7 +103,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _ReportPluginInvocationError5251673 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "ReportPluginInvocationError");
             }
 
-            object tracker = BeforeMethod(_ReportPluginInvocationError5251673);
+            object scope = BeforeMethod(_ReportPluginInvocationError5251673);
 
             try
             {
@@ -111,7 +111,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _ReportBlockedState60562466 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "ReportBlockedState");
             }
 
-            object tracker = BeforeMethod(_ReportBlockedState60562466);
+            object scope = BeforeMethod(_ReportBlockedState60562466);
 
             try
             {
@@ -130,7 +130,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -141,7 +141,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _ReportSoftDependencyFailureState42563292 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "ReportSoftDependencyFailureState");
             }
 
-            object tracker = BeforeMethod(_ReportSoftDependencyFailureState42563292);
+            object scope = BeforeMethod(_ReportSoftDependencyFailureState42563292);
 
             try
             {
@@ -149,7 +149,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -160,7 +160,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _ReportHardDependencyFailureState34881481 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "ReportHardDependencyFailureState");
             }
 
-            object tracker = BeforeMethod(_ReportHardDependencyFailureState34881481);
+            object scope = BeforeMethod(_ReportHardDependencyFailureState34881481);
 
             try
             {
@@ -168,7 +168,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -179,7 +179,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _NotifyOthers44862504 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "NotifyOthers");
             }
 
-            object tracker = BeforeMethod(_NotifyOthers44862504);
+            object scope = BeforeMethod(_NotifyOthers44862504);
 
             try
             {
@@ -187,7 +187,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -198,7 +198,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _NotifyOtherOne55802169 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "NotifyOtherOne");
             }
 
-            object tracker = BeforeMethod(_NotifyOtherOne55802169);
+            object scope = BeforeMethod(_NotifyOtherOne55802169);
 
             try
             {
@@ -206,7 +206,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -217,7 +217,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _NotifySome30944316 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "NotifySome");
             }
 
-            object tracker = BeforeMethod(_NotifySome30944316);
+            object scope = BeforeMethod(_NotifySome30944316);
 
             try
             {
@@ -225,7 +225,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -236,7 +236,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _SendMessage3461745 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "SendMessage");
             }
 
-            object tracker = BeforeMethod(_SendMessage3461745);
+            object scope = BeforeMethod(_SendMessage3461745);
 
             try
             {
@@ -244,7 +244,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -261,7 +261,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _OnUserAction51093783 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "OnUserAction", typeof(ActionInfo));
             }
 
-            object tracker = BeforeMethod(_OnUserAction51093783);
+            object scope = BeforeMethod(_OnUserAction51093783);
 
             try
             {
@@ -269,7 +269,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
 
@@ -283,7 +283,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 _GetPluginState21222768 = GetMethodInfo(typeof(Torritix.Enterprise.Client.Framework.Contract.Test.ITest), "GetPluginState");
             }
 
-            object tracker = BeforeMethod(_GetPluginState21222768);
+            object scope = BeforeMethod(_GetPluginState21222768);
 
             try
             {
@@ -291,7 +291,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(tracker);
+                AfterMethod(scope);
             }
         }
     }

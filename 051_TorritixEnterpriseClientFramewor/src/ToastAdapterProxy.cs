@@ -26,11 +26,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // The MethodInfo is resolved lazily on the first call; the unlocked null check at
             // worst repeats an identical lookup.
             if (_Awake47099317 == null) { _Awake47099317 = GetMethodInfo(typeof(IToastAdapter), "Awake"); }
-            var telemetryInfo = BeforeMethod(_Awake47099317);
+            var scope = BeforeMethod(_Awake47099317);
             // The finally makes AfterMethod run even if Awake throws, so the hook pair from
             // BeforeMethod is always closed.
             try { CalleeContract.Awake(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _OnUserAction11436975;
@@ -39,18 +39,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // The parameter type is passed so that the lookup matches the OnUserAction(ActionInfo)
             // signature of IToastAdapter.
             if (_OnUserAction11436975 == null) { _OnUserAction11436975 = GetMethodInfo(typeof(IToastAdapter), "OnUserAction", typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)); }
-            var telemetryInfo = BeforeMethod(_OnUserAction11436975);
+            var scope = BeforeMethod(_OnUserAction11436975);
             try { CalleeContract.OnUserAction(actionInfo); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetPluginState33952070;
         public Torritix.Enterprise.Client.Framework.Contract.Common.PluginStateInfo GetPluginState()
         {
             if (_GetPluginState33952070 == null) { _GetPluginState33952070 = GetMethodInfo(typeof(IToastAdapter), "GetPluginState"); }
-            var telemetryInfo = BeforeMethod(_GetPluginState33952070);
+            var scope = BeforeMethod(_GetPluginState33952070);
             try { return CalleeContract.GetPluginState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // If BeforeMethod throws, because activation fails or the context cannot be created,
             // the try block is never entered and the callee is not called.
-            var state = BeforeMethod(_RemoveToastFromActionCenterByFriendlyName24106842);
+            var scope = BeforeMethod(_RemoveToastFromActionCenterByFriendlyName24106842);
             try
             {
                 // Arguments are passed through unchanged, including null. Null handling is left to
@@ -61,7 +61,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public ToastAddRemoveResult RemoveOverlayDialogByFriendlyName(string friendlyName)
@@ -70,14 +70,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RemoveOverlayDialogByFriendlyName18708087 = GetMethodInfo(typeof(IToast), "RemoveOverlayDialogByFriendlyName", typeof(string));
             }
-            var state = BeforeMethod(_RemoveOverlayDialogByFriendlyName18708087);
+            var scope = BeforeMethod(_RemoveOverlayDialogByFriendlyName18708087);
             try
             {
                 return CalleeContract.RemoveOverlayDialogByFriendlyName(friendlyName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public IReadOnlyCollection<ToastNotificationModel> GetList()
@@ -86,14 +86,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetList31775399 = GetMethodInfo(typeof(IToast), "GetList");
             }
-            var state = BeforeMethod(_GetList31775399);
+            var scope = BeforeMethod(_GetList31775399);
             try
             {
                 return CalleeContract.GetList();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         /// <summary>
@@ -106,14 +106,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _Add34014505 = GetMethodInfo(typeof(IToast), "Add", typeof(ToastNotificationModel));
             }
-            var state = BeforeMethod(_Add34014505);
+            var scope = BeforeMethod(_Add34014505);
             try
             {
                 return CalleeContract.Add(toast);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool RemoveById(Guid id)
@@ -124,14 +124,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // RemoveById.
                 _RemoveById57507645 = GetMethodInfo(typeof(IToast), "RemoveById", typeof(Guid));
             }
-            var state = BeforeMethod(_RemoveById57507645);
+            var scope = BeforeMethod(_RemoveById57507645);
             try
             {
                 return CalleeContract.RemoveById(id);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool RemoveByContractName(string contractName)
@@ -140,14 +140,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RemoveByContractName18307619 = GetMethodInfo(typeof(IToast), "RemoveByContractName", typeof(string));
             }
-            var state = BeforeMethod(_RemoveByContractName18307619);
+            var scope = BeforeMethod(_RemoveByContractName18307619);
             try
             {
                 return CalleeContract.RemoveByContractName(contractName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool RemoveAll()
@@ -156,14 +156,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RemoveAll61222683 = GetMethodInfo(typeof(IToast), "RemoveAll");
             }
-            var state = BeforeMethod(_RemoveAll61222683);
+            var scope = BeforeMethod(_RemoveAll61222683);
             try
             {
                 return CalleeContract.RemoveAll();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool ActionTriggered(ActionInfo actionInfo)
@@ -172,14 +172,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _ActionTriggered17506148 = GetMethodInfo(typeof(IToast), "ActionTriggered", typeof(ActionInfo));
             }
-            var state = BeforeMethod(_ActionTriggered17506148);
+            var scope = BeforeMethod(_ActionTriggered17506148);
             try
             {
                 return CalleeContract.ActionTriggered(actionInfo);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool DisableByFriendlyName(string friendlyName, string contractName)
@@ -190,14 +190,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // and contractName second.
                 _DisableByFriendlyName55825472 = GetMethodInfo(typeof(IToast), "DisableByFriendlyName", typeof(string), typeof(string));
             }
-            var state = BeforeMethod(_DisableByFriendlyName55825472);
+            var scope = BeforeMethod(_DisableByFriendlyName55825472);
             try
             {
                 return CalleeContract.DisableByFriendlyName(friendlyName, contractName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool DisableByFriendlyNames(List<Tuple<string, string>> friendlyNamesWithContract)
@@ -208,7 +208,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // IList overload would not match.
                 _DisableByFriendlyNames43482862 = GetMethodInfo(typeof(IToast), "DisableByFriendlyNames", typeof(List<Tuple<string, string>>));
             }
-            var state = BeforeMethod(_DisableByFriendlyNames43482862);
+            var scope = BeforeMethod(_DisableByFriendlyNames43482862);
             try
             {
                 // The list is forwarded by reference. Changes the callee makes to it affect the
@@ -217,7 +217,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool EnableByFriendlyName(string friendlyName)
@@ -226,14 +226,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _EnableByFriendlyName33806510 = GetMethodInfo(typeof(IToast), "EnableByFriendlyName", typeof(string));
             }
-            var state = BeforeMethod(_EnableByFriendlyName33806510);
+            var scope = BeforeMethod(_EnableByFriendlyName33806510);
             try
             {
                 return CalleeContract.EnableByFriendlyName(friendlyName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool EnableByFriendlyNames(List<string> friendlyNames)
@@ -244,14 +244,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // contract makes the lookup fail.
                 _EnableByFriendlyNames664256 = GetMethodInfo(typeof(IToast), "EnableByFriendlyNames", typeof(List<string>));
             }
-            var state = BeforeMethod(_EnableByFriendlyNames664256);
+            var scope = BeforeMethod(_EnableByFriendlyNames664256);
             try
             {
                 return CalleeContract.EnableByFriendlyNames(friendlyNames);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool EnableAllFriendlyNamesByContractName(string contractName)
@@ -260,14 +260,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _EnableAllFriendlyNamesByContractName28059235 = GetMethodInfo(typeof(IToast), "EnableAllFriendlyNamesByContractName", typeof(string));
             }
-            var state = BeforeMethod(_EnableAllFriendlyNamesByContractName28059235);
+            var scope = BeforeMethod(_EnableAllFriendlyNamesByContractName28059235);
             try
             {
                 return CalleeContract.EnableAllFriendlyNamesByContractName(contractName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool DisableByContractName(string contractName)
@@ -276,14 +276,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _DisableByContractName15283417 = GetMethodInfo(typeof(IToast), "DisableByContractName", typeof(string));
             }
-            var state = BeforeMethod(_DisableByContractName15283417);
+            var scope = BeforeMethod(_DisableByContractName15283417);
             try
             {
                 return CalleeContract.DisableByContractName(contractName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool EnableByContractName(string contractName)
@@ -292,14 +292,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _EnableByContractName38479713 = GetMethodInfo(typeof(IToast), "EnableByContractName", typeof(string));
             }
-            var state = BeforeMethod(_EnableByContractName38479713);
+            var scope = BeforeMethod(_EnableByContractName38479713);
             try
             {
                 return CalleeContract.EnableByContractName(contractName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool EnableAll()
@@ -309,14 +309,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // A parameterless lookup. It matches only the overload that takes no arguments.
                 _EnableAll26435387 = GetMethodInfo(typeof(IToast), "EnableAll");
             }
-            var state = BeforeMethod(_EnableAll26435387);
+            var scope = BeforeMethod(_EnableAll26435387);
             try
             {
                 return CalleeContract.EnableAll();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public List<string> GetAllDisabledFriendlyName()
@@ -325,7 +325,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetAllDisabledFriendlyName25675175 = GetMethodInfo(typeof(IToast), "GetAllDisabledFriendlyName");
             }
-            var state = BeforeMethod(_GetAllDisabledFriendlyName25675175);
+            var scope = BeforeMethod(_GetAllDisabledFriendlyName25675175);
             try
             {
                 // The returned list is the callee's own instance, with no copy made here.
@@ -333,7 +333,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public List<string> GetAllDisabledFriendlyNameByContractName(string contractName)
@@ -342,14 +342,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetAllDisabledFriendlyNameByContractName48221156 = GetMethodInfo(typeof(IToast), "GetAllDisabledFriendlyNameByContractName", typeof(string));
             }
-            var state = BeforeMethod(_GetAllDisabledFriendlyNameByContractName48221156);
+            var scope = BeforeMethod(_GetAllDisabledFriendlyNameByContractName48221156);
             try
             {
                 return CalleeContract.GetAllDisabledFriendlyNameByContractName(contractName);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public List<string> GetAllDisabledContractName()
@@ -358,14 +358,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetAllDisabledContractName38890292 = GetMethodInfo(typeof(IToast), "GetAllDisabledContractName");
             }
-            var state = BeforeMethod(_GetAllDisabledContractName38890292);
+            var scope = BeforeMethod(_GetAllDisabledContractName38890292);
             try
             {
                 return CalleeContract.GetAllDisabledContractName();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool GetGlobalNotificationsEnabled()
@@ -374,14 +374,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetGlobalNotificationsEnabled29238486 = GetMethodInfo(typeof(IToast), "GetGlobalNotificationsEnabled");
             }
-            var state = BeforeMethod(_GetGlobalNotificationsEnabled29238486);
+            var scope = BeforeMethod(_GetGlobalNotificationsEnabled29238486);
             try
             {
                 return CalleeContract.GetGlobalNotificationsEnabled();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public void SetGlobalNotificationsEnabled(bool enabled)
@@ -392,14 +392,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // starts the toast service if it is not already running.
                 _SetGlobalNotificationsEnabled8389130 = GetMethodInfo(typeof(IToast), "SetGlobalNotificationsEnabled", typeof(bool));
             }
-            var state = BeforeMethod(_SetGlobalNotificationsEnabled8389130);
+            var scope = BeforeMethod(_SetGlobalNotificationsEnabled8389130);
             try
             {
                 CalleeContract.SetGlobalNotificationsEnabled(enabled);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public void OnUserAction(ActionInfo actionInfo)
@@ -410,14 +410,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // works whether OnUserAction is declared on IToast or on a base contract.
                 _OnUserAction12885506 = GetMethodInfo(typeof(IToast), "OnUserAction", typeof(ActionInfo));
             }
-            var state = BeforeMethod(_OnUserAction12885506);
+            var scope = BeforeMethod(_OnUserAction12885506);
             try
             {
                 CalleeContract.OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public PluginStateInfo GetPluginState()
@@ -430,14 +430,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // Whether activation runs depends on the resolved DeclaringType. It is skipped only
             // when that type is IContract itself.
-            var state = BeforeMethod(_GetPluginState41652709);
+            var scope = BeforeMethod(_GetPluginState41652709);
             try
             {
                 return CalleeContract.GetPluginState();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
     }

@@ -22,11 +22,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _OnUserAction55987251 = GetMethodInfo(typeof(IBattery), "OnUserAction", new Type[] { typeof(global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
             }
-            var p = BeforeMethod(_OnUserAction55987251);
+            var scope = BeforeMethod(_OnUserAction55987251);
             try {
                 ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).OnUserAction(actionInfo);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -37,12 +37,12 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState9129730 = GetMethodInfo(typeof(IBattery), "GetPluginState");
             }
-            var p = BeforeMethod(_GetPluginState9129730);
+            var scope = BeforeMethod(_GetPluginState9129730);
             try {
                 // The PluginStateInfo from the callee is returned without a copy or a check.
                 return ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).GetPluginState();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
     }

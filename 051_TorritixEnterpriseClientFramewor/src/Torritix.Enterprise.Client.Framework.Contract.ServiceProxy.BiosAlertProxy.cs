@@ -22,11 +22,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _OnUserAction55987251 = GetMethodInfo(typeof(IBiosAlert), "OnUserAction", new Type[] { typeof(global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
             }
-            var p = BeforeMethod(_OnUserAction55987251);
+            var scope = BeforeMethod(_OnUserAction55987251);
             try {
                 ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).OnUserAction(actionInfo);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -37,11 +37,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState9129730 = GetMethodInfo(typeof(IBiosAlert), "GetPluginState");
             }
-            var p = BeforeMethod(_GetPluginState9129730);
+            var scope = BeforeMethod(_GetPluginState9129730);
             try {
                 return ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).GetPluginState();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -58,11 +58,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // expose ReceiveSubscriptionData.
                 _ReceiveSubscriptionData46473188 = GetMethodInfo(typeof(IBiosAlert), "ReceiveSubscriptionData", new Type[] { typeof(List<global::Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.StampedDatatypeItem>) });
             }
-            var p = BeforeMethod(_ReceiveSubscriptionData46473188);
+            var scope = BeforeMethod(_ReceiveSubscriptionData46473188);
             try {
                 ((global::Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.IDtpCallback)CalleeContract).ReceiveSubscriptionData(items);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
     }

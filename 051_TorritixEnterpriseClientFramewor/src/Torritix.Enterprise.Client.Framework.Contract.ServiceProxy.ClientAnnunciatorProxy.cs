@@ -26,11 +26,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RegisterClient30897568 = GetMethodInfo(typeof(IClientAnnunciator), "RegisterClient", new Type[] { typeof(ClientDescriptor) });
             }
-            var p = BeforeMethod(_RegisterClient30897568);
+            var scope = BeforeMethod(_RegisterClient30897568);
             try {
                 return CalleeContract.RegisterClient(descriptor);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -41,11 +41,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _UnregisterClient65150030 = GetMethodInfo(typeof(IClientAnnunciator), "UnregisterClient", new Type[] { typeof(ClientDescriptor) });
             }
-            var p = BeforeMethod(_UnregisterClient65150030);
+            var scope = BeforeMethod(_UnregisterClient65150030);
             try {
                 return CalleeContract.UnregisterClient(descriptor);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -56,11 +56,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _ListenersExist2552334 = GetMethodInfo(typeof(IClientAnnunciator), "ListenersExist");
             }
-            var p = BeforeMethod(_ListenersExist2552334);
+            var scope = BeforeMethod(_ListenersExist2552334);
             try {
                 return CalleeContract.ListenersExist();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -75,11 +75,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _SendMessage8861728 = GetMethodInfo(typeof(IClientAnnunciator), "SendMessage", new Type[] { typeof(Message) });
             }
-            var p = BeforeMethod(_SendMessage8861728);
+            var scope = BeforeMethod(_SendMessage8861728);
             try {
                 return CalleeContract.SendMessage(message);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -94,11 +94,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _OnUserAction55987251 = GetMethodInfo(typeof(IClientAnnunciator), "OnUserAction", new Type[] { typeof(global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
             }
-            var p = BeforeMethod(_OnUserAction55987251);
+            var scope = BeforeMethod(_OnUserAction55987251);
             try {
                 ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).OnUserAction(actionInfo);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -109,11 +109,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState9129730 = GetMethodInfo(typeof(IClientAnnunciator), "GetPluginState");
             }
-            var p = BeforeMethod(_GetPluginState9129730);
+            var scope = BeforeMethod(_GetPluginState9129730);
             try {
                 return ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).GetPluginState();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
     }

@@ -34,14 +34,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // The value BeforeMethod returns has to reach AfterMethod for this same call, so it is
             // kept in a local.
-            var p = BeforeMethod(_IsDtpReady13772729);
+            var scope = BeforeMethod(_IsDtpReady13772729);
             // The finally block runs AfterMethod even when the callee throws, and the exception
             // still reaches the caller.
             try {
                 // The result is returned as is, with no check or copy.
                 return CalleeContract.IsDtpReady();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -52,11 +52,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _IsDtpInstalled25957380 = GetMethodInfo(typeof(IDtpAdapter), "IsDtpInstalled");
             }
-            var p = BeforeMethod(_IsDtpInstalled25957380);
+            var scope = BeforeMethod(_IsDtpInstalled25957380);
             try {
                 return CalleeContract.IsDtpInstalled();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -74,11 +74,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // different method or none.
                 _RequestPeriodicCollections3780272 = GetMethodInfo(typeof(IDtpAdapter), "RequestPeriodicCollections", new Type[] { typeof(Guid), typeof(List<Type>), typeof(TimeSpan), typeof(uint) });
             }
-            var p = BeforeMethod(_RequestPeriodicCollections3780272);
+            var scope = BeforeMethod(_RequestPeriodicCollections3780272);
             try {
                 return CalleeContract.RequestPeriodicCollections(appId, datatypeTypes, requestDuration, intervalInSecs);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -89,11 +89,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RetrievePeriodicCollectionData22723326 = GetMethodInfo(typeof(IDtpAdapter), "RetrievePeriodicCollectionData", new Type[] { typeof(Type), typeof(DateTimeOffset), typeof(DateTimeOffset) });
             }
-            var p = BeforeMethod(_RetrievePeriodicCollectionData22723326);
+            var scope = BeforeMethod(_RetrievePeriodicCollectionData22723326);
             try {
                 return CalleeContract.RetrievePeriodicCollectionData(datatypeTypes, fromTime, toTime);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -107,11 +107,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _CancelPeriodicRequests37143599 = GetMethodInfo(typeof(IDtpAdapter), "CancelPeriodicRequests", new Type[] { typeof(Guid), typeof(List<Type>) });
             }
-            var p = BeforeMethod(_CancelPeriodicRequests37143599);
+            var scope = BeforeMethod(_CancelPeriodicRequests37143599);
             try {
                 CalleeContract.CancelPeriodicRequests(appId, datatypeTypes);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -122,11 +122,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RequestPeriodicCollectionsForAnalytics59907457 = GetMethodInfo(typeof(IDtpAdapter), "RequestPeriodicCollectionsForAnalytics", new Type[] { typeof(Guid), typeof(List<Type>), typeof(TimeSpan), typeof(uint) });
             }
-            var p = BeforeMethod(_RequestPeriodicCollectionsForAnalytics59907457);
+            var scope = BeforeMethod(_RequestPeriodicCollectionsForAnalytics59907457);
             try {
                 return CalleeContract.RequestPeriodicCollectionsForAnalytics(appId, datatypeTypes, requestDuration, intervalInSecs);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -137,11 +137,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RetrieveAnalytics8577589 = GetMethodInfo(typeof(IDtpAdapter), "RetrieveAnalytics", new Type[] { typeof(Type), typeof(DateTimeOffset), typeof(DateTimeOffset) });
             }
-            var p = BeforeMethod(_RetrieveAnalytics8577589);
+            var scope = BeforeMethod(_RetrieveAnalytics8577589);
             try {
                 return CalleeContract.RetrieveAnalytics(datatypeTypes, fromTime, toTime);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -152,11 +152,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _CancelPeriodicRequestsForAnalytics23459212 = GetMethodInfo(typeof(IDtpAdapter), "CancelPeriodicRequestsForAnalytics", new Type[] { typeof(Guid), typeof(List<Type>) });
             }
-            var p = BeforeMethod(_CancelPeriodicRequestsForAnalytics23459212);
+            var scope = BeforeMethod(_CancelPeriodicRequestsForAnalytics23459212);
             try {
                 CalleeContract.CancelPeriodicRequestsForAnalytics(appId, datatypeTypes);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -167,11 +167,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _CollectData49545924 = GetMethodInfo(typeof(IDtpAdapter), "CollectData", new Type[] { typeof(Type) });
             }
-            var p = BeforeMethod(_CollectData49545924);
+            var scope = BeforeMethod(_CollectData49545924);
             try {
                 return CalleeContract.CollectData(datatypeTypes);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -182,11 +182,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _Subscribe24542494 = GetMethodInfo(typeof(IDtpAdapter), "Subscribe", new Type[] { typeof(Guid), typeof(Type), typeof(List<Type>) });
             }
-            var p = BeforeMethod(_Subscribe24542494);
+            var scope = BeforeMethod(_Subscribe24542494);
             try {
                 return CalleeContract.Subscribe(appId, pluginType, datatypeTypes);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -197,11 +197,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _Unsubscribe1875930 = GetMethodInfo(typeof(IDtpAdapter), "Unsubscribe", new Type[] { typeof(Guid), typeof(List<Type>) });
             }
-            var p = BeforeMethod(_Unsubscribe1875930);
+            var scope = BeforeMethod(_Unsubscribe1875930);
             try {
                 return CalleeContract.Unsubscribe(appId, datatypeTypes);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -218,11 +218,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // IContract member for this lookup to resolve.
                 _OnUserAction55987251 = GetMethodInfo(typeof(IDtpAdapter), "OnUserAction", new Type[] { typeof(global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
             }
-            var p = BeforeMethod(_OnUserAction55987251);
+            var scope = BeforeMethod(_OnUserAction55987251);
             try {
                 ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).OnUserAction(actionInfo);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -233,11 +233,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState9129730 = GetMethodInfo(typeof(IDtpAdapter), "GetPluginState");
             }
-            var p = BeforeMethod(_GetPluginState9129730);
+            var scope = BeforeMethod(_GetPluginState9129730);
             try {
                 return ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).GetPluginState();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
     }

@@ -26,11 +26,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _RetrieveBetaFeaturesList15473248 = GetMethodInfo(typeof(ILorveVan), "RetrieveBetaFeaturesList");
             }
-            var p = BeforeMethod(_RetrieveBetaFeaturesList15473248);
+            var scope = BeforeMethod(_RetrieveBetaFeaturesList15473248);
             try {
                 return CalleeContract.RetrieveBetaFeaturesList();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -45,11 +45,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _SetGUIOnboardingComplete40728026 = GetMethodInfo(typeof(ILorveVan), "SetGUIOnboardingComplete", new Type[] { typeof(bool) });
             }
-            var p = BeforeMethod(_SetGUIOnboardingComplete40728026);
+            var scope = BeforeMethod(_SetGUIOnboardingComplete40728026);
             try {
                 CalleeContract.SetGUIOnboardingComplete(value);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -60,11 +60,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetGUIOnboardingComplete44758919 = GetMethodInfo(typeof(ILorveVan), "GetGUIOnboardingComplete");
             }
-            var p = BeforeMethod(_GetGUIOnboardingComplete44758919);
+            var scope = BeforeMethod(_GetGUIOnboardingComplete44758919);
             try {
                 return CalleeContract.GetGUIOnboardingComplete();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -75,11 +75,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _SetGUIFirstLaunchedFlag49263782 = GetMethodInfo(typeof(ILorveVan), "SetGUIFirstLaunchedFlag", new Type[] { typeof(bool) });
             }
-            var p = BeforeMethod(_SetGUIFirstLaunchedFlag49263782);
+            var scope = BeforeMethod(_SetGUIFirstLaunchedFlag49263782);
             try {
                 CalleeContract.SetGUIFirstLaunchedFlag(value);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -90,11 +90,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetGUIFirstLaunchedFlag16239223 = GetMethodInfo(typeof(ILorveVan), "GetGUIFirstLaunchedFlag");
             }
-            var p = BeforeMethod(_GetGUIFirstLaunchedFlag16239223);
+            var scope = BeforeMethod(_GetGUIFirstLaunchedFlag16239223);
             try {
                 return CalleeContract.GetGUIFirstLaunchedFlag();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -111,11 +111,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // bool.
                 _StartSSBTimer53304890 = GetMethodInfo(typeof(ILorveVan), "StartSSBTimer", new Type[] { typeof(string), typeof(string), typeof(int), typeof(bool) });
             }
-            var p = BeforeMethod(_StartSSBTimer53304890);
+            var scope = BeforeMethod(_StartSSBTimer53304890);
             try {
                 CalleeContract.StartSSBTimer(type, id, duration, overwrite);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -130,11 +130,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _ActionTriggered33922351 = GetMethodInfo(typeof(ILorveVan), "ActionTriggered", new Type[] { typeof(global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
             }
-            var p = BeforeMethod(_ActionTriggered33922351);
+            var scope = BeforeMethod(_ActionTriggered33922351);
             try {
                 return CalleeContract.ActionTriggered(actionInfo);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -145,11 +145,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _IsInQuietPeriod41794709 = GetMethodInfo(typeof(ILorveVan), "IsInQuietPeriod");
             }
-            var p = BeforeMethod(_IsInQuietPeriod41794709);
+            var scope = BeforeMethod(_IsInQuietPeriod41794709);
             try {
                 return CalleeContract.IsInQuietPeriod();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -160,11 +160,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetDPeMSDKPath28834222 = GetMethodInfo(typeof(ILorveVan), "GetDPeMSDKPath");
             }
-            var p = BeforeMethod(_GetDPeMSDKPath28834222);
+            var scope = BeforeMethod(_GetDPeMSDKPath28834222);
             try {
                 return CalleeContract.GetDPeMSDKPath();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -179,11 +179,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _OnUserAction55987251 = GetMethodInfo(typeof(ILorveVan), "OnUserAction", new Type[] { typeof(global::Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo) });
             }
-            var p = BeforeMethod(_OnUserAction55987251);
+            var scope = BeforeMethod(_OnUserAction55987251);
             try {
                 ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).OnUserAction(actionInfo);
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
 
@@ -194,11 +194,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState9129730 = GetMethodInfo(typeof(ILorveVan), "GetPluginState");
             }
-            var p = BeforeMethod(_GetPluginState9129730);
+            var scope = BeforeMethod(_GetPluginState9129730);
             try {
                 return ((global::Torritix.Enterprise.Client.Framework.Contract.IContract)CalleeContract).GetPluginState();
             } finally {
-                AfterMethod(p);
+                AfterMethod(scope);
             }
         }
     }

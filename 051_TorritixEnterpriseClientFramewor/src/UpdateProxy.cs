@@ -33,14 +33,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // Activation happens before the install request reaches the callee. If activation
             // throws, nothing is started and no context is left open.
-            var state = BeforeMethod(_StartDownloadAndInstallUpdate65354458);
+            var scope = BeforeMethod(_StartDownloadAndInstallUpdate65354458);
             try
             {
                 return CalleeContract.StartDownloadAndInstallUpdate();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public bool IsUpdateAvailable()
@@ -49,14 +49,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _IsUpdateAvailable39128909 = GetMethodInfo(typeof(IUpdate), "IsUpdateAvailable");
             }
-            var state = BeforeMethod(_IsUpdateAvailable39128909);
+            var scope = BeforeMethod(_IsUpdateAvailable39128909);
             try
             {
                 return CalleeContract.IsUpdateAvailable();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public void SetDeferredInstallation(bool value)
@@ -67,14 +67,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
                 // the contract's signature makes this throw ArgumentException on the first call.
                 _SetDeferredInstallation39914738 = GetMethodInfo(typeof(IUpdate), "SetDeferredInstallation", typeof(bool));
             }
-            var state = BeforeMethod(_SetDeferredInstallation39914738);
+            var scope = BeforeMethod(_SetDeferredInstallation39914738);
             try
             {
                 CalleeContract.SetDeferredInstallation(value);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         /// <summary>
@@ -88,14 +88,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _OnUserAction12885506 = GetMethodInfo(typeof(IUpdate), "OnUserAction", typeof(ActionInfo));
             }
-            var state = BeforeMethod(_OnUserAction12885506);
+            var scope = BeforeMethod(_OnUserAction12885506);
             try
             {
                 CalleeContract.OnUserAction(actionInfo);
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public PluginStateInfo GetPluginState()
@@ -104,7 +104,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState41652709 = GetMethodInfo(typeof(IUpdate), "GetPluginState");
             }
-            var state = BeforeMethod(_GetPluginState41652709);
+            var scope = BeforeMethod(_GetPluginState41652709);
             try
             {
                 // The return value is taken before the finally block disposes the context, so the
@@ -113,7 +113,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
     }

@@ -28,7 +28,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             }
             // The state is created before the try block. If activation or context creation throws,
             // AfterMethod does not run and the callee is not called.
-            var state = BeforeMethod(_OnUserAction12885506);
+            var scope = BeforeMethod(_OnUserAction12885506);
             try
             {
                 CalleeContract.OnUserAction(actionInfo);
@@ -37,7 +37,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 // Runs in finally, so the request context is disposed even when the callee throws.
                 // The exception still propagates to the caller.
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
         public PluginStateInfo GetPluginState()
@@ -46,14 +46,14 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             {
                 _GetPluginState41652709 = GetMethodInfo(typeof(IUwpClientAnnunciator), "GetPluginState");
             }
-            var state = BeforeMethod(_GetPluginState41652709);
+            var scope = BeforeMethod(_GetPluginState41652709);
             try
             {
                 return CalleeContract.GetPluginState();
             }
             finally
             {
-                AfterMethod(state);
+                AfterMethod(scope);
             }
         }
     }

@@ -32,20 +32,20 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // The string must match the IVoipApps member name exactly, because a rename that skips
             // this string breaks the lookup.
             if (_Initialize50461422 == null) { _Initialize50461422 = GetMethodInfo(typeof(IVoipApps), "Initialize"); }
-            var telemetryInfo = BeforeMethod(_Initialize50461422);
+            var scope = BeforeMethod(_Initialize50461422);
             // Whatever the callee returns is passed back as is; the proxy neither checks nor wraps
             // results.
             try { return CalleeContract.Initialize(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _UnInitialize23490884;
         public bool UnInitialize()
         {
             if (_UnInitialize23490884 == null) { _UnInitialize23490884 = GetMethodInfo(typeof(IVoipApps), "UnInitialize"); }
-            var telemetryInfo = BeforeMethod(_UnInitialize23490884);
+            var scope = BeforeMethod(_UnInitialize23490884);
             try { return CalleeContract.UnInitialize(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _SetButtonOn28202924;
@@ -58,11 +58,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // All four parameter types are listed in declaration order; adding, removing or
             // reordering a parameter means this list has to change as well.
             if (_SetButtonOn28202924 == null) { _SetButtonOn28202924 = GetMethodInfo(typeof(IVoipApps), "SetButtonOn", typeof(Torritix.Enterprise.Client.Framework.Contract.VoipApps.ButtonID), typeof(bool), typeof(bool), typeof(string)); }
-            var telemetryInfo = BeforeMethod(_SetButtonOn28202924);
+            var scope = BeforeMethod(_SetButtonOn28202924);
             // The finally runs AfterMethod whether the callee returns or throws, so the telemetry
             // is closed on both paths.
             try { return CalleeContract.SetButtonOn(buttonId, buttonOn, onlyActiveApp, TelemetryProvider); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetButtonOn1478502;
@@ -71,9 +71,9 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // Both parameter types are listed in order so that the reflection lookup resolves this
             // exact signature.
             if (_GetButtonOn1478502 == null) { _GetButtonOn1478502 = GetMethodInfo(typeof(IVoipApps), "GetButtonOn", typeof(Torritix.Enterprise.Client.Framework.Contract.VoipApps.ButtonID), typeof(bool)); }
-            var telemetryInfo = BeforeMethod(_GetButtonOn1478502);
+            var scope = BeforeMethod(_GetButtonOn1478502);
             try { return CalleeContract.GetButtonOn(buttonId, onlyActiveApp); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _ToggleButton59802034;
@@ -82,54 +82,54 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // The ButtonID type is listed so that the lookup matches the single-parameter
             // signature.
             if (_ToggleButton59802034 == null) { _ToggleButton59802034 = GetMethodInfo(typeof(IVoipApps), "ToggleButton", typeof(Torritix.Enterprise.Client.Framework.Contract.VoipApps.ButtonID)); }
-            var telemetryInfo = BeforeMethod(_ToggleButton59802034);
+            var scope = BeforeMethod(_ToggleButton59802034);
             try { return CalleeContract.ToggleButton(buttonId); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetMeetingState45031375;
         public Torritix.Enterprise.Client.Framework.Contract.VoipApps.MeetingState GetMeetingState()
         {
             if (_GetMeetingState45031375 == null) { _GetMeetingState45031375 = GetMethodInfo(typeof(IVoipApps), "GetMeetingState"); }
-            var telemetryInfo = BeforeMethod(_GetMeetingState45031375);
+            var scope = BeforeMethod(_GetMeetingState45031375);
             try { return CalleeContract.GetMeetingState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetButtonsState62120703;
         public IReadOnlyDictionary<Torritix.Enterprise.Client.Framework.Contract.VoipApps.ButtonID, Torritix.Enterprise.Client.Framework.Contract.VoipApps.ButtonState> GetButtonsState()
         {
             if (_GetButtonsState62120703 == null) { _GetButtonsState62120703 = GetMethodInfo(typeof(IVoipApps), "GetButtonsState"); }
-            var telemetryInfo = BeforeMethod(_GetButtonsState62120703);
+            var scope = BeforeMethod(_GetButtonsState62120703);
             try { return CalleeContract.GetButtonsState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _IsVoipAppsAvailable62639233;
         public bool IsVoipAppsAvailable()
         {
             if (_IsVoipAppsAvailable62639233 == null) { _IsVoipAppsAvailable62639233 = GetMethodInfo(typeof(IVoipApps), "IsVoipAppsAvailable"); }
-            var telemetryInfo = BeforeMethod(_IsVoipAppsAvailable62639233);
+            var scope = BeforeMethod(_IsVoipAppsAvailable62639233);
             try { return CalleeContract.IsVoipAppsAvailable(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetVoipAppState17589653;
         public IReadOnlyDictionary<Torritix.Enterprise.Client.Framework.Contract.VoipApps.VoipAppProvider, Torritix.Enterprise.Client.Framework.Contract.VoipApps.VoipAppState> GetVoipAppState()
         {
             if (_GetVoipAppState17589653 == null) { _GetVoipAppState17589653 = GetMethodInfo(typeof(IVoipApps), "GetVoipAppState"); }
-            var telemetryInfo = BeforeMethod(_GetVoipAppState17589653);
+            var scope = BeforeMethod(_GetVoipAppState17589653);
             try { return CalleeContract.GetVoipAppState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _SyncUpVoipAppState8437627;
         public bool SyncUpVoipAppState()
         {
             if (_SyncUpVoipAppState8437627 == null) { _SyncUpVoipAppState8437627 = GetMethodInfo(typeof(IVoipApps), "SyncUpVoipAppState"); }
-            var telemetryInfo = BeforeMethod(_SyncUpVoipAppState8437627);
+            var scope = BeforeMethod(_SyncUpVoipAppState8437627);
             try { return CalleeContract.SyncUpVoipAppState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         /// <summary>
@@ -142,20 +142,20 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ServiceProxy
             // The lookup goes against typeof(IVoipApps) rather than another contract, so the
             // telemetry reports the VoipApps interface method.
             if (_OnUserAction11436975 == null) { _OnUserAction11436975 = GetMethodInfo(typeof(IVoipApps), "OnUserAction", typeof(Torritix.Enterprise.Client.Framework.Contract.Toast.ActionInfo)); }
-            var telemetryInfo = BeforeMethod(_OnUserAction11436975);
+            var scope = BeforeMethod(_OnUserAction11436975);
             // For a void method only the hooks wrap the call; an exception thrown by the callee
             // still propagates after AfterMethod has run.
             try { CalleeContract.OnUserAction(actionInfo); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
 
         private static MethodInfo _GetPluginState33952070;
         public Torritix.Enterprise.Client.Framework.Contract.Common.PluginStateInfo GetPluginState()
         {
             if (_GetPluginState33952070 == null) { _GetPluginState33952070 = GetMethodInfo(typeof(IVoipApps), "GetPluginState"); }
-            var telemetryInfo = BeforeMethod(_GetPluginState33952070);
+            var scope = BeforeMethod(_GetPluginState33952070);
             try { return CalleeContract.GetPluginState(); }
-            finally { AfterMethod(telemetryInfo); }
+            finally { AfterMethod(scope); }
         }
     }
 }
