@@ -90,7 +90,7 @@ namespace Torritix.Optimizer.Cli
         /// exact casing, for example "IProximitySensor". With no matching interface, the name is
         /// returned as "I" plus the input, unchanged otherwise.
         /// </summary>
-        private static string GetContrastIgnoreCase(string categoryName)
+        private static string GetContractIgnoreCase(string categoryName)
         {
             categoryName = "I" + categoryName;
             var contractAssembly = AppDomain.CurrentDomain.GetAssemblies().Where(assembly => assembly.GetName().Name == "Torritix.Enterprise.Client.Framework.Contract").FirstOrDefault();
@@ -110,7 +110,7 @@ namespace Torritix.Optimizer.Cli
         {
             CheckSettingItemName(settingName);
             string[] split = settingName.Split('.');
-            split[0] = GetContrastIgnoreCase(split[0]);
+            split[0] = GetContractIgnoreCase(split[0]);
             return string.Join(".", split);
         }
 
@@ -150,7 +150,7 @@ namespace Torritix.Optimizer.Cli
         [ExcludeFromCodeCoverage]
         public IReadOnlyList<SettingsItem> GetItemListByCategory(string category)
         {
-            string contractName = GetContrastIgnoreCase(category);
+            string contractName = GetContractIgnoreCase(category);
             // The prefix filter is rechecked case-insensitively because the pattern match alone
             // may return other contracts.
             return (from item in GetItemList(contractName + ".*")

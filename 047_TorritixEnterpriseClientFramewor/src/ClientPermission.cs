@@ -18,7 +18,7 @@ namespace Torritix.Enterprise.Client.Framework.Request
 
         public static void DemandInternal()
         {
-            if (!RequestContext.IsInternal(out var context))
+            if (!RequestContext.IsInternal(out _))
             {
                 throw AllowedInternalClientsOnlyException.Create();
             }
@@ -26,7 +26,7 @@ namespace Torritix.Enterprise.Client.Framework.Request
 
         public static void DemandExternal()
         {
-            if (!RequestContext.IsExternal(out var context))
+            if (!RequestContext.IsExternal(out _))
             {
                 throw AllowedExternalClientsOnlyException.Create();
             }

@@ -133,8 +133,7 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 
 		public bool TryActivatePlugin(Type contractType, out IManagedPlugin managedPlugin)
 		{
-			Exception exception;
-			return TryActivatePlugin(contractType, out managedPlugin, out exception);
+			return TryActivatePlugin(contractType, out managedPlugin, out _);
 		}
 
 		public IManagedPlugin DeactivatePlugin(Type contractType)
@@ -150,8 +149,7 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 
 		public bool TryDeactivatePlugin(Type contractType, out IManagedPlugin managedPlugin)
 		{
-			Exception exception;
-			return TryDeactivatePlugin(contractType, out managedPlugin, out exception);
+			return TryDeactivatePlugin(contractType, out managedPlugin, out _);
 		}
 
 		public void ActivatePlugins()

@@ -89,7 +89,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         {
             if (TranslateName(name) is Path<Dot> translatedName && Obviria.Configuration.Config<TSettings>.Exists(translatedName))
             {
-                return (Contract.Result?)(object?)Obviria.Configuration.Config<TSettings>.SetValue(translatedName, value) ?? Contract.Settings.SettingsChangeResult.Success();
+                return (Contract.Result?)Obviria.Configuration.Config<TSettings>.SetValue(translatedName, value) ?? Contract.Settings.SettingsChangeResult.Success();
             }
 
             return null;
@@ -104,8 +104,8 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         {
             if (TranslateName(name) is Path<Dot> translatedName && Obviria.Configuration.Config<TSettings>.Exists(translatedName))
             {
-                var oldMetadata = (SettingsMetadata)(object)Obviria.Configuration.Config<TSettings>.GetMetadata(translatedName);
-                return (Contract.Result?)(object?)Obviria.Configuration.Config<TSettings>.SetMetadata(translatedName, (Obviria.Configuration.ConfigMetadata)oldMetadata.Update(metadata)) ?? Contract.Settings.SettingsChangeResult.Success();
+                var oldMetadata = (SettingsMetadata)Obviria.Configuration.Config<TSettings>.GetMetadata(translatedName);
+                return (Contract.Result?)Obviria.Configuration.Config<TSettings>.SetMetadata(translatedName, oldMetadata.Update(metadata)) ?? Contract.Settings.SettingsChangeResult.Success();
             }
 
             return null;

@@ -71,7 +71,7 @@ namespace ProximitySensorValidator.DriverHelper
                 // IpfCore_Exit.
                 ReturnCodes returnCode = IpfCore_Init();
                 //Value 0 indicates IPF and DTT driver is installed.
-                if (returnCode == 0)
+                if (returnCode == ReturnCodes.ESIF_OK)
                 {
                     logger.Info(string.Format(@"The return value is '{0}' after validating if IPF is installed.", returnCode));
                     IpfCore_Exit();
@@ -94,7 +94,7 @@ namespace ProximitySensorValidator.DriverHelper
             try
             {
                 // Any non-zero init result gives version 0.0 without calling IpfCore_Exit.
-                if (IpfCore_Init() != 0)
+                if (IpfCore_Init() != ReturnCodes.ESIF_OK)
                 {
                     logger.Error(@"Failed to init IpfCore.");
                     return new Version(0, 0);
