@@ -245,8 +245,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Gains
             {
                 var walkAwayLockEntries = entries.OfType<UpdWalkAwayLockEntry>().ToList();
                 var onlookerDetectedEntries = entries.OfType<UpdOnlookerDetectedEntry>().ToList();
-                var walAwayMuteEntries = entries.OfType<UpdWalkAwayMuteEntry>().ToList();
-                results.AddRange(AggregateUpdEntry(walkAwayLockEntries, onlookerDetectedEntries, walAwayMuteEntries));
+                var walkAwayMuteEntries = entries.OfType<UpdWalkAwayMuteEntry>().ToList();
+                results.AddRange(AggregateUpdEntry(walkAwayLockEntries, onlookerDetectedEntries, walkAwayMuteEntries));
             }
             catch (Exception e)
             {

@@ -164,8 +164,8 @@ namespace LorveVan
                     //1. update AppConfigSettings if installed AppConfigSettings is newer
                     Directory.CreateDirectory(CurrentFolderPath);
                     Metadata appconfigMetadata = Xml.Deserialize<Metadata>(new FileInfo(Path.Combine(CurrentFolderPath, METADATA_XML)));
-                    FileInfo installedTiment = new FileInfo(InstalledConfigPath);
-                    long? installedTimestamp = installedTiment.Exists ? (long?) installedTiment.CreationTime.ToFileTime() : null;
+                    FileInfo installedConfigFile = new FileInfo(InstalledConfigPath);
+                    long? installedTimestamp = installedConfigFile.Exists ? (long?) installedConfigFile.CreationTime.ToFileTime() : null;
                     // The copy in the Current folder is kept only if it has a checksum and its
                     // timestamp is newer than the installed cab's creation time. A checksum is
                     // only written after a download has been applied, so this branch keeps a
@@ -829,16 +829,16 @@ namespace LorveVan
                 // not match, the whole id is searched for any SystemModel name, and the first name
                 // found in enum order wins.
                 int index = modelId.LastIndexOf(" ");
-                string trimedId = index == -1 ? modelId.ToUpper() : modelId.Substring(index + 1).ToUpper();
+                string trimmedId = index == -1 ? modelId.ToUpper() : modelId.Substring(index + 1).ToUpper();
                 
-                if (Regex.IsMatch(trimedId, _ModelIdPattern))
+                if (Regex.IsMatch(trimmedId, _ModelIdPattern))
                 {
-                    switch (trimedId[0])
+                    switch (trimmedId[0])
                     {
                         case 'C':
                             return SystemModel.TorritixChromebooks;
                         case 'D':
-                            if (trimedId[1] == 'A')
+                            if (trimmedId[1] == 'A')
                             {
                                 return SystemModel.TorritixPremiumLaptops;
                             }
@@ -1164,7 +1164,7 @@ namespace LorveVan
                         }
 
                         //2. load AppConfigSettings and apply settings. register one-time update if loading fails
-                        if (!LoadAppConfig(DownloadedConfigPath, out AppConfig appconfg))
+                        if (!LoadAppConfig(DownloadedConfigPath, out AppConfig appConfig))
                         {
                             RegisterOneTimeUpdate();
                             _Logger.Error("ProgressChanged: Failed to load AppConfigSettings.cab");
@@ -1174,7 +1174,7 @@ namespace LorveVan
                         // save if completed
                         _Metadata.Checksum = cabSha256;
                         _Metadata.Timestamp = cabTimestamp.ToString();
-                        SaveAppConfig(appconfg);
+                        SaveAppConfig(appConfig);
                     }
                 }
                 catch (Exception e)

@@ -55,7 +55,7 @@ namespace LorveVan
                     ConfigurationManager.DeleteFactoryConfig();
                 }
 
-                // Handling for planned shutdown - bug 51774
+                // Handling for planned shutdown
                 // Triggered upon planned shutdown, which would still register as OOBE
                 // Yet past the point of the OOBE timeout wait, thus we ensure that the 
                 // values are saved for later uptime triggers
@@ -83,7 +83,7 @@ namespace LorveVan
         /// </summary>
         public static DateTime OOBECompleteDateTime => PersistentSettings.OOBECompleteDateTime;
 
-        // bug 70707 need to add in delay to ensure panel sensor is operational after OOBE
+        // need to add in delay to ensure panel sensor is operational after OOBE
         public static DateTime QuietPeriodCompleteDateTime => OOBECompleteDateTime.AddHours(3);
 
         /// <summary>

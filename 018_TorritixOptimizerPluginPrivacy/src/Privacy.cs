@@ -593,7 +593,7 @@ namespace Torritix.Optimizer.Plugin.Privacy
                 case PrivacyStatusAlertType.Privacy_CameraLocked:
                     descriptionId = "CameraLocked";
                     // display hint toast by press again.
-                    if ((PersistentSettings.CameraLockedPressAgainDisplayCount.Value < 3) && IsUpdEnabled && IsVisionOrCameraSensor)
+                    if ((PersistentSettings.CameraLockedPressAgainDisplayCount.Value < MAX_UPD_HINT_COUNT) && IsUpdEnabled && IsVisionOrCameraSensor)
                     {
                         descriptionId = "CameraLocked_Hint_Press_Again_For_UPD";
                         ++PersistentSettings.CameraLockedPressAgainDisplayCount.Value;

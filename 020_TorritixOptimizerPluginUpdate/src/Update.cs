@@ -64,8 +64,8 @@ namespace Torritix.Optimizer.Plugin.Update
         private readonly int _SchedulerEventID = 500;
         private readonly Action<EventArrivedEventHandler> _AddPowerEventArrivedCallback = SystemPowerWatcher.AddEventArrivedCallback;
         private readonly Action<EventArrivedEventHandler> _RemovePowerEventArrivedCallback = SystemPowerWatcher.RemoveEventArrivedCallback;
-        private readonly double _BetteryInitialLimit = 0.2;
-        private readonly double _BetteryActualUpdateLimit = 0.22;
+        private readonly double _BatteryInitialLimit = 0.2;
+        private readonly double _BatteryActualUpdateLimit = 0.22;
         private Timer _PowerCheckTimer;
         private int _Counter = 0;
         public readonly ISystemPowerState _SystemPowerState = new SystemPowerState();
@@ -483,7 +483,7 @@ namespace Torritix.Optimizer.Plugin.Update
                 // On battery at 0.2 or below, polling is deferred: the power callback is
                 // registered and the caller must not poll now, CheckPowerLevel polls later
                 // instead.
-                if (_SystemPowerState.IsSystemOnAC() || _SystemPowerState.GetPowerStatus() > _BetteryInitialLimit)
+                if (_SystemPowerState.IsSystemOnAC() || _SystemPowerState.GetPowerStatus() > _BatteryInitialLimit)
                 {
                     return true;
                 }
@@ -495,7 +495,7 @@ namespace Torritix.Optimizer.Plugin.Update
              }
             catch (Exception ex)
             {
-                _Logger.Error($"{nameof(StartPowerValidationRule)}:Failed to start the rule engine which checks for power level to reached  {_BetteryInitialLimit * 100} %", ex);
+                _Logger.Error($"{nameof(StartPowerValidationRule)}:Failed to start the rule engine which checks for power level to reached  {_BatteryInitialLimit * 100} %", ex);
                 return false;
             }
         }
@@ -539,7 +539,7 @@ namespace Torritix.Optimizer.Plugin.Update
                     {
                         StartPowerCheckTimer();
                     }
-                    _Logger.Info($"{nameof(PowerManagementEventArrived)}:Started waiting for power level to reach  {_BetteryInitialLimit * 100} % with AC event.");
+                    _Logger.Info($"{nameof(PowerManagementEventArrived)}:Started waiting for power level to reach  {_BatteryInitialLimit * 100} % with AC event.");
                 }
                 else
                 {
@@ -547,14 +547,14 @@ namespace Torritix.Optimizer.Plugin.Update
                     // the next AC event can resume it.
                     if (_PowerCheckTimer != null && _PowerCheckTimer.Enabled)
                     {
-                        _Logger.Info($"{nameof(PowerManagementEventArrived)}:Stopped waiting for power level to reach  {_BetteryInitialLimit * 100} % with DC event.");
+                        _Logger.Info($"{nameof(PowerManagementEventArrived)}:Stopped waiting for power level to reach  {_BatteryInitialLimit * 100} % with DC event.");
                         _PowerCheckTimer.Enabled = false;
                     }
                 }
             }
             catch (Exception ex)
             {
-                 _Logger.Error($"{nameof(PowerManagementEventArrived)}:Failed to check for power level to reached  {_BetteryInitialLimit * 100} % when power adapter has changed", ex);
+                 _Logger.Error($"{nameof(PowerManagementEventArrived)}:Failed to check for power level to reached  {_BatteryInitialLimit * 100} % when power adapter has changed", ex);
             }
         }
  
@@ -592,18 +592,18 @@ namespace Torritix.Optimizer.Plugin.Update
                 // Polls once the charge reaches 0.22 or after six ticks (about 30 minutes on AC),
                 // whichever comes first; the 0.02 gap above the 0.2 entry limit avoids polling
                 // right at the threshold.
-                if (_SystemPowerState.GetPowerStatus() >= _BetteryActualUpdateLimit || _Counter == 6)
+                if (_SystemPowerState.GetPowerStatus() >= _BatteryActualUpdateLimit || _Counter == 6)
                 {
                     // Disposing first removes the power callback and resets the counter, so a
                     // later AC event cannot start a second timer for the same wait.
                     DisposePowerCheckTimer();
-                    _Logger.Info($"{nameof(CheckPowerLevel)}:Started polling for update as power level has reached to  {_BetteryInitialLimit * 100} % in { _Counter * 5} minutes.");
+                    _Logger.Info($"{nameof(CheckPowerLevel)}:Started polling for update as power level has reached to  {_BatteryInitialLimit * 100} % in { _Counter * 5} minutes.");
                     _Updater.StartPollRequest(false);
                 }
             }
             catch (Exception ex)
             {
-                _Logger.Error($"{nameof(CheckPowerLevel)}:Failed to check for power level ( {_BetteryInitialLimit * 100} %) in every 5 minutes.", ex);
+                _Logger.Error($"{nameof(CheckPowerLevel)}:Failed to check for power level ( {_BatteryInitialLimit * 100} %) in every 5 minutes.", ex);
              }
         }
 
@@ -622,7 +622,7 @@ namespace Torritix.Optimizer.Plugin.Update
             _PowerCheckTimer.Stop();
             _PowerCheckTimer.Dispose();
             _PowerCheckTimer = null;
-             _Logger.Info($"{nameof(DisposePowerCheckTimer)}:Stopped the timer which was checking for power level ({_BetteryInitialLimit * 100} %).");
+             _Logger.Info($"{nameof(DisposePowerCheckTimer)}:Stopped the timer which was checking for power level ({_BatteryInitialLimit * 100} %).");
 
         }
     }

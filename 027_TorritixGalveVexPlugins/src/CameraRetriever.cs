@@ -120,7 +120,7 @@ namespace Torritix.GalveVex.Plugins
             {
                 // These values are returned only when a match is found; otherwise the null and
                 // unknown tuple at the end is returned.
-                int maxPoweComsUsptionImA = 0;
+                int maxPowerConsumptionInmA = 0;
                 USBVersion USBversion = USBVersion.UsbUnknown;
                 foreach (var controller in USBEnumerationHelper.GetHostControllers())
                 {
@@ -149,19 +149,19 @@ namespace Torritix.GalveVex.Plugins
                             if (port.Speed == "UsbLowSpeed"||port.Speed =="UsbFullSpeed")
                             {
                                 USBversion = USBVersion.Usb11;
-                                maxPoweComsUsptionImA = 100;
+                                maxPowerConsumptionInmA = 100;
                             }
                             else if (port.Speed == "UsbSuperSpeed")
                             {
                                 USBversion = USBVersion.Usb30;
-                                maxPoweComsUsptionImA = 900;
+                                maxPowerConsumptionInmA = 900;
                             }
                             else
                             {
                                 USBversion = USBVersion.Usb20;
-                                maxPoweComsUsptionImA = 500;
+                                maxPowerConsumptionInmA = 500;
                             }
-                            return (device.PortNumber, USBversion, maxPoweComsUsptionImA);
+                            return (device.PortNumber, USBversion, maxPowerConsumptionInmA);
                         }
                     }
                 }

@@ -450,7 +450,7 @@ public sealed class TransmissionDataManager : BaseDataManager, IDataManager
             var tempFilePath = Path.GetTempFileName();
             await File.WriteAllTextAsync(tempFilePath, contents, ct);
             await SecureFileStorePlugin.StoreFileAsync(new SecureFileId(dataUnit.Id.ToString()), tempFilePath,
-                TimeSpan.FromDays(30), ct);
+                _retentionDuration, ct);
             File.Delete(tempFilePath);
 
             return (true, null);

@@ -77,26 +77,26 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Exceptions
                 }
                 else if (exception.InnerException?.GetType() == typeof(HttpRequestException))
                 {
-                    string jsonExcepion = string.Empty;
+                    string jsonException = string.Empty;
                     try
                     {
                         if (exception.InnerException?.GetBaseException()?.GetType() == typeof(SocketException))
                         {
                             // Serializes the socket error to JSON to read NativeErrorCode without
                             // a type dependency.
-                            jsonExcepion = JsonConvert.SerializeObject((SocketException)exception.InnerException.GetBaseException());
+                            jsonException = JsonConvert.SerializeObject((SocketException)exception.InnerException.GetBaseException());
                         }
                         else
                         {
-                            jsonExcepion = JsonConvert.SerializeObject((exception.InnerException as HttpRequestException)?.InnerException);
+                            jsonException = JsonConvert.SerializeObject((exception.InnerException as HttpRequestException)?.InnerException);
                         }
 
                     }
                     catch (Exception ) { }
 
-                    if (!string.IsNullOrEmpty(jsonExcepion))
+                    if (!string.IsNullOrEmpty(jsonException))
                     {
-                        var dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonExcepion);
+                        var dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonException);
                         int nativeerrorcode = 0;
                         if (dict != null && dict.ContainsKey(NATIVE_ERROR_CODE) && int.TryParse(dict[NATIVE_ERROR_CODE].ToString(), out nativeerrorcode) &&
                             Enum.IsDefined(typeof(HttpNativeErrorCode), nativeerrorcode))

@@ -36,8 +36,8 @@ namespace Torritix.Optimizer.Plugin.Audio.Telemetry
             PeriodicVQMExpiredTelemetry,
         };
 
-        readonly double PeriodicTelemetryEventTImeoutInMinutes = 5;//minutes
-        readonly double VoIPTimerInMilliSecondss = 1000 * 60; // 60,000 ms = 1 minute
+        readonly double PeriodicTelemetryEventTimeoutInMinutes = 5;//minutes
+        readonly double VoIPTimerInMilliseconds = 1000 * 60; // 60,000 ms = 1 minute
 
         private ExternalService _ExternalService;
         private IPluginScheduler _PluginScheduler;
@@ -119,7 +119,7 @@ namespace Torritix.Optimizer.Plugin.Audio.Telemetry
                             // A failed send is retried as a one-time event five minutes later.
                             // That event again passes the filter above, but it skips
                             // SendGainsData, so gains are reported only on the interval-day event.
-                            _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicRemoveNoiseExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTImeoutInMinutes));
+                            _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicRemoveNoiseExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTimeoutInMinutes));
                         }
                     }
                     else
@@ -134,7 +134,7 @@ namespace Torritix.Optimizer.Plugin.Audio.Telemetry
                 catch (Exception ex)
                 {
                     _Logger.Error("Failed to send remove noise telemetry event", ex);
-                    _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicRemoveNoiseExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTImeoutInMinutes));
+                    _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicRemoveNoiseExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTimeoutInMinutes));
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace Torritix.Optimizer.Plugin.Audio.Telemetry
                         else
                         {
                             _Logger.Warn("Audio: Unable to send VQM telemetry event");
-                            _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicVQMExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTImeoutInMinutes));
+                            _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicVQMExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTimeoutInMinutes));
                         }
                     }
                     else
@@ -182,7 +182,7 @@ namespace Torritix.Optimizer.Plugin.Audio.Telemetry
                 catch (Exception ex)
                 {
                     _Logger.Error("Failed to send VQM telemetry event", ex);
-                    _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicVQMExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTImeoutInMinutes));
+                    _PluginScheduler.RegisterOneTimeEvent(((int)SchedulerEvent.PeriodicVQMExpiredTelemetry), DateTime.Now.AddMinutes(PeriodicTelemetryEventTimeoutInMinutes));
                 }
             }
         }
@@ -266,7 +266,7 @@ namespace Torritix.Optimizer.Plugin.Audio.Telemetry
             voipStateCheckTimer = new Timer();
             voipStateCheckTimer.Elapsed += new ElapsedEventHandler(CheckingVoIPTelemetryEvent);
             // Sets one check per minute, and each check adds at most one minute to each counter.
-            voipStateCheckTimer.Interval = VoIPTimerInMilliSecondss;
+            voipStateCheckTimer.Interval = VoIPTimerInMilliseconds;
             voipStateCheckTimer.Start();
         }
 

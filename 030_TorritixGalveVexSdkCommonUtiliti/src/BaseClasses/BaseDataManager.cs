@@ -728,7 +728,7 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
         {
             // A change to the column layout needs a new version here. With RecreateIfNecessary the
             // table may be recreated, which can drop the stored registrations.
-            var condfigurationProfileVersion = new VersionInfo(0, 0, 0, 2);
+            var configurationProfileVersion = new VersionInfo(0, 0, 0, 2);
             const CreationDisposition conditionProfileDisposition = CreationDisposition.RecreateIfNecessary;
 
             _log.Trace("Creating client request handler tables");
@@ -742,7 +742,7 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
             };
 
             _clientApps = await DataStore.CreateTableReferenceAsync(_subagentName + "Registrations",
-                condfigurationProfileVersion, conditionProfileColumns, conditionProfileDisposition, ct);
+                configurationProfileVersion, conditionProfileColumns, conditionProfileDisposition, ct);
 
             _log.Trace("Created registration table");
         }
@@ -909,10 +909,10 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
                 await DataStore.CreateParameterAsync("ClientAppId", clientApplication.Id, DbType.Guid, ct);
             var paramClientAppName =
                 await DataStore.CreateParameterAsync("ClientAppName", clientApplication.Name, DbType.String, ct);
-            var paramSate = await DataStore.CreateParameterAsync("RegistrationState",
+            var paramState = await DataStore.CreateParameterAsync("RegistrationState",
                 (int)RegistrationState.Unknown, DbType.Int64, ct);
 
-            IDbDataParameter[] cells = { paramClientAppId, paramClientAppName, paramSate };
+            IDbDataParameter[] cells = { paramClientAppId, paramClientAppName, paramState };
             if (await DataStore.CreateRecordByReferenceAsync(ClientApps(), cells, ct) != 1)
                 throw new DtpException("An error occurred storing an application to the database");
 

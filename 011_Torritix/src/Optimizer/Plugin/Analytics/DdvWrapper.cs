@@ -361,12 +361,12 @@ namespace Torritix.Optimizer.Plugin.Analytics
                 return _WorkloadReportPath;
             }
 
-            var cpuWokload = new CpuWorkload();
+            var cpuWorkload = new CpuWorkload();
             var diskWorkload = new DiskWorkload();
             var memoryWorkload = new MemoryWorkload();
             var gpuWorkload = new GpuWorkload();
 
-            _PerfCounter.GetPerformanceData(ref cpuWokload, ref diskWorkload, ref memoryWorkload, ref gpuWorkload);
+            _PerfCounter.GetPerformanceData(ref cpuWorkload, ref diskWorkload, ref memoryWorkload, ref gpuWorkload);
 
             var sysInfo = new SysInfo();
             sysInfo.GetProcessorInformation(out var _, out var _, out var _, out var _, out var physicalProcessorCount);
@@ -407,9 +407,9 @@ namespace Torritix.Optimizer.Plugin.Analytics
                                         // gives 2.5. For each type, only the first record at a
                                         // given key is kept.
                                         var timestamp = (deltaTime) / 60;
-                                        if (!cpuWokload.Utilizations.ContainsKey(timestamp))
+                                        if (!cpuWorkload.Utilizations.ContainsKey(timestamp))
                                         {
-                                            cpuWokload.Utilizations.Add(timestamp, percentTimeInPerfState);
+                                            cpuWorkload.Utilizations.Add(timestamp, percentTimeInPerfState);
                                         }
                                     }
                                     catch (Exception e)
@@ -424,9 +424,9 @@ namespace Torritix.Optimizer.Plugin.Analytics
                                         var timestamp = (deltaTime) / 60;
                                         // A temperature is recorded only when the first value
                                         // returned is zero.
-                                        if (adjustedSpeedC == 0 && !cpuWokload.Temperatures.ContainsKey(timestamp))
+                                        if (adjustedSpeedC == 0 && !cpuWorkload.Temperatures.ContainsKey(timestamp))
                                         {
-                                            cpuWokload.Temperatures.Add(timestamp, adjustedTemperature);
+                                            cpuWorkload.Temperatures.Add(timestamp, adjustedTemperature);
                                         }
                                     }
                                     catch (Exception e)
@@ -452,9 +452,9 @@ namespace Torritix.Optimizer.Plugin.Analytics
                                         }
 
                                         var timestamp = (deltaTime) / 60;
-                                        if (!cpuWokload.Turbos.ContainsKey(timestamp))
+                                        if (!cpuWorkload.Turbos.ContainsKey(timestamp))
                                         {
-                                            cpuWokload.Turbos.Add(timestamp, speeds.DefaultIfEmpty().Average());
+                                            cpuWorkload.Turbos.Add(timestamp, speeds.DefaultIfEmpty().Average());
                                         }
                                     }
                                     catch (Exception e)
@@ -622,7 +622,7 @@ namespace Torritix.Optimizer.Plugin.Analytics
                 return (100 * currMemory / totalMemory);
             }
 
-            if (!GenerateWorkloadReport(cpuWokload, diskWorkload, memoryWorkload, gpuWorkload))
+            if (!GenerateWorkloadReport(cpuWorkload, diskWorkload, memoryWorkload, gpuWorkload))
             {
                 return string.Empty;
             }

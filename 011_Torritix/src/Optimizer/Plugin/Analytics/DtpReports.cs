@@ -210,8 +210,8 @@ namespace Torritix.Optimizer.Plugin.Analytics
                 manufactureDate.InnerText = batteryData.ManufactureDate?.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) ?? "";
                 var serialNumber = doc.CreateElement("Serial_Number");
                 serialNumber.InnerText = batteryData.SerialNumber?.ToString(CultureInfo.InvariantCulture) ?? "0";
-                var fullChargeCpacity = doc.CreateElement("FullChargeCapacity");
-                fullChargeCpacity.InnerText = batteryData.FullChargeCapacityInmAh?.ToString(CultureInfo.InvariantCulture) ?? "0";
+                var fullChargeCapacity = doc.CreateElement("FullChargeCapacity");
+                fullChargeCapacity.InnerText = batteryData.FullChargeCapacityInmAh?.ToString(CultureInfo.InvariantCulture) ?? "0";
                 var designCapacity = doc.CreateElement("Design_Capacity_mAH");
                 designCapacity.InnerText = batteryData.DesignCapacityInmAh?.ToString(CultureInfo.InvariantCulture) ?? "0";
                 var chemistry = doc.CreateElement("Chemistry");
@@ -228,7 +228,7 @@ namespace Torritix.Optimizer.Plugin.Analytics
                 batteryEntryNode.AppendChild(manufacturerName);
                 batteryEntryNode.AppendChild(manufactureDate);
                 batteryEntryNode.AppendChild(serialNumber);
-                batteryEntryNode.AppendChild(fullChargeCpacity);
+                batteryEntryNode.AppendChild(fullChargeCapacity);
                 batteryEntryNode.AppendChild(designCapacity);
                 batteryEntryNode.AppendChild(chemistry);
 
