@@ -422,9 +422,7 @@ namespace NGA.ThickClient.PreferencesPlugin
                     // null until something sets it.
                     if (await _telemetryService.UserPreferenceExistAsync(notificationId))
                     {
-                        // The as cast gives null if the stored item is not a
-                        // NotificationPreference.
-                        var notificationPreference = (await _telemetryService.GetUserPreferenceAsync<NotificationPreference>(notificationId) as NotificationPreference);
+                        var notificationPreference = await _telemetryService.GetUserPreferenceAsync<NotificationPreference>(notificationId);
                         UpdateNotificationStatus(notificationPreference);
                     }
                 }

@@ -11,7 +11,7 @@ namespace ProximitySensorValidator
 
         static Program()
         {
-            var newCustomLogger = new LogHelper.CustomLogger();
+            new LogHelper.CustomLogger();
         }
 
         public static int Main(string[] args)
@@ -341,8 +341,8 @@ namespace ProximitySensorValidator
         {
             try
             {
-                var mSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity");
-                var collection = mSearcher.Get();
+                var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity");
+                var collection = searcher.Get();
 
                 foreach (var queryObj in collection)
                 {

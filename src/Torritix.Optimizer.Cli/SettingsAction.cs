@@ -195,12 +195,12 @@ namespace Torritix.Optimizer.Cli
                 if (settingValue != null)
                 {
                     List<string> supportedValues = settingValue.Select(v => v.Invariant).ToList();
-                    int num = supportedValues.FindIndex(x => x.Equals(stringValue, StringComparison.OrdinalIgnoreCase));
-                    if (num == -1)
+                    int index = supportedValues.FindIndex(x => x.Equals(stringValue, StringComparison.OrdinalIgnoreCase));
+                    if (index == -1)
                     {
                         return SettingsChangeResult.Fail(FailCode.InvalidParameter, string.Format("Value ({0}) does not match any of the supported values", value));
                     }
-                    value = supportedValues[num];
+                    value = supportedValues[index];
                 }
             }
             else if (setting.Value.Invariant != null)
@@ -210,9 +210,9 @@ namespace Torritix.Optimizer.Cli
                 {
                     value = converter.ConvertFromString(stringValue);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    throw new InvalidValueProvidedException(ex2.Message);
+                    throw new InvalidValueProvidedException(ex.Message);
                 }
             }
             return SetValue(setting.Name.Invariant, value);
@@ -272,29 +272,29 @@ namespace Torritix.Optimizer.Cli
         public Result SetPowerChargingModeValue(string name, string value)
         {
             // Read before the write so the value can be compared afterwards.
-            SettingsItem setting_pre = GetItemIgnoreCase(name);
-            Result SuccessOrFail = SetItemValue(name, value);
-            if (Torritix.Enterprise.Client.Framework.Contract.Settings.SettingsChangeResultEx.IsFailed(SuccessOrFail))
+            SettingsItem settingBefore = GetItemIgnoreCase(name);
+            Result result = SetItemValue(name, value);
+            if (Torritix.Enterprise.Client.Framework.Contract.Settings.SettingsChangeResultEx.IsFailed(result))
             {
-                return SuccessOrFail;
+                return result;
             }
 
             // The service may accept a write to a locked charging mode without changing it, so an
             // unchanged value after a successful write is reported as a lock failure. Setting the
             // value it already holds is reported the same way.
-            if (GetItemIgnoreCase(name).Value.Invariant.ToString() == setting_pre.Value.Invariant.ToString())
+            if (GetItemIgnoreCase(name).Value.Invariant.ToString() == settingBefore.Value.Invariant.ToString())
             {
                 return new FailResult(FailCode.SettingLocked, "Charging Mode is locked and can't be changed.");
             }
 
-            return SuccessOrFail;
+            return result;
         }
 
         public Result SetWalkAwayMuteValue(string name, string value)
         {
             try
             {
-                bool pIsEnabled = !((SensorCategory)InvokeContractMethod("IProximitySensor",
+                bool isNotOnboardSensor = !((SensorCategory)InvokeContractMethod("IProximitySensor",
                        nameof(IProximitySensor.GetSensorCategory)) ==
                                     SensorCategory.OnboardSensor);
 
@@ -313,7 +313,7 @@ namespace Torritix.Optimizer.Cli
 
                 // Enabling Walk Away Mute with the sensor on needs at least one of Walk Away Lock,
                 // Look Away Detect or Keep Alive; a missing item counts as not enabled.
-                if (value.ToLower().Equals("true") && pIsEnabled && (bool?)proximitySensorState?.Value.Invariant == true &&
+                if (value.ToLower().Equals("true") && isNotOnboardSensor && (bool?)proximitySensorState?.Value.Invariant == true &&
                     (bool?)proximitySensorLock?.Value.Invariant != true &&
                     (bool?)proximitySensorLookAwayDetect?.Value.Invariant != true &&
                     (bool?)proximitySensorKeepAlive?.Value.Invariant != true
@@ -359,19 +359,19 @@ namespace Torritix.Optimizer.Cli
 
         public static Result ImportItem(string name, object value, bool isLocked)
         {
-            var setting_db = GetItem(AdjustSettingName(name));
-            if (setting_db == null)
+            var storedSetting = GetItem(AdjustSettingName(name));
+            if (storedSetting == null)
             {
                 return SettingsChangeResult.Fail(FailCode.UnsupportedSetting, "The setting name may be invalid or not present at this time because the parent feature has been disabled.");
             }
             // The value is compared as a string against the stored localized value, so an
             // unchanged value only updates the lock flag, and a matching value and lock state
             // performs no call at all.
-            if ((string)value == setting_db.Value.Localized && isLocked == setting_db.Metadata.IsLocked)
+            if ((string)value == storedSetting.Value.Localized && isLocked == storedSetting.Metadata.IsLocked)
             {
                 return SettingsChangeResult.Success();
             }
-            else if ((string)value == setting_db.Value.Localized)
+            else if ((string)value == storedSetting.Value.Localized)
             {
                 return LockItem(name, isLocked);
             }
@@ -380,7 +380,7 @@ namespace Torritix.Optimizer.Cli
                 // A locked item must be unlocked before its value can be written; the requested
                 // lock state is reapplied afterwards whatever the write returned, and the write's
                 // result is what is reported.
-                if (setting_db.Metadata.IsLocked)
+                if (storedSetting.Metadata.IsLocked)
                 {
                     LockItem(name, false);
                 }

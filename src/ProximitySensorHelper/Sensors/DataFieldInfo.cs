@@ -32,8 +32,8 @@ namespace ProximitySensorHelper.Sensors
         /// </summary>
         public override int GetHashCode()
         {
-            int _valueHashCode = this._value != null ? this._value.GetHashCode() : 0;
-            return this._propKey.GetHashCode() ^ _valueHashCode;
+            int valueHashCode = this._value != null ? this._value.GetHashCode() : 0;
+            return this._propKey.GetHashCode() ^ valueHashCode;
         }
 
         public override bool Equals(object obj)

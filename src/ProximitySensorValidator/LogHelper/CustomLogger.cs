@@ -48,7 +48,6 @@ namespace ProximitySensorValidator.LogHelper
         /// </summary>
         public static void Configure<T>(String logPath)
         {
-            String logFilePath = logPath;
             LogManager.Configure(typeof(T).Assembly, new LogAppender[]
             {
                 /*
@@ -71,7 +70,7 @@ namespace ProximitySensorValidator.LogHelper
                 },
                 new RollingFileAppender
                 {
-                    File = logFilePath,
+                    File = logPath,
                     RollingStyle = RollingFileAppender.RollingMode.Size,
                     MaxFileCount = 2,
                     MaxFileSize = _FileSize,

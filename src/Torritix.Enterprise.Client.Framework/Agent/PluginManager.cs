@@ -358,12 +358,12 @@ namespace Torritix.Enterprise.Client.Framework.Agent
 
 		private void AddBootstrapPlugins()
 		{
-			string[] array = _PluginSourcesManager.GetBlockedPlugins().ToArray();
+			string[] blockedPlugins = _PluginSourcesManager.GetBlockedPlugins().ToArray();
 			foreach (IContract contractPlugin in _Storage.FindPluginsByType(typeof(IContract)))
 			{
 				Type implementedContract = ContractManager.GetImplementedContract(contractPlugin);
 				string name = implementedContract.Name;
-				if (array.Contains(name))
+				if (blockedPlugins.Contains(name))
 				{
 					((IManagedPlugin)contractPlugin).PluginStateInfo = PluginStateInfo.Blocked;
 					_Logger.Warn("AddBootstrapPlugins: the plugin for " + name + " contract is blocked");

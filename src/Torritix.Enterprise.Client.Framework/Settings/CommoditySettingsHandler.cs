@@ -36,9 +36,9 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         /// </summary>
         private static IProxyCommodityClientSdk GetProxyCommoditySdk(IAgent agent)
         {
-            if (agent.PluginManager.FindPluginByType(typeof(IProxyCommodityClientSdk), Torritix.Client.Framework.Common.PluginResolution.ByInterface) is IProxyCommodityClientSdk obj)
+            if (agent.PluginManager.FindPluginByType(typeof(IProxyCommodityClientSdk), Torritix.Client.Framework.Common.PluginResolution.ByInterface) is IProxyCommodityClientSdk sdk)
             {
-                return obj;
+                return sdk;
             }
             _Logger.Error("CommoditySettingsHandler: Cannot find IProxyCommodityClientSdk plugin.");
             return null;
@@ -64,18 +64,18 @@ namespace Torritix.Enterprise.Client.Framework.Settings
 
         private static ProxySettingsItem[] CreateProxySettingsItemArray(IAgent agent, string itemId)
         {
-            List<ProxySettingsItem> retval = new List<ProxySettingsItem>();
+            List<ProxySettingsItem> items = new List<ProxySettingsItem>();
 
             var commodityType = typeof(T);
 
             // Includes indexers and get-only properties; properties without a setter are marked
             // read-only in the metadata below.
-            foreach (var pt in commodityType.GetProperties())
+            foreach (var propertyInfo in commodityType.GetProperties())
             {
                 // Copied into locals so each lambda captures this property's values rather than
                 // the loop variable.
-                var propertyName = pt.Name;
-                var propertyType = pt.PropertyType;
+                var propertyName = propertyInfo.Name;
+                var propertyType = propertyInfo.PropertyType;
                 ProxySettingsItem item = new ProxySettingsItem(new SettingsName(propertyName),
                     (value) =>
                     {
@@ -136,8 +136,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
                                     // parameterless generic ToObject method, which is closed over
                                     // propertyType.
                                     var castMethod = result.GetType().GetMethod("ToObject", new Type[] { });
-                                    var castMethodRef = castMethod.MakeGenericMethod(propertyType);
-                                    result = castMethodRef.Invoke(result, null);
+                                    result = castMethod.MakeGenericMethod(propertyType).Invoke(result, null);
                                 }
                                 else
                                 {
@@ -160,11 +159,11 @@ namespace Torritix.Enterprise.Client.Framework.Settings
                         }
                         return null;
                     }
-                    , new SettingsMetadata(propertyName, GetSupportedValuesByType(propertyType), !pt.CanWrite, false, false));
+                    , new SettingsMetadata(propertyName, GetSupportedValuesByType(propertyType), !propertyInfo.CanWrite, false, false));
 
-                retval.Add(item);
+                items.Add(item);
             }
-            return retval.ToArray();
+            return items.ToArray();
         }
     }
 }

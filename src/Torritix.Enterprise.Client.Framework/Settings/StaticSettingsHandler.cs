@@ -149,14 +149,14 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         /// </summary>
         protected internal override IReadOnlyList<Contract.Settings.SettingsItem> OnGetItemList(string pattern, Predicate<Contract.Settings.SettingsBaseItemMetadata>? metadataFilter)
         {
-            var rt = new List<Contract.Settings.SettingsItem>();
+            var items = new List<Contract.Settings.SettingsItem>();
             if (metadataFilter == null)
                 metadataFilter = item => true;
 
-            var pr = new SettingsExporter(pattern, metadataFilter, SettingsItemBuilder, rt, _SkipRootClassName);
-            Obviria.Configuration.ConfigManager.Export(typeof(TSettings), pr, true);
+            var exporter = new SettingsExporter(pattern, metadataFilter, SettingsItemBuilder, items, _SkipRootClassName);
+            Obviria.Configuration.ConfigManager.Export(typeof(TSettings), exporter, true);
 
-            return rt;
+            return items;
         }
 
 
