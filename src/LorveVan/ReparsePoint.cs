@@ -71,11 +71,10 @@ namespace LorveVan
                 bool ioControl = false;
                 using (var buffer = new HGlobalStructure<REPARSE_DATA_BUFFER>(ref reparseData))
                 {
-                    int bytesReturned;
                     // An 8-byte input covers the tag, the data length and the reserved field, the
                     // header that delete-reparse requires.
                     ioControl = DeviceIoControl(handle.DangerousGetHandle(), FSCTL_DELETE_REPARSE_POINT,
-                        buffer, 8, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
+                        buffer, 8, IntPtr.Zero, 0, out _, IntPtr.Zero);
                 }
 
                 // A failed call is only an error if the link still exists afterward; otherwise it
@@ -210,12 +209,11 @@ namespace LorveVan
                 IntPtr.Zero, ECreationDisposition.OpenExisting,
                 EFlagsAndAttributes.BackupSemantics | EFlagsAndAttributes.OpenReparsePoint, IntPtr.Zero), true))
             {
-                REPARSE_DATA_BUFFER o = new REPARSE_DATA_BUFFER();
-                using (var buffer = new HGlobalStructure<REPARSE_DATA_BUFFER>(ref o))
+                REPARSE_DATA_BUFFER reparseData = new REPARSE_DATA_BUFFER();
+                using (var buffer = new HGlobalStructure<REPARSE_DATA_BUFFER>(ref reparseData))
                 {
-                    int bytesReturned;
                     if (DeviceIoControl(handle.DangerousGetHandle(), FSCTL_GET_REPARSE_POINT,
-                        IntPtr.Zero, 0, buffer, Marshal.SizeOf(typeof (REPARSE_DATA_BUFFER)), out bytesReturned, IntPtr.Zero))
+                        IntPtr.Zero, 0, buffer, Marshal.SizeOf(typeof (REPARSE_DATA_BUFFER)), out _, IntPtr.Zero))
                     {
                         tag = buffer.AsStructure().ReparseTag;
                     }

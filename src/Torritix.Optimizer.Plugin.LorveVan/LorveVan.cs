@@ -952,23 +952,23 @@ namespace Torritix.Optimizer.Plugin.LorveVan
                     var type = item.Name[len - 3];
                     var id = item.Name[len - 2];
 
-                    var eventId = GetDisplayableElementEventId(type, id, true);
-                    var eventId2 = GetDisplayableElementEventId(type, id, false);
+                    var enableEventId = GetDisplayableElementEventId(type, id, true);
+                    var disableEventId = GetDisplayableElementEventId(type, id, false);
 
                     // both will are DO scheduled events, can't be same
-                    if ((EventID)eventId == e.ScheduledEvent.EventID)
+                    if ((EventID)enableEventId == e.ScheduledEvent.EventID)
                     {
                         item.SetValue(DisplayableElementStatus.Enabled);
                         if (type == "Suggestions" && id == "AnalyticsReportUtilization")
                         {
                             // This one suggestion schedules its own hide timer two months after it
                             // is shown.
-                            Scheduler.RegisterOneTimeEvent(eventId2, DateTime.Now.AddMonths(2));
+                            Scheduler.RegisterOneTimeEvent(disableEventId, DateTime.Now.AddMonths(2));
                         }
                         return;
                     }
 
-                    if ((EventID)eventId2 == e.ScheduledEvent.EventID)
+                    if ((EventID)disableEventId == e.ScheduledEvent.EventID)
                     {
                         item.SetValue(DisplayableElementStatus.Disabled);
                         return;

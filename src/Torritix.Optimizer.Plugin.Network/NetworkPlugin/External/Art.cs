@@ -16,8 +16,8 @@ namespace NetworkPlugin.External
         /// Captured once when the type is first used, so it reflects the hosting process for the
         /// whole lifetime.
         /// </summary>
-        private static int m_p = Process.GetCurrentProcess().Id;
-        private static Guid m_g = Guid.NewGuid();
+        private static int _ProcessId = Process.GetCurrentProcess().Id;
+        private static Guid _InstanceGuid = Guid.NewGuid();
 
         /// <summary>
         /// Sets the logger interface

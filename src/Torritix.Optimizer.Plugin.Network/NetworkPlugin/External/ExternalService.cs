@@ -4775,20 +4775,20 @@ namespace NetworkPlugin.External
             {
                 int index = 0;
 
-                string score2 = "-1";
+                string apScore = "-1";
                 try
                 {
-                    score2 = CSVItems[index++].Trim();
-                    if (score2.StartsWith(@"Score "))
+                    apScore = CSVItems[index++].Trim();
+                    if (apScore.StartsWith(@"Score "))
                     {
-                        score2 = score2.Substring(6);
+                        apScore = apScore.Substring(6);
                     }
                 }
                 catch(Exception ex)
                 {
                     this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: Score extracting EXCEPTION - {ex.Message}");
                 }
-                resultKVPList.Add(new KeyValuePair<string, string>("Network/AP Score" + tagsuffix, score2));
+                resultKVPList.Add(new KeyValuePair<string, string>("Network/AP Score" + tagsuffix, apScore));
 
                 string bssid = "unknown";
                 try
@@ -4801,78 +4801,78 @@ namespace NetworkPlugin.External
                 }
                 resultKVPList.Add(new KeyValuePair<string, string>("BSSID" + tagsuffix, bssid));
 
-                string score4 = "-1";
+                string signalQuality = "-1";
                 try
                 {
-                    score4 = CSVItems[index++].Trim();
-                    if (score4.StartsWith(@"SQ "))
+                    signalQuality = CSVItems[index++].Trim();
+                    if (signalQuality.StartsWith(@"SQ "))
                     {
-                        score4 = score4.Substring(3);
+                        signalQuality = signalQuality.Substring(3);
                     }
                 }
                 catch (Exception ex)
                 {
                     this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: Score extracting EXCEPTION - {ex.Message}");
                 }
-                resultKVPList.Add(new KeyValuePair<string, string>("Signal Quality" + tagsuffix, score4));
+                resultKVPList.Add(new KeyValuePair<string, string>("Signal Quality" + tagsuffix, signalQuality));
 
-                string score5 = "-1";
+                string channelNumber = "-1";
                 try
                 {
-                    score5 = CSVItems[index++].Trim();
-                    if (score5.StartsWith(@"Channel "))
+                    channelNumber = CSVItems[index++].Trim();
+                    if (channelNumber.StartsWith(@"Channel "))
                     {
-                        score5 = score5.Substring(8);
+                        channelNumber = channelNumber.Substring(8);
                     }
                 }
                 catch (Exception ex)
                 {
                     this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: Channel extracting EXCEPTION - {ex.Message}");
                 }
-                resultKVPList.Add(new KeyValuePair<string, string>("Channel Number" + tagsuffix, score5));
+                resultKVPList.Add(new KeyValuePair<string, string>("Channel Number" + tagsuffix, channelNumber));
 
                 if (CSVItems.Length >= 15)
                 {
-                    string score6 = "-1";
+                    string uplinkRate = "-1";
                     try
                     {
-                        score6 = CSVItems[index++].Trim();
-                        if (score6.StartsWith(@"Link rate Tx "))
+                        uplinkRate = CSVItems[index++].Trim();
+                        if (uplinkRate.StartsWith(@"Link rate Tx "))
                         {
-                            score6 = score6.Substring(13);
+                            uplinkRate = uplinkRate.Substring(13);
                         }
                         // Example: "Link rate Tx 866000 kbps" becomes "866000 Kbps".
-                        if (score6.EndsWith(@" kbps"))
+                        if (uplinkRate.EndsWith(@" kbps"))
                         {
-                            score6 = score6.Substring(0, score6.Length - 5);
+                            uplinkRate = uplinkRate.Substring(0, uplinkRate.Length - 5);
                         }
-                        score6 += @" Kbps";
+                        uplinkRate += @" Kbps";
                     }
                     catch (Exception ex)
                     {
                         this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: LinkRateTx extracting EXCEPTION - {ex.Message}");
                     }
-                    resultKVPList.Add(new KeyValuePair<string, string>("Uplink Rate" + tagsuffix, score6));
+                    resultKVPList.Add(new KeyValuePair<string, string>("Uplink Rate" + tagsuffix, uplinkRate));
 
-                    string score7 = "-1";
+                    string downlinkRate = "-1";
                     try
                     {
-                        score7 = CSVItems[index++].Trim();
-                        if (score7.StartsWith(@"Link rate Rx "))
+                        downlinkRate = CSVItems[index++].Trim();
+                        if (downlinkRate.StartsWith(@"Link rate Rx "))
                         {
-                            score7 = score7.Substring(13);
+                            downlinkRate = downlinkRate.Substring(13);
                         }
-                        if (score7.EndsWith(@" kbps"))
+                        if (downlinkRate.EndsWith(@" kbps"))
                         {
-                            score7 = score7.Substring(0, score7.Length - 5);
+                            downlinkRate = downlinkRate.Substring(0, downlinkRate.Length - 5);
                         }
-                        score7 += @" Kbps";
+                        downlinkRate += @" Kbps";
                     }
                     catch (Exception ex)
                     {
                         this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: LinkRateRx extracting EXCEPTION - {ex.Message}");
                     }
-                    resultKVPList.Add(new KeyValuePair<string, string>("Downlink Rate" + tagsuffix, score7));
+                    resultKVPList.Add(new KeyValuePair<string, string>("Downlink Rate" + tagsuffix, downlinkRate));
 
                     string band = "unknown";
                     try
@@ -4909,20 +4909,20 @@ namespace NetworkPlugin.External
                     }
                     resultKVPList.Add(new KeyValuePair<string, string>("RSSI" + tagsuffix, signal));
 
-                    string score10 = "unknown";
+                    string muMimo = "unknown";
                     try
                     {
-                        score10 = CSVItems[index++].Trim();
-                        if (score10.StartsWith(@"MUMIMO "))
+                        muMimo = CSVItems[index++].Trim();
+                        if (muMimo.StartsWith(@"MUMIMO "))
                         {
-                            score10 = score10.Substring(7);
+                            muMimo = muMimo.Substring(7);
                         }
                     }
                     catch (Exception ex)
                     {
                         this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: MUMIMO extracting EXCEPTION - {ex.Message}");
                     }
-                    resultKVPList.Add(new KeyValuePair<string, string>("MUMIMO" + tagsuffix, score10));
+                    resultKVPList.Add(new KeyValuePair<string, string>("MUMIMO" + tagsuffix, muMimo));
 
                     string chanwidth = "unknown";
                     try
@@ -4939,28 +4939,28 @@ namespace NetworkPlugin.External
                     }
                     resultKVPList.Add(new KeyValuePair<string, string>("Channel Width" + tagsuffix, chanwidth));
 
-                    string score12 = "unknown";
+                    string wifiStandard = "unknown";
                     try
                     {
-                        score12 = CSVItems[index++].Trim();
-                        if (score12.StartsWith(@"Standard "))
+                        wifiStandard = CSVItems[index++].Trim();
+                        if (wifiStandard.StartsWith(@"Standard "))
                         {
-                            score12 = score12.Substring(9);
+                            wifiStandard = wifiStandard.Substring(9);
                         }
                     }
                     catch (Exception ex)
                     {
                         this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: Standard extracting EXCEPTION - {ex.Message}");
                     }
-                    resultKVPList.Add(new KeyValuePair<string, string>("WiFi Standard" + tagsuffix, score12));
+                    resultKVPList.Add(new KeyValuePair<string, string>("WiFi Standard" + tagsuffix, wifiStandard));
 
-                    string score13 = "unknown";
+                    string qbssLoad = "unknown";
                     try
                     {
-                        score13 = CSVItems[index++].Trim();
-                        if (score13.StartsWith(@"QLoad "))
+                        qbssLoad = CSVItems[index++].Trim();
+                        if (qbssLoad.StartsWith(@"QLoad "))
                         {
-                            score13 = score13.Substring(6);
+                            qbssLoad = qbssLoad.Substring(6);
                         }
                     }
                     catch (Exception ex)
@@ -4968,22 +4968,22 @@ namespace NetworkPlugin.External
                         this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: QLoad extracting EXCEPTION - {ex.Message}");
                     }
 
-                    resultKVPList.Add(new KeyValuePair<string, string>("QBSS Load" + tagsuffix, score13));
+                    resultKVPList.Add(new KeyValuePair<string, string>("QBSS Load" + tagsuffix, qbssLoad));
 
-                    string score14 = "unknown";
+                    string stationCount = "unknown";
                     try
                     {
-                        score14 = CSVItems[index++].Trim();
-                        if (score14.StartsWith(@"StationCount "))
+                        stationCount = CSVItems[index++].Trim();
+                        if (stationCount.StartsWith(@"StationCount "))
                         {
-                            score14 = score14.Substring(13);
+                            stationCount = stationCount.Substring(13);
                         }
                     }
                     catch (Exception ex)
                     {
                         this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: StationCount extracting EXCEPTION - {ex.Message}");
                     }
-                    resultKVPList.Add(new KeyValuePair<string, string>("Station Count" + tagsuffix, score14));
+                    resultKVPList.Add(new KeyValuePair<string, string>("Station Count" + tagsuffix, stationCount));
                 }
 
                 string maxrate = "-1";
@@ -5007,16 +5007,16 @@ namespace NetworkPlugin.External
                 }
                 resultKVPList.Add(new KeyValuePair<string, string>("Max Data Rate" + tagsuffix, maxrate));
 
-                string score8 = "unknown";
+                string ssid = "unknown";
                 try
                 {
-                    score8 = CSVItems[index++].Trim(); // SSID
+                    ssid = CSVItems[index++].Trim(); // SSID
                 }
                 catch (Exception ex)
                 {
                     this._Logger?.Error($@"{nameof(ExtractAPInfo_CSV2KVP)}: Ssid extracting EXCEPTION - {ex.Message}");
                 }
-                resultKVPList.Add(new KeyValuePair<string, string>("SSID" + tagsuffix, score8));
+                resultKVPList.Add(new KeyValuePair<string, string>("SSID" + tagsuffix, ssid));
             }
         }
 
