@@ -353,7 +353,7 @@ namespace Torritix.Optimizer.Plugin.CollaborationTouchpadPlugin
                         // All persisted preferences are pushed to the agent before the callbacks
                         // are registered, so the first status callback arrives with the device
                         // already configured.
-                        _CTPAgentWrapper.EnableFeature((bool)Settings.State.Value);
+                        _CTPAgentWrapper.EnableFeature(Settings.State.Value);
                         _CTPAgentWrapper.EnableSingleButton(ButtonID.Share, Convert.ToBoolean(PersistentSettings.ShareButton));
                         _CTPAgentWrapper.EnableSingleButton(ButtonID.Microphone, Convert.ToBoolean(PersistentSettings.MicrophoneButton));
                         _CTPAgentWrapper.EnableSingleButton(ButtonID.Camera, Convert.ToBoolean(PersistentSettings.CameraButton));
@@ -552,7 +552,7 @@ namespace Torritix.Optimizer.Plugin.CollaborationTouchpadPlugin
 
                 // Privacy toasts appear only when a button is turned on and the hardware-mute
                 // notification setting is enabled.
-                if (!on || !(bool)Settings.TouchpadHWMuteNotification.Value)
+                if (!on || !Settings.TouchpadHWMuteNotification.Value)
                 {
                     return;
                 }
@@ -1062,7 +1062,7 @@ namespace Torritix.Optimizer.Plugin.CollaborationTouchpadPlugin
                                     {
                                         //Do not pop the notification if the settings are false
                                         //Check for temporary override of deactivate
-                                        if ((bool) Settings.State.GetValue() &&
+                                        if (Settings.State.GetValue() &&
                                             _State != Contract.CollaborationTouchpad.State.DeactivatedTabletModeOffTemporarily)
                                         {
                                             // MinValue means the toast was never shown. Otherwise

@@ -65,8 +65,7 @@ namespace Torritix.Optimizer.Plugin.Privacy
                 {
                     // The setting value is cast straight to bool; a missing item or a non-bool
                     // value throws and is treated as disabled.
-                    var disPlayableSettingValue = CommandRouter.Get<ISettings>().GetItem("IProximitySensor.State").Value;
-                    return (bool)disPlayableSettingValue.Invariant;
+                    return (bool)CommandRouter.Get<ISettings>().GetItem("IProximitySensor.State").Value.Invariant;
                 }
                 catch (Exception ex)
                 {

@@ -164,7 +164,7 @@ namespace Torritix.Optimizer.Plugin.Update
                             // A download starts automatically when either the AutoApply setting or
                             // the flag set by StartPollRequest(true) is on. The flag is cleared
                             // right away, so it only covers one check.
-                            if ((bool)Settings.AutoApply.Value ||
+                            if (Settings.AutoApply.Value ||
                                 ShouldDownloadAndInstalled)
                             {
                                 ShouldDownloadAndInstalled = false;
@@ -197,7 +197,7 @@ namespace Torritix.Optimizer.Plugin.Update
                             // The UI is only opened when the upgrade was requested from it. The
                             // launch goes through CallBridgeApp, which rejects anything outside
                             // the UI protocol.
-                            if ((bool)Settings.UpdateFromUi.Value)
+                            if (Settings.UpdateFromUi.Value)
                             {
                                 CallBridgeApp("delloptimizer.ui://toasthandler/navigate/OnBoardingNotCompleteToastInvoke");
                             }

@@ -226,7 +226,7 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.PerformanceDischarge
 
                     if (result.IsSucceeded())
                     {
-                        if ((bool)Settings.PDNotification.Value)
+                        if (Settings.PDNotification.Value)
                         {
                             _Logger.Info($"{processId}:{processName}, send notification for PD enabled");
                             var template = new GenericDialogTemplate("AppPerformanceDischargeNotification", "IAppPerformance", "Overlay_AppPerformance_Discharge_Title", string.Empty);

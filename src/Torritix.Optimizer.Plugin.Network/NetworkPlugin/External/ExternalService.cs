@@ -502,13 +502,12 @@ namespace NetworkPlugin.External
             }
             else
             {
-                int maxWaitMs1 = 10000;
+                int maxWaitMs = 10000;
 
                 // After a start issued just now, the wait is on the mutex rather than on the
                 // service status, in one-second steps for up to 10 s.
                 if (startedService)
                 {
-                    int maxWaitMs = maxWaitMs1;
                     int sumtime = 0;
                     while (!IsBWCServiceRunning(this._Logger))
                     {
@@ -523,8 +522,8 @@ namespace NetworkPlugin.External
                 }
                 else
                 {
-                    this._Logger?.Info($@"{nameof(ExternalService)}.{nameof(this.StartupOurServices)}: waiting up to {maxWaitMs1} ms for '{Network._ecNetworkService}' to start...");
-                    this.WaitOnService(Network._ecNetworkService, ServiceControllerStatus.Running, maxWaitMs1, false);
+                    this._Logger?.Info($@"{nameof(ExternalService)}.{nameof(this.StartupOurServices)}: waiting up to {maxWaitMs} ms for '{Network._ecNetworkService}' to start...");
+                    this.WaitOnService(Network._ecNetworkService, ServiceControllerStatus.Running, maxWaitMs, false);
                 }
             }
 

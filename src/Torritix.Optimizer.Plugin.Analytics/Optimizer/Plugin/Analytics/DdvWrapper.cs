@@ -402,14 +402,14 @@ namespace Torritix.Optimizer.Plugin.Analytics
                                 case PERIODIC_RECORD_TYPE.PERIODIC_RECORD_CPU_DATA:
                                     try
                                     {
-                                        ddvPeriodic2.GetCpuData(out var cpu, out var cpu1, out var bBoost1, out var bBoost2, out var percentTimeInPerfState, out var invariantETU);
+                                        ddvPeriodic2.GetCpuData(out _, out _, out _, out _, out var cpuUtilization, out _);
                                         // Series keys are minutes since the start. Example: 150 s
                                         // gives 2.5. For each type, only the first record at a
                                         // given key is kept.
                                         var timestamp = (deltaTime) / 60;
                                         if (!cpuWorkload.Utilizations.ContainsKey(timestamp))
                                         {
-                                            cpuWorkload.Utilizations.Add(timestamp, percentTimeInPerfState);
+                                            cpuWorkload.Utilizations.Add(timestamp, cpuUtilization);
                                         }
                                     }
                                     catch (Exception e)
@@ -465,18 +465,18 @@ namespace Torritix.Optimizer.Plugin.Analytics
                                 case PERIODIC_RECORD_TYPE.PERIODIC_RECORD_DISK_DATA:
                                     try
                                     {
-                                        ddvPeriodic2.GetDiskData(out adjustedSpeedC, out var totalBytesRead,
-                                            out var totalBytesWritten, out var adjustedRate1, out var adjustedRate2,
+                                        ddvPeriodic2.GetDiskData(out adjustedSpeedC, out _,
+                                            out _, out var percentDiskReadTime, out var percentDiskWriteTime,
                                             out adjustedTemperature);
 
                                         var timestamp = (deltaTime) / 60;
                                         if (!diskWorkload.Reads.ContainsKey(timestamp))
                                         {
-                                            diskWorkload.Reads.Add(timestamp, ProcessDiskReadWriteData(adjustedRate1));
+                                            diskWorkload.Reads.Add(timestamp, ProcessDiskReadWriteData(percentDiskReadTime));
                                         }
                                         if (!diskWorkload.Writes.ContainsKey(timestamp))
                                         {
-                                            diskWorkload.Writes.Add(timestamp, ProcessDiskReadWriteData(adjustedRate2));
+                                            diskWorkload.Writes.Add(timestamp, ProcessDiskReadWriteData(percentDiskWriteTime));
                                         }
                                     }
                                     catch (Exception e)
@@ -503,12 +503,12 @@ namespace Torritix.Optimizer.Plugin.Analytics
                                     try
                                     {
 
-                                        ddvPeriodic2.GetMemoryData(out var adjustPagesPerSec, out var percentTimeInPerfState1, out _);
+                                        ddvPeriodic2.GetMemoryData(out var adjustPagesPerSec, out var freeMemory, out _);
 
                                         var timestamp = (deltaTime) / 60;
                                         if (!memoryWorkload.Utilizations.ContainsKey(timestamp))
                                         {
-                                            memoryWorkload.Utilizations.Add(timestamp, ProcessMemoryDataFunction(percentTimeInPerfState1));
+                                            memoryWorkload.Utilizations.Add(timestamp, ProcessMemoryDataFunction(freeMemory));
                                         }
                                         if (!memoryWorkload.PagePerSeconds.ContainsKey(timestamp))
                                         {
