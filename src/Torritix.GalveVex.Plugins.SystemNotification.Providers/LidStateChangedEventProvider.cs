@@ -22,13 +22,6 @@ namespace Torritix.GalveVex.Plugins.SystemNotification.Providers
 
         private void MessageProcessor(object sender, Win32MessageArgument msg, Guid psId, byte[] psData)
         {
-            // The cast to uint with unchecked keeps the comparison working on 64-bit WParam
-            // values.
-            if (unchecked((uint)msg.WParam) != User32.Constants.POWER_SETTING_CHANGE)
-            {
-                return;
-            }
-
             if (psId != PowerSettingGuid)
             {
                 _log.Trace($"the power-setting GUID is not the interested one: {psId}");
@@ -94,6 +87,8 @@ namespace Torritix.GalveVex.Plugins.SystemNotification.Providers
 
         private void BaseMessageProcessor(object sender, Win32MessageArgument msg)
         {
+            // The cast to uint with unchecked keeps the comparison working on 64-bit WParam
+            // values.
             if (msg.Message != User32.Constants.WM_POWERBROADCAST
                 || unchecked((uint)msg.WParam) != User32.Constants.POWER_SETTING_CHANGE)
             {
