@@ -90,7 +90,8 @@ namespace Torritix.GalveVex.Plugins
                     {
                         // For cellular groups the first name in sort order that has a hardware
                         // address is kept; if none has one, the first name in sort order is kept.
-                        networks.Add(g.OrderBy(cellular => cellular.Data.AdapterName).FirstOrDefault(cellular => !string.IsNullOrWhiteSpace(cellular.Data.MACAddress)) ?? g.OrderBy(cellular => cellular.Data.AdapterName).First());
+                        var byName = g.OrderBy(cellular => cellular.Data.AdapterName).ToList();
+                        networks.Add(byName.FirstOrDefault(cellular => !string.IsNullOrWhiteSpace(cellular.Data.MACAddress)) ?? byName.First());
                         continue;
                     }
 
