@@ -198,6 +198,31 @@ namespace NetworkPluginTests
         }
 
         [Fact]
+        public void ASwitchFromANetworkScoredZeroIsSavedWithNoGain()
+        {
+            IntelConnectService.InRange.Add(new AccessPoint { Ssid = "Cafe", Bssid = "02:00:00:00:04:01", Score = 0 });
+            var subscriber = new Subscriber();
+            _Service.Events.RegisterIncluding(subscriber, NetworkContextEvent.NetworkChanged);
+            try
+            {
+                WithStateOn(() =>
+                {
+                    IntelConnectService.Connect("Cafe");
+                    subscriber.Next("Cafe");
+                    IntelConnectService.BetterNetworkFound("Office");
+                    subscriber.Next("Office");
+                });
+            }
+            finally
+            {
+                _Service.Events.Unregister(subscriber);
+            }
+
+            var gain = Network.GetAPSwitchGainInfo();
+            Assert.Equal(("Cafe", "Office", 0), (gain.FromName, gain.ToName, gain.GainPercentage));
+        }
+
+        [Fact]
         public void AnApSuggestionRaisesTheBetterNetworkToastWhoseConnectActionAcceptsIt()
         {
             // With optimization off, AP selection only suggests.

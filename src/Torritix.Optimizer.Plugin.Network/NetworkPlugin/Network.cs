@@ -177,10 +177,10 @@ namespace NetworkPlugin
 						if (oldval < 0) {
 							noOldScoreGiven = true;
 						} else {
-							if (newval > oldval) {
-								// Worked example: old 40, new 50 gives (50-40)/40*100 = 25. A drop
-								// or no change leaves PercentGain at 0, and no gains entry is
-								// sent.
+							if (newval > oldval && oldval > 0) {
+								// Worked example: old 40, new 50 gives (50-40)/40*100 = 25. A drop,
+								// no change or an old score of 0 (no percentage of it) leaves
+								// PercentGain at 0, and no gains entry is sent.
 								PercentGain = (int)Math.Round((double)(newval - oldval) / (double)oldval * 100);
 								// _Gains is fetched from the CommandRouter in SetIGains and may
 								// still be null here. In that case the percentage is still
@@ -679,62 +679,63 @@ namespace NetworkPlugin
 
 			// NOTE: BOOT COUNTER IS SAME IN SERVICE, ALL CLIENTS
 			_IntelConnectMutex.WaitOne();
+			try {
+				if (!force) {
+					// _BootCounterString is updated from the "IPC_Connected" notification. A different
+					// live value means the service restarted and the old pipe is stale.
+					if (_BootCounterString == _IntelConnect.BootCounter.ToString()) {
+						if (!NotificationClient_is_set) {
+							// send log telemetry even if we don't set client
+							WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification _BootCounterString = {_BootCounterString} == live {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()}, [IsRunning={_IntelConnect.IsRunning}]");
 
-			if (!force) {
-				// _BootCounterString is updated from the "IPC_Connected" notification. A different
-				// live value means the service restarted and the old pipe is stale.
-				if (_BootCounterString == _IntelConnect.BootCounter.ToString()) {
-					if (!NotificationClient_is_set) {
-						// send log telemetry even if we don't set client
-						WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification _BootCounterString = {_BootCounterString} == live {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()}, [IsRunning={_IntelConnect.IsRunning}]");
+							NotificationClient_is_set = true;
 
-						NotificationClient_is_set = true;
-
-						_IntelConnect.UpdateArt = External.Art.Make(null); // need to update recipient with wPipe eligible socket handle
-						_IntelConnect.NotificationClient = this;
-					} else {
-						// send log telemetry even if we don't set client
-						WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification [NotificationClient_is_set/thread check] _BootCounterString = {_BootCounterString} == live {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()}, [IsRunning={_IntelConnect.IsRunning}]");
-						_IntelConnect.UpdateArt = External.Art.Make(null); // need to update recipient with wPipe eligible socket handle
-						_IntelConnect.NotificationClient = this;
+							_IntelConnect.UpdateArt = External.Art.Make(null); // need to update recipient with wPipe eligible socket handle
+							_IntelConnect.NotificationClient = this;
+						} else {
+							// send log telemetry even if we don't set client
+							WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification [NotificationClient_is_set/thread check] _BootCounterString = {_BootCounterString} == live {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()}, [IsRunning={_IntelConnect.IsRunning}]");
+							_IntelConnect.UpdateArt = External.Art.Make(null); // need to update recipient with wPipe eligible socket handle
+							_IntelConnect.NotificationClient = this;
+						}
+						return;
 					}
-					_IntelConnectMutex.ReleaseMutex();
-					return;
 				}
+				// send log telemetry even if we don't reconnect
+				if (force) {
+					WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification[force] _BootCounterString = {_BootCounterString}, {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()} [re-initializing pipe api], [IsRunning={_IntelConnect.IsRunning}]");
+				} else {
+					WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification _BootCounterString = {_BootCounterString} != live {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()} [re-initializing pipe api], [IsRunning={_IntelConnect.IsRunning}]");
+				}
+
+				// Unregister before dropping the old instance so that the service stops sending to it.
+				CloseECAPINotification();
+
+				// Try to force C# object to be released
+				_IntelConnect = null;
+				// Forcing a collection and finalizers lets the old object's resources go before a new
+				// connection is opened.
+				System.GC.Collect();
+				System.GC.WaitForPendingFinalizers();
+
+				// Open new socket and register to connection again 
+				_IntelConnect = IntelConnect.IntelConnectFactory.CreateIntelConnect
+					(External.Art.Make(null), External.Art.Make(null),External.Art.Strobe);
+
+				_Logger?.Info($"Network.CheckAndResetECAPiForNotification [set NotificationClient_is_set=true] reconnecting Notification client, [IsRunning={_IntelConnect.IsRunning}]");
+
+				// The flag is set before attaching so that OnStart does not register a second time.
+				NotificationClient_is_set = true;
+
+				_IntelConnect.UpdateArt = External.Art.Make(null); // need to update recipient with wPipe eligible socket handle
+				_IntelConnect.NotificationClient = this;
+
+				// A new connection may belong to a restarted service, so Optimizer mode is sent again.
+				SetTorritixOptimizerInIntelConnectService();
+
+			} finally {
+				_IntelConnectMutex.ReleaseMutex();
 			}
-			// send log telemetry even if we don't reconnect
-			if (force) {
-				WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification[force] _BootCounterString = {_BootCounterString}, {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()} [re-initializing pipe api], [IsRunning={_IntelConnect.IsRunning}]");
-			} else {
-				WriteTelemetryLog($"Network.CheckAndResetECAPiForNotification _BootCounterString = {_BootCounterString} != live {_IntelConnect.BootCounter.ToString()}, AdvancedCommandsEnabled={ProxySettings.AdvancedCommandsEnabled()} [re-initializing pipe api], [IsRunning={_IntelConnect.IsRunning}]");
-			}
-
-			// Unregister before dropping the old instance so that the service stops sending to it.
-			CloseECAPINotification();
-
-			// Try to force C# object to be released
-			_IntelConnect = null;
-			// Forcing a collection and finalizers lets the old object's resources go before a new
-			// connection is opened.
-			System.GC.Collect();
-			System.GC.WaitForPendingFinalizers();
-
-			// Open new socket and register to connection again 
-			_IntelConnect = IntelConnect.IntelConnectFactory.CreateIntelConnect
-				(External.Art.Make(null), External.Art.Make(null),External.Art.Strobe);
-
-			_Logger?.Info($"Network.CheckAndResetECAPiForNotification [set NotificationClient_is_set=true] reconnecting Notification client, [IsRunning={_IntelConnect.IsRunning}]");
-
-			// The flag is set before attaching so that OnStart does not register a second time.
-			NotificationClient_is_set = true;
-
-			_IntelConnect.UpdateArt = External.Art.Make(null); // need to update recipient with wPipe eligible socket handle
-			_IntelConnect.NotificationClient = this;
-
-			// A new connection may belong to a restarted service, so Optimizer mode is sent again.
-			SetTorritixOptimizerInIntelConnectService();
-
-			_IntelConnectMutex.ReleaseMutex();
 		}
 
 		/// <summary>
