@@ -426,6 +426,8 @@ namespace NGA.DiscoveryNotificationPlugin
             _log.Info("DiscoverSessionLogout lock");
             try
             {
+                // The timer is stopped while the session's entry still holds it.
+                StopTimer(sessionId);
                 //remove from dictionary for logoff
                 if (descriptionReason == SessionChangeEventType.SessionLogoff && ValidateSessionDictionary(sessionId))
                 {
@@ -433,7 +435,6 @@ namespace NGA.DiscoveryNotificationPlugin
                     var kvp = _sessionDictionary.First(kvp => kvp.Key.Equals(sessionId));
                     _sessionDictionary.TryRemove(kvp.Key, out _);
                 }
-                StopTimer(sessionId);
 
             }
             catch (Exception x)
