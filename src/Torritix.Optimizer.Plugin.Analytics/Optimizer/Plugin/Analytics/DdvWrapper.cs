@@ -870,9 +870,9 @@ namespace Torritix.Optimizer.Plugin.Analytics
         {
             var reportCount = (uint)Settings.SystemAnalysis.ReportCount.Value;
             var startIndex = Settings.SystemAnalysis.GeneratedReportCount.Value;
-            // Both operands are unsigned. If GeneratedReportCount is above ReportCount, the
-            // subtraction wraps to a very large value instead of going negative.
-            var remainCount = reportCount - (uint)startIndex;
+            // Signed, so a GeneratedReportCount at or above ReportCount gives zero or less instead
+            // of wrapping.
+            var remainCount = (long)reportCount - (uint)startIndex;
             var reportFrequency = (uint)Settings.SystemAnalysis.ReportFrequency.Value;
             // Resumes after earlier reports. The window start moves forward by one frequency
             // period for each report already made. Example: frequency 2 h with 3 reports done
@@ -919,18 +919,25 @@ namespace Torritix.Optimizer.Plugin.Analytics
                         {
                             // A failure to generate a summary resets the stored system settings
                             // and ends the run through the stop source. This does not count as a
-                            // pause.
+                            // pause. Performance mode is released here, unless a stop or pause
+                            // already released it.
                             Plugin<Analytics>.Instance.ResetSystemSettings();
+                            if (!token.IsCancellationRequested)
+                            {
+                                TurnOffPerformanceMode();
+                            }
                             _SystemCancellationTokenSource.Cancel();
                         }
                     }
 
-                    // remainCount is unsigned, so "<= 0" only holds at exactly zero. When
-                    // remainCount starts at 0, the decrement wraps, and the loop then ends only by
-                    // cancellation.
+                    // A stop or pause has already released performance mode before cancelling,
+                    // so the worker releases it only when the count runs out.
                     if (--remainCount <= 0 || token.IsCancellationRequested)
                     {
-                        TurnOffPerformanceMode();
+                        if (!token.IsCancellationRequested)
+                        {
+                            TurnOffPerformanceMode();
+                        }
                         break;
                     }
                 }
