@@ -150,7 +150,8 @@ public sealed class TransmissionDataManager : BaseDataManager, IDataManager
         var ct = cts.Token;
 
         // The row is removed first. If removing the file then fails, the row is written back so
-        // the item stays listed in the queue.
+        // the item stays listed in the queue; its action time is read before the row goes.
+        var actionTime = await GetActionTimeByIdAsync(id, ct);
         var (tableRemoved, tableException) = await RemoveItemFromTableAsync(id, ct);
 
         if (!tableRemoved)
@@ -170,7 +171,6 @@ public sealed class TransmissionDataManager : BaseDataManager, IDataManager
         }
 
         // Undo the table removal, and return a message about the failure
-        var actionTime = await GetActionTimeByIdAsync(id, ct);
         var (rowAdded, rowException) = await AddQueueItemToTableAsync(id, actionTime, ct);
 
         if (!rowAdded)
