@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
 using AstraUploadServer;
 using Newtonsoft.Json.Linq;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
@@ -130,6 +132,12 @@ namespace Torritix.Astra.Sdk.Transmitter.Tests
 
             Assert.True(result.Success);
             Assert.Equal(new[] { 503, 201 }, Events("{\"retry\":1}").Select(r => r.Status));
+
+            // The NoRetry strategy makes the one call only.
+            int calls = 0;
+            HttpResponseMessage response = new Retry().HttpInvoker(() => { calls++; return Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable)); },
+                RetryOptionEnumeration.NoRetry, RetryEntities.GetInstance()).Result;
+            Assert.Equal((HttpStatusCode.ServiceUnavailable, 1), (response.StatusCode, calls));
         }
 
         [Fact]

@@ -22,8 +22,8 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.RetryLogic
 
 
         /// <summary>
-        /// The retry count always comes from WaitandRetryMaxRetryCount, whatever strategy is
-        /// chosen; the strategy only picks the base of the wait.
+        /// The retry count comes from WaitandRetryMaxRetryCount, except that NoRetry makes none;
+        /// the strategy picks the base of the wait.
         /// </summary>
         public async Task<HttpResponseMessage> HttpInvoker(Func<Task<HttpResponseMessage>> operation, RetryOptionEnumeration retryStrategy, RetryEntities retryEntities)
         {
@@ -35,7 +35,7 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.RetryLogic
             return await Policy.HandleResult<HttpResponseMessage>(statusCode => httpStatusCodes.Contains(statusCode.StatusCode))
                                         .Or<HttpRequestException>()
                                         .Or<SocketException>()
-                                        .WaitAndRetryAsync(resilienceStrategy.WaitandRetryMaxRetryCount,
+                                        .WaitAndRetryAsync(retryStrategy == RetryOptionEnumeration.NoRetry ? 0 : resilienceStrategy.WaitandRetryMaxRetryCount,
                                                 retryAttempt => TimeSpan.FromSeconds(Math.Pow(retryOptions, retryAttempt)),
                                                 onRetry: (response, timeSpan, context) =>
                                                 {
