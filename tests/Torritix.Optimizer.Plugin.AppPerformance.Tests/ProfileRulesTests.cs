@@ -17,8 +17,11 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.Tests
             var tie = new Profile { Guid = Guid.NewGuid(), Priority = 2 };
 
             Assert.Equal((0, -1, 1), (comparer.Compare(first, sameGuid), comparer.Compare(first, second), comparer.Compare(second, first)));
-            // Two profiles of one priority never compare equal, whichever comes first.
-            Assert.Equal((1, 1), (comparer.Compare(second, tie), comparer.Compare(tie, second)));
+            // Two profiles of one priority never compare equal, and compare opposite ways in
+            // either order; so does a null profile.
+            Assert.NotEqual(0, comparer.Compare(second, tie));
+            Assert.Equal(-comparer.Compare(second, tie), comparer.Compare(tie, second));
+            Assert.Equal((-1, 1), (comparer.Compare(null, first), comparer.Compare(first, null)));
             Assert.True(comparer.Equals(first, sameGuid));
             Assert.False(comparer.Equals(second, tie));
             Assert.Equal(comparer.GetHashCode(first), comparer.GetHashCode(sameGuid));

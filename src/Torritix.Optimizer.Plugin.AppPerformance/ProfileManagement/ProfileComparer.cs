@@ -5,7 +5,8 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.ProfileManagement
 {
     /// <summary>
     /// Identity is the Guid alone. Compare returns 0 only for equal Guids. Otherwise the lower
-    /// Priority sorts first, and every other case, including equal Priority, returns 1.
+    /// Priority sorts first, and equal Priority (or a null profile, which sorts first) goes by
+    /// the Guid.
     /// </summary>
     public class ProfileComparer : IComparer<Profile>, IEqualityComparer<Profile>
     {
@@ -27,9 +28,13 @@ namespace Torritix.Optimizer.Plugin.AppPerformance.ProfileManagement
                 {
                     return -1;
                 }
-                else
+                else if (x?.Priority > y?.Priority)
                 {
                     return 1;
+                }
+                else
+                {
+                    return Comparer<Guid?>.Default.Compare(x?.Guid, y?.Guid);
                 }
             }
             else
