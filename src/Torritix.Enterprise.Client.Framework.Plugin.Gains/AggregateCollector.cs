@@ -136,9 +136,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Gains
       TimeSpan sumNoiseFilteringTime = result.SumOfNoiseFilteringTime + audioEntry.NoiseFilteringTime;
 
       var audioComposite = new GainsMetricComposite { Key = CumulativeGainsLogKeyName.GainsMetric.ToString() };
-      // The total is kept as a TimeSpan and only floored when written. Example: 90 seconds gives 1
-      // minute in the log, and the leftover 30 seconds still counts toward later totals.
-      audioComposite.Children.Add(new GainsMetricLeaf { Key = CumulativeGainsLogKeyName.NoiseFilteringMins.ToString(), Value = Math.Floor(sumNoiseFilteringTime.TotalMinutes).ToString(CultureInfo.InvariantCulture) });
+      // The total is written in minutes with its fraction. Example: 90 seconds gives 1.5 in the
+      // log, so the leftover 30 seconds still counts toward later totals.
+      audioComposite.Children.Add(new GainsMetricLeaf { Key = CumulativeGainsLogKeyName.NoiseFilteringMins.ToString(), Value = sumNoiseFilteringTime.TotalMinutes.ToString(CultureInfo.InvariantCulture) });
       GainsLogExtension.CumulativeGains(_Logger, GainsType.AudioGains, audioComposite);
     }
 

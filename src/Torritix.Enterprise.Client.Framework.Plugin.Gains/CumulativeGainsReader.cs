@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using Torritix.Enterprise.Client.Framework.Contract.Gains.ResultItem;
@@ -267,9 +268,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Gains
 
             AudioResultItem result = new AudioResultItem();
             result.CreationTime = creationTime;
-            // The stored value is whole minutes, so "90" gives a span of 1 hour 30 minutes; a
-            // fractional value throws and the entry is skipped by the caller.
-            result.SumOfNoiseFilteringTime = TimeSpan.FromMinutes(int.Parse(noiseFilteringMins.Value));
+            // The stored value is minutes, so "90" gives a span of 1 hour 30 minutes and "1.5" one
+            // of 90 seconds.
+            result.SumOfNoiseFilteringTime = TimeSpan.FromMinutes(double.Parse(noiseFilteringMins.Value, CultureInfo.InvariantCulture));
 
             return result;
         }

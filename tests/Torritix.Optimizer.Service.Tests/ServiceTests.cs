@@ -57,6 +57,11 @@ namespace Torritix.Optimizer.Service.Tests
             Assert.Equal(new[] { 1, 3 }, gains.SelectGainsDataEntry(filter).OfType<CollaborationEntry>().Select(entry => entry.MicphoneTapCount).OrderBy(count => count));
             Assert.Equal(10, gains.Select(filter).OfType<CollaborationResultItem>().Single().TotalNumberOfCTPEvents);
             Assert.Empty(gains.SelectGainsDataEntry(((Expression<Func<GainsDataEntry, bool>>)(entry => entry.Timestamp < since)).ToExpressionNode()));
+
+            // Entries shorter than a minute still add up.
+            gains.SendGainsData(new AudioEntry { NoiseFilteringTime = TimeSpan.FromSeconds(30) });
+            gains.SendGainsData(new AudioEntry { NoiseFilteringTime = TimeSpan.FromSeconds(30) });
+            Assert.Equal(TimeSpan.FromMinutes(1), gains.GetCumulativeGains().OfType<AudioResultItem>().Single().SumOfNoiseFilteringTime);
         }
 
         [Fact]
