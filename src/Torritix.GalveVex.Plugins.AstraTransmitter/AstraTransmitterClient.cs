@@ -44,6 +44,7 @@ namespace Torritix.GalveVex.Plugins
 			catch
 			{
 				SDKLogger.Info("Failed to initialize transmitter client.");
+				throw;
 			}
 		}
 
@@ -72,7 +73,7 @@ namespace Torritix.GalveVex.Plugins
             };
 
 			// Throwing here skips logger setup and transmitter creation; the catch in Initialize
-			// absorbs it.
+			// logs it and passes it on to the caller.
 			if (!_clientConfig.IsValidConfiguration)
 			{
 				throw new Exception("Invalid Astra Transmitter Client Config");
