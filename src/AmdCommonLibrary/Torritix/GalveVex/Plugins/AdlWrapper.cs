@@ -460,9 +460,9 @@ public partial class AdlWrapper : DebugExProperty, IDisposable
             _log.Trace($"{nameof(adlODParameters.MemoryClock.Max)}: {adlODParameters.MemoryClock.Max} 10KHz");
             _log.Trace($"{nameof(adlODParameters.MemoryClock.Min)}: {adlODParameters.MemoryClock.Min} 10KHz");
             _log.Trace($"{nameof(adlODParameters.MemoryClock.Step)}: {adlODParameters.MemoryClock.Step} 10KHz");
-            _log.Trace($"{nameof(adlODParameters.Vddc.Max)}: {adlODParameters.Vddc.Max} 10KHz");
-            _log.Trace($"{nameof(adlODParameters.Vddc.Min)}: {adlODParameters.Vddc.Min} 10KHz");
-            _log.Trace($"{nameof(adlODParameters.Vddc.Step)}: {adlODParameters.Vddc.Step} 10KHz");
+            _log.Trace($"{nameof(adlODParameters.Vddc.Max)}: {adlODParameters.Vddc.Max} mV");
+            _log.Trace($"{nameof(adlODParameters.Vddc.Min)}: {adlODParameters.Vddc.Min} mV");
+            _log.Trace($"{nameof(adlODParameters.Vddc.Step)}: {adlODParameters.Vddc.Step} mV");
 
             // Null is returned before any scaling, so the values logged above may never have been
             // filled.
@@ -471,9 +471,8 @@ public partial class AdlWrapper : DebugExProperty, IDisposable
 
             if (AdlDelegator.IsSucceeded(status))
             {
-                // Every range value is multiplied by 10. For the clocks this turns 10 kHz units
-                // into kHz, so an EngineClock.Max of 150000 becomes 1500000. Vddc gets the same
-                // factor.
+                // The clock ranges are multiplied by 10, turning 10 kHz units into kHz, so an
+                // EngineClock.Max of 150000 becomes 1500000. Vddc is a voltage (mV) and stays.
                 adlODParameters.EngineClock.Max *= 10;
                 adlODParameters.EngineClock.Min *= 10;
                 adlODParameters.EngineClock.Step *= 10;
@@ -481,10 +480,6 @@ public partial class AdlWrapper : DebugExProperty, IDisposable
                 adlODParameters.MemoryClock.Max *= 10;
                 adlODParameters.MemoryClock.Min *= 10;
                 adlODParameters.MemoryClock.Step *= 10;
-
-                adlODParameters.Vddc.Max *= 10;
-                adlODParameters.Vddc.Min *= 10;
-                adlODParameters.Vddc.Step *= 10;
 
                 result = adlODParameters;
             }
