@@ -29,11 +29,10 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Metadata.BlobStorage
     public static class BlobStorageMetadataPayload
     {
         /// <summary>
-        /// uploadResult defaults to null but is dereferenced below, so callers must always pass
-        /// one.
+        /// uploadResult is dereferenced below, so callers must always pass one.
         /// </summary>
         public static string GetMetaData(this BlobStorageMetadata metadata, ApplicationProfile applicationProfile, DeviceProfile deviceProfile,
-            string uploadTimeInMS, int originalSizeBytes, Message message, UploadResult uploadResult = null)
+            string uploadTimeInMS, int originalSizeBytes, Message message, UploadResult uploadResult)
         {
             #region::Validator
 
