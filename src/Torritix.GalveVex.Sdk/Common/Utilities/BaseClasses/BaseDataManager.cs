@@ -449,10 +449,13 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
             }
 
             // The null check keeps a repeated Initialized notification from starting a second
-            // cleanup loop.
+            // cleanup loop or calling OnStart again.
             if (_scheduledCleanup == null)
+            {
                 // Start periodic cleanup - it will never return so we can't wait on it
                 _scheduledCleanup = PerformPeriodicCleanupAsync();
+                OnStart();
+            }
 
             //Notify InitalizationState.Initalized if minumum conditions are not null 
             if (_notificationSupport.InitializationConditionsMet())
