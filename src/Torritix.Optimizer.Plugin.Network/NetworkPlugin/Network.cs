@@ -1186,11 +1186,14 @@ namespace NetworkPlugin
 			_Logger?.Info(string.Format("Event {0} triggered for {1}", e.ScheduledEvent.EventID, e.ScheduledFor));
 			// Other plugin events share the scheduler and are ignored here.
 			if (e.ScheduledEvent.EventID == eventId) {
-				OnECTelemetryTimerEvent(source, e, this);
-				// The event is one-shot, so it must be registered again after each firing unless
-				// the interval has been set to 0.
-				if (_TelemetryTimerIntervalHours != 0) {
-					RecalibrateTimerTarget();
+				try {
+					OnECTelemetryTimerEvent(source, e, this);
+				} finally {
+					// The event is one-shot, so it must be registered again after each firing,
+					// even a failed one, unless the interval has been set to 0.
+					if (_TelemetryTimerIntervalHours != 0) {
+						RecalibrateTimerTarget();
+					}
 				}
 			}
 		}
