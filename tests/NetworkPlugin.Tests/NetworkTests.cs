@@ -167,27 +167,37 @@ namespace NetworkPluginTests
             Assert.Equal(PluginState.Busy, WaitFor(() => { Network.IsDBSCapable(); return Network.GetPluginState().State; }, state => state == PluginState.Busy));
         }
 
-        [Fact]
-        public void AConnectionReachesSubscribersAsNetworkChangedWithItsTelemetryAndGains()
+        /// <summary>
+        /// Connects to one network and, with optimization on, lets AP selection switch to the
+        /// better one by itself; returns the switch's NetworkChanged event.
+        /// </summary>
+        private NetworkContextEventArgs AutoSwitch(string from, string to)
         {
-            var since = DateTime.Now;
             var subscriber = new Subscriber();
             _Service.Events.RegisterIncluding(subscriber, NetworkContextEvent.NetworkChanged);
             try
             {
-                // With optimization on, AP selection switches to the better network by itself.
+                NetworkContextEventArgs switched = null;
                 WithStateOn(() =>
                 {
-                    IntelConnectService.Connect("Home");
-                    subscriber.Next("Home");
-                    IntelConnectService.BetterNetworkFound("Office");
-                    Assert.Equal("Home", subscriber.Next("Office").PreviousNetworkContext.NetworkID);
+                    IntelConnectService.Connect(from);
+                    subscriber.Next(from);
+                    IntelConnectService.BetterNetworkFound(to);
+                    switched = subscriber.Next(to);
                 });
+                return switched;
             }
             finally
             {
                 _Service.Events.Unregister(subscriber);
             }
+        }
+
+        [Fact]
+        public void AConnectionReachesSubscribersAsNetworkChangedWithItsTelemetryAndGains()
+        {
+            var since = DateTime.Now;
+            Assert.Equal("Home", AutoSwitch("Home", "Office").PreviousNetworkContext.NetworkID);
 
             var filter = ((Expression<Func<GainsDataEntry, bool>>)(entry => entry.Timestamp >= since)).ToExpressionNode();
             Assert.Equal(33, _Service.Router.Get<IGains>().SelectGainsDataEntry(filter).OfType<NetworkScoreEntry>().Single().NetworkScore);
@@ -201,22 +211,7 @@ namespace NetworkPluginTests
         public void ASwitchFromANetworkScoredZeroIsSavedWithNoGain()
         {
             IntelConnectService.InRange.Add(new AccessPoint { Ssid = "Cafe", Bssid = "02:00:00:00:04:01", Score = 0 });
-            var subscriber = new Subscriber();
-            _Service.Events.RegisterIncluding(subscriber, NetworkContextEvent.NetworkChanged);
-            try
-            {
-                WithStateOn(() =>
-                {
-                    IntelConnectService.Connect("Cafe");
-                    subscriber.Next("Cafe");
-                    IntelConnectService.BetterNetworkFound("Office");
-                    subscriber.Next("Office");
-                });
-            }
-            finally
-            {
-                _Service.Events.Unregister(subscriber);
-            }
+            AutoSwitch("Cafe", "Office");
 
             var gain = Network.GetAPSwitchGainInfo();
             Assert.Equal(("Cafe", "Office", 0), (gain.FromName, gain.ToName, gain.GainPercentage));
